@@ -1,0 +1,62 @@
+using System;
+using System.Collections;
+using Rules;
+
+/// <summary>
+/// Maps entity input and level callbacks to named rules events.
+/// </summary>
+public sealed class GameRulesHandle : RulesHandle
+{
+	public void Start()
+	{
+		EntityController component = gameObject.GetComponent<EntityController>();
+		// Entities without an EntityController get no rules events.
+		if (component != null)
+		{
+			component.OnTapForAction += OnTapForAction;
+			component.OnTapForActionLeft += OnTapForActionLeft;
+			component.OnTapForActionRight += OnTapForActionRight;
+			component.OnReleaseForAction += OnReleaseForAction;
+			component.OnStartLevel += OnStartLevel;
+			component.OnTapForStart += OnTapForStart;
+			component.OnLanding += OnLand;
+		}
+	}
+
+	public void OnTapForStart(Hashtable data)
+	{
+		FireEvent("tap_start", gameObject);
+		Tutorial.TutorialManager.TrySendEvent("tap_start");
+	}
+
+	public void OnStartLevel(Hashtable data)
+	{
+		m_rulesMixin.OnEvent("level_start", gameObject, gameObject, null);
+	}
+
+	public void OnTapForAction(Hashtable data)
+	{
+		// Passes the debug one-button flag as 1 or 0 alongside the event.
+		FireEventWithArg("tap_action", gameObject, gameObject, "oneButtonMode", Convert.ToSingle(Singleton<GameManager>.Instance.Debug.debugOneButtonMode));
+	}
+
+	public void OnTapForActionLeft(Hashtable data)
+	{
+		FireEvent("tap_action_left", gameObject);
+	}
+
+	public void OnTapForActionRight(Hashtable data)
+	{
+		FireEvent("tap_action_right", gameObject);
+	}
+
+	public void OnReleaseForAction(Hashtable data)
+	{
+		FireEvent("release_action", gameObject);
+	}
+
+	public void OnLand(Hashtable data)
+	{
+		FireEvent("landing", gameObject);
+	}
+}

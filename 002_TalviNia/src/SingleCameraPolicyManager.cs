@@ -1,0 +1,621 @@
+using System;
+using UnityEngine;
+
+
+/// <summary>
+/// Holds the state of one camera policy and computes each frame's camera position, euler rotation
+/// and FOV for it.
+/// </summary>
+[System.Serializable]
+public class SingleCameraPolicyManager
+{
+	private const float m_pixelTollerance = 2f;
+
+	private const float m_worldCoordTollerance = 0.01f;
+
+	public Rules.CameraPolicy m_CameraPolicy;
+
+	public float RemainingBlendTime;
+
+	private Camera m_CamRef;
+
+	private Vector3 m_CurrentCamPos;
+
+	private Vector3 m_CurrentCamRot;
+
+	private float m_CurrentFOV;
+
+	private GameObject m_Target;
+
+	private Transform m_TargetTransform;
+
+	private float m_TargetLastDepth;
+
+	private float m_RotationVelocity;
+
+	private float m_orbitDelay;
+
+	private float m_orbitAngle;
+
+	private float m_startTime;
+
+	private CameraSpline m_rideSpline;
+
+	private CameraSpline m_lookSpline;
+
+	private float m_lastTime = -1f;
+
+	public Rules.CameraPolicy CameraPolicy
+	{
+		get
+		{
+			return m_CameraPolicy;
+		}
+	}
+
+	public Vector3 CurrentCamPos
+	{
+		get
+		{
+			return m_CurrentCamPos;
+		}
+		set
+		{
+			m_CurrentCamPos = value;
+		}
+	}
+
+	public Vector3 CurrentCamRot
+	{
+		get
+		{
+			return m_CurrentCamRot;
+		}
+		set
+		{
+			m_CurrentCamRot = value;
+		}
+	}
+
+	public float CurrentFOV
+	{
+		get
+		{
+			return m_CurrentFOV;
+		}
+		set
+		{
+			m_CurrentFOV = value;
+		}
+	}
+
+	public GameObject Target
+	{
+		get
+		{
+			return m_Target;
+		}
+	}
+
+	public float OrbitDelay
+	{
+		get
+		{
+			return m_orbitDelay;
+		}
+		set
+		{
+			m_orbitDelay = value;
+		}
+	}
+
+
+	/// <summary>
+	/// The starting position, rotation and FOV are taken from the live camera, so blending begins
+	/// from wherever the camera is now. ANIMATED targets the scene node's animated camera rather
+	/// than go_Target, and SPLINE sets no target transform.
+	/// </summary>
+	public SingleCameraPolicyManager(Rules.CameraPolicy policy, Camera cam, GameObject go_Target)
+	{
+		m_CameraPolicy = policy;
+		RemainingBlendTime = policy.blendInTime;
+		m_CamRef = cam;
+		m_CurrentCamPos = ((Component)cam).transform.position;
+		m_CurrentCamRot = ((Component)cam).transform.eulerAngles;
+		m_CurrentFOV = cam.fieldOfView;
+		m_Target = go_Target;
+		if (m_CameraPolicy.policyType == Rules.CameraPolicyType.SPLINE)
+		{
+			if (!string.IsNullOrEmpty(m_CameraPolicy.splineParams.rideSplineName))
+			{
+				// Splines are looked up by name only once, here; if a name is missing or has no
+				// CameraSpline, the reference stays null.
+				GameObject gameObject = GameObject.Find(m_CameraPolicy.splineParams.rideSplineName);
+				if (gameObject != null)
+				{
+					m_rideSpline = gameObject.GetComponent<CameraSpline>();
+				}
+			}
+			if (!string.IsNullOrEmpty(m_CameraPolicy.splineParams.lookSplineName))
+			{
+				GameObject gameObject2 = GameObject.Find(m_CameraPolicy.splineParams.lookSplineName);
+				if (gameObject2 != null)
+				{
+					m_lookSpline = gameObject2.GetComponent<CameraSpline>();
+				}
+			}
+		}
+		else if (m_CameraPolicy.policyType == Rules.CameraPolicyType.ANIMATED)
+		{
+			if (Singleton<LevelManager>.Instance != null && Singleton<LevelManager>.Instance.MainPlayer != null)
+			{
+				MovementController component = Singleton<LevelManager>.Instance.MainPlayer.GetComponent<MovementController>();
+				if (component.m_sceneNode != null && component.m_sceneNode.AnimatedCamera != null)
+				{
+					m_TargetTransform = component.m_sceneNode.AnimatedCamera.transform;
+					if (component.m_sceneNode.AnimatedCamera.animation != null)
+					{
+						component.m_sceneNode.AnimatedCamera.animation.Play();
+					}
+					else
+					{
+						Debug.LogWarning("Trying to start an animated camera policy but the animated camera defined has no animation.");
+					}
+				}
+				else
+				{
+					Debug.LogWarning("Trying to start an animated camera policy but the scene node the player is on does not have an animated camera defined.");
+				}
+			}
+			else
+			{
+				Debug.LogWarning("Trying to start an animated camera policy but LevelManager.Instance is null or LevelManager.Instance.Player is null.");
+			}
+		}
+		else if (go_Target != null)
+		{
+			m_TargetTransform = go_Target.transform;
+		}
+		m_RotationVelocity = 0f;
+		m_startTime = Time.realtimeSinceStartup;
+	}
+
+	private void SaveCurrentCameraData(Vector3 CurrentCamPos, Vector3 CurrentCamRot, float FOV, Transform Target, float targetDepth)
+	{
+		m_CurrentCamPos = CurrentCamPos;
+		m_CurrentCamRot = CurrentCamRot;
+		m_CurrentFOV = FOV;
+		m_TargetLastDepth = targetDepth;
+	}
+
+	/// <summary>
+	/// Returns the ideal framing with no smoothing. FOLLOW goes through the spring variant here,
+	/// but through the constrained step in GetPolicyPlayingNextFrame.
+	/// </summary>
+	public void GetPerfectFraming(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
+	{
+		if (m_CameraPolicy.policyType == Rules.CameraPolicyType.ANIMATED)
+		{
+			GetCameraFrameFromAnimation(ref nextCamPosition, ref nextCamRotation, ref FOV);
+		}
+		else if (m_CameraPolicy.policyType == Rules.CameraPolicyType.FOLLOW)
+		{
+			GetPerfectFramingSpring(ref nextCamPosition, ref nextCamRotation, ref FOV);
+		}
+		else if (m_CameraPolicy.policyType == Rules.CameraPolicyType.FIXED)
+		{
+			GetPerfectFramingFixed(ref nextCamPosition, ref nextCamRotation, ref FOV);
+		}
+		else if (m_CameraPolicy.policyType == Rules.CameraPolicyType.ORBIT)
+		{
+			GetPerfectFramingOrbit(ref nextCamPosition, ref nextCamRotation, ref FOV);
+		}
+		else if (m_CameraPolicy.policyType == Rules.CameraPolicyType.SPLINE)
+		{
+			GetPerfectFramingSpline(ref nextCamPosition, ref nextCamRotation, ref FOV);
+		}
+		else
+		{
+			Debug.LogWarning("Trying to play a camera policy with an unknown policyType.");
+		}
+	}
+
+	/// <summary>
+	/// Per-frame playback: only FOLLOW differs from GetPerfectFraming, moving gradually under the
+	/// spring limits and forcing the policy FOV.
+	/// </summary>
+	public void GetPolicyPlayingNextFrame(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
+	{
+		if (m_CameraPolicy.policyType == Rules.CameraPolicyType.ANIMATED)
+		{
+			GetCameraFrameFromAnimation(ref nextCamPosition, ref nextCamRotation, ref FOV);
+		}
+		else if (m_CameraPolicy.policyType == Rules.CameraPolicyType.FOLLOW)
+		{
+			GetNextFramingWithSpringConstraints(ref nextCamPosition, ref nextCamRotation);
+			FOV = m_CameraPolicy.fieldOfView;
+		}
+		else if (m_CameraPolicy.policyType == Rules.CameraPolicyType.FIXED)
+		{
+			GetPerfectFramingFixed(ref nextCamPosition, ref nextCamRotation, ref FOV);
+		}
+		else if (m_CameraPolicy.policyType == Rules.CameraPolicyType.ORBIT)
+		{
+			GetPerfectFramingOrbit(ref nextCamPosition, ref nextCamRotation, ref FOV);
+		}
+		else if (m_CameraPolicy.policyType == Rules.CameraPolicyType.SPLINE)
+		{
+			GetPerfectFramingSpline(ref nextCamPosition, ref nextCamRotation, ref FOV);
+		}
+		else
+		{
+			Debug.LogWarning("Trying to play a camera policy with an unknown policyType.");
+		}
+	}
+
+	/// <summary>
+	/// Computes the rest pose from the midpoints of the pitch, distance and screen-percent ranges.
+	/// For example, pitch 10..30 and distance 4..6 give a height of sin(20 deg)*5, about 1.71, and
+	/// a horizontal offset of sqrt(25-2.92), about 4.70.
+	/// </summary>
+	private void GetPerfectFramingFromFollowOffset(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
+	{
+		nextCamPosition = Vector3.zero;
+		nextCamRotation = Vector3.zero;
+		FOV = m_CameraPolicy.fieldOfView;
+		if (m_TargetTransform == null)
+		{
+			return;
+		}
+		Rules.FollowCamParams followParams = m_CameraPolicy.followParams;
+		nextCamRotation.y = m_TargetTransform.eulerAngles.y + followParams.rotationFromTargetFacing + 180f;
+		float num = (followParams.pitchMin + followParams.pitchMax) / 2f;
+		nextCamRotation.x = num;
+		float num2 = (followParams.distanceFromTargetMin + followParams.distanceFromTargetMax) / 2f;
+		float num3 = Mathf.Sin(num * ((float)Math.PI / 180f)) * num2;
+		Vector3 vector = Vector3.up * num3;
+		float d = Mathf.Sqrt(Mathf.Pow(num2, 2f) - Mathf.Pow(num3, 2f));
+		// The horizontal offset runs along the target's forward direction rotated by
+		// rotationFromTargetFacing, while the yaw above adds 180 so the camera looks back at the
+		// target.
+		Vector3 normalized = Quaternion.AngleAxis(followParams.rotationFromTargetFacing, m_TargetTransform.up) * m_TargetTransform.forward;
+		Vector3 a = normalized * d;
+		nextCamPosition = m_TargetTransform.position + a + vector;
+		float num4 = m_CamRef.pixelHeight * ((followParams.percentFromScreenBottomMin + followParams.percentFromScreenBottomMax) / 2f / 100f);
+		float num5 = m_CamRef.pixelWidth * ((followParams.percentFromScreenLeftMin + followParams.percentFromScreenLeftMax) / 2f / 100f);
+		Vector3 position = new Vector3(num5, num4, num2);
+		Vector3 position2 = new Vector3((float)m_CamRef.pixelWidth / 2f, (float)m_CamRef.pixelHeight / 2f, num2);
+		// Shifts the camera by the world distance between the screen centre and the desired screen
+		// point at depth num2, so the target lands at that point. This uses the camera's current
+		// transform, not the pose just computed.
+		Vector3 vector2 = m_CamRef.ScreenToWorldPoint(position);
+		Vector3 vector3 = m_CamRef.ScreenToWorldPoint(position2);
+		Vector3 vector4 = vector3 - vector2;
+		nextCamPosition += vector4;
+		SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, num2);
+	}
+
+	private void GetPerfectFramingSpring(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
+	{
+		GetPerfectFramingFromFollowOffset(ref nextCamPosition, ref nextCamRotation, ref FOV);
+		Rules.FollowCamParams followParams = m_CameraPolicy.followParams;
+		float num = (followParams.distanceFromTargetMin + followParams.distanceFromTargetMax) / 2f;
+		// Rescales the shifted position back to exactly the mid distance from the target, keeping
+		// only the direction of the screen-offset framing.
+		Vector3 normalized = (m_TargetTransform.position - nextCamPosition).normalized;
+		nextCamPosition = m_TargetTransform.position - normalized * num;
+		SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, num);
+	}
+
+	/// <summary>
+	/// The camera stays where it is and only turns to look at a point above the target, either half
+	/// the skinned mesh's local y-extent or heightOffset.
+	/// </summary>
+	private void GetPerfectFramingFixed(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
+	{
+		Vector3 position = m_TargetTransform.position;
+		float num = 1f;
+		Vector3 vector = m_TargetTransform.position - ((Component)m_CamRef).transform.position;
+		float targetDepth = vector.magnitude;
+		if (CameraPolicy.fixedParams.autoCenter)
+		{
+			SkinnedMeshRenderer componentInChildren = ((Component)m_TargetTransform).GetComponentInChildren<SkinnedMeshRenderer>();
+			if (componentInChildren != null)
+			{
+				num = componentInChildren.localBounds.extents.y * 0.5f;
+			}
+		}
+		else
+		{
+			num = CameraPolicy.fixedParams.heightOffset;
+		}
+		position.y += num;
+		nextCamPosition = m_CurrentCamPos;
+		FOV = m_CurrentFOV;
+		Quaternion quaternion = Quaternion.LookRotation(position - nextCamPosition, Vector3.up);
+		nextCamRotation = quaternion.eulerAngles;
+		SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, targetDepth);
+	}
+
+	private void GetPerfectFramingOrbit(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
+	{
+		// Orbit timing uses real time, so it keeps going when Time.timeScale is 0. The first call
+		// measures a zero delta.
+		float deltaTime = 0f;
+		if (m_lastTime < 0f)
+		{
+			m_lastTime = Time.realtimeSinceStartup;
+			deltaTime = 0f;
+		}
+		else
+		{
+			deltaTime = Time.realtimeSinceStartup - m_lastTime;
+			m_lastTime = Time.realtimeSinceStartup;
+		}
+		// While the delay runs, the angle stays at 180 and the out parameters are left unchanged.
+		if (m_orbitDelay > 0f)
+		{
+			m_orbitDelay -= deltaTime;
+			m_orbitAngle = 180f;
+			return;
+		}
+		Vector3 position = m_TargetTransform.position;
+		float num = 1f;
+		if (CameraPolicy.orbitParams.autoCenter)
+		{
+			SkinnedMeshRenderer componentInChildren = ((Component)m_TargetTransform).GetComponentInChildren<SkinnedMeshRenderer>();
+			if (componentInChildren != null)
+			{
+				num = componentInChildren.localBounds.extents.y * 0.5f;
+			}
+		}
+		else
+		{
+			num = CameraPolicy.orbitParams.heightOffset;
+		}
+		position.y += num;
+		FOV = m_CurrentFOV;
+		float orbitSpeed = CameraPolicy.orbitParams.orbitSpeed;
+		float orbitDistance = CameraPolicy.orbitParams.orbitDistance;
+		// Mathf.Sin and Cos take radians, so the value wrapped at 360 here is used as radians.
+		m_orbitAngle = (m_orbitAngle + deltaTime * orbitSpeed) % 360f;
+		nextCamPosition.x = orbitDistance * Mathf.Sin(m_orbitAngle) + position.x;
+		nextCamPosition.y = m_TargetTransform.position.y + CameraPolicy.orbitParams.orbitHeight;
+		nextCamPosition.z = orbitDistance * Mathf.Cos(m_orbitAngle) + position.z;
+		Quaternion quaternion = Quaternion.LookRotation(position - nextCamPosition, Vector3.up);
+		nextCamRotation = quaternion.eulerAngles;
+		SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, orbitDistance);
+	}
+
+	/// <summary>
+	/// Time is counted from construction, or restarted each frame while the level is still being
+	/// set up. Before delayStart passes, the position and rotation come back unchanged.
+	/// </summary>
+	private void GetPerfectFramingSpline(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
+	{
+		if (!Singleton<LevelManager>.Exists)
+		{
+			return;
+		}
+		if (Singleton<LevelManager>.Instance.SettingUpLevel)
+		{
+			m_startTime = Time.realtimeSinceStartup;
+		}
+		float num = Time.realtimeSinceStartup - m_startTime;
+		if (num > m_CameraPolicy.splineParams.delayStart)
+		{
+			num -= m_CameraPolicy.splineParams.delayStart;
+			// Progress is clamped to 1, so the camera rests at the spline end. If moveDuration is
+			// 0, the division gives infinity, which then clamps to 1.
+			float num2 = Mathf.Min(num / m_CameraPolicy.splineParams.moveDuration, 1f);
+			if (m_rideSpline != null)
+			{
+				nextCamPosition = m_rideSpline.GetPointOnSpline(num2);
+			}
+			if (m_CameraPolicy.splineParams.lookAtTarget)
+			{
+				Vector3 position = m_Target.transform.position;
+				position.y += m_CameraPolicy.splineParams.lookAtTargetOffset;
+				nextCamRotation = Quaternion.LookRotation(position - nextCamPosition, Vector3.up).eulerAngles;
+			}
+			else
+			{
+				// When lookAtTarget is off, m_lookSpline is required; a missing look spline has no
+				// null check here.
+				Vector3 vector = m_lookSpline.GetPointOnSpline(num2);
+				nextCamRotation = Quaternion.LookRotation(vector - nextCamPosition, Vector3.up).eulerAngles;
+			}
+		}
+		FOV = m_CurrentFOV;
+		SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, m_TargetLastDepth);
+	}
+
+	/// <summary>
+	/// Wraps an angle difference into -180..180 so the camera turns the short way. For example, 270
+	/// becomes -90 and -200 becomes 160.
+	/// </summary>
+	private float GetSmallestRotation(float deltaAngle)
+	{
+		deltaAngle %= 360f;
+		if (Mathf.Abs(deltaAngle) > 180f)
+		{
+			if (deltaAngle > 0f)
+			{
+				deltaAngle -= 360f;
+			}
+			else
+			{
+				deltaAngle += 360f;
+			}
+		}
+		return deltaAngle;
+	}
+
+	/// <summary>
+	/// Remaps t so the spring does nothing until t passes startPct and then ramps up from 0. For
+	/// example, with startPct 0.5, t=0.75 becomes 0.5. A startPct of 1 or more leaves t unchanged
+	/// once t reaches it.
+	/// </summary>
+	private void GetPercentFromSpringStart(float startPct, ref float t)
+	{
+		if (startPct > 0f)
+		{
+			if (t < startPct)
+			{
+				t = 0f;
+			}
+			else if (startPct < 1f)
+			{
+				float num = 1f - startPct;
+				t = (t - startPct) / num;
+			}
+		}
+	}
+
+	private void GetNextFramingWithSpringConstraints(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation)
+	{
+		nextCamPosition = m_CurrentCamPos;
+		nextCamRotation = m_CurrentCamRot;
+		if (m_TargetTransform == null)
+		{
+			return;
+		}
+		Rules.FollowCamParams followParams = m_CameraPolicy.followParams;
+		// A cap of 0.1 s keeps a long frame hitch from throwing the springs far off.
+		float num = Time.deltaTime;
+		num = Mathf.Min(num, 0.1f);
+		float num2 = m_CamRef.pixelWidth / 2f;
+		float num3 = m_CamRef.pixelHeight / 2f;
+		Vector3 vector = m_TargetTransform.position - ((Component)m_CamRef).transform.position;
+		float magnitude = vector.magnitude;
+		float num4 = (m_TargetTransform.eulerAngles.y + followParams.rotationFromTargetFacing + 180f) % 360f;
+		float y = m_CurrentCamRot.y;
+		float smallestRotation = GetSmallestRotation(num4 - y);
+		if (Mathf.Abs(smallestRotation) >= 0.01f)
+		{
+			// Rotation speed speeds up while a yaw error remains and slows back to 0 once it is
+			// matched, kept within 0..rotationMatchMaxSpeed.
+			m_RotationVelocity += followParams.rotationMatchAcceleration * num;
+			m_RotationVelocity = Mathf.Clamp(m_RotationVelocity, 0f, followParams.rotationMatchMaxSpeed);
+			nextCamRotation.y += smallestRotation * num * m_RotationVelocity;
+			nextCamRotation.y %= 360f;
+		}
+		else
+		{
+			m_RotationVelocity -= followParams.rotationMatchAcceleration * num;
+			m_RotationVelocity = Mathf.Clamp(m_RotationVelocity, 0f, followParams.rotationMatchMaxSpeed);
+		}
+		((Component)m_CamRef).transform.eulerAngles = nextCamRotation;
+		Vector3 vector2 = m_CamRef.WorldToScreenPoint(m_TargetTransform.position);
+		// The dead zone is 2 pixels, scaled to the screen width against 1024.
+		float num5 = 2f * ((float)m_CamRef.pixelWidth / 1024f);
+		float num6 = m_CamRef.pixelWidth * ((followParams.percentFromScreenLeftMin + followParams.percentFromScreenLeftMax) / 2f / 100f);
+		if (Mathf.Abs(vector2.x - num6) > num5)
+		{
+			float num7 = m_CamRef.pixelWidth * (followParams.percentFromScreenLeftMin / 100f);
+			float num8 = m_CamRef.pixelWidth * (followParams.percentFromScreenLeftMax / 100f);
+			float num9 = Mathf.Abs(num8 - num7) * 0.5f;
+			Vector3 position = new Vector3(vector2.x, num3, vector2.z);
+			Vector3 position2 = new Vector3(num6, num3, vector2.z);
+			Vector3 vector3 = m_CamRef.ScreenToWorldPoint(position);
+			Vector3 vector4 = m_CamRef.ScreenToWorldPoint(position2);
+			Vector3 normalized = (vector3 - vector4).normalized;
+			// The error is measured in half-widths of the allowed band, clamped to at most 10. If
+			// Min equals Max, this divides by zero and the clamp gives 10.
+			float num10 = Mathf.Abs(vector2.x - num6) / num9;
+			num10 = Mathf.Clamp(num10, -10f, 10f);
+			bool flag = vector2.x > num6;
+			float startPct = (flag ? followParams.springStartRight : followParams.springStartLeft);
+			GetPercentFromSpringStart(startPct, ref num10);
+			nextCamPosition += normalized * num10 * followParams.springStiffnessHoriz * num;
+		}
+		float num11 = m_CamRef.pixelHeight * ((followParams.percentFromScreenBottomMin + followParams.percentFromScreenBottomMax) / 2f / 100f);
+		if (Mathf.Abs(vector2.y - num11) > num5)
+		{
+			float num12 = m_CamRef.pixelHeight * (followParams.percentFromScreenBottomMin / 100f);
+			float num13 = m_CamRef.pixelHeight * (followParams.percentFromScreenBottomMax / 100f);
+			float num14 = Mathf.Abs(num13 - num12) * 0.5f;
+			Vector3 position3 = new Vector3(num2, vector2.y, vector2.z);
+			Vector3 position4 = new Vector3(num2, num11, vector2.z);
+			Vector3 vector5 = m_CamRef.ScreenToWorldPoint(position3);
+			Vector3 vector6 = m_CamRef.ScreenToWorldPoint(position4);
+			Vector3 normalized2 = (vector5 - vector6).normalized;
+			float num15 = Mathf.Abs(vector2.y - num11) / num14;
+			num15 = Mathf.Clamp(num15, -10f, 10f);
+			bool flag2 = vector2.y > num11;
+			float startPct2 = (flag2 ? followParams.springStartTop : followParams.springStartBot);
+			GetPercentFromSpringStart(startPct2, ref num15);
+			float num16 = (flag2 ? followParams.springStiffnessVert_Top : followParams.springStiffnessVert_Bot);
+			nextCamPosition += normalized2 * num15 * num16 * num;
+		}
+		float num17 = (followParams.distanceFromTargetMin + followParams.distanceFromTargetMax) / 2f;
+		if (Mathf.Abs(magnitude - num17) > 0.01f)
+		{
+			Vector3 normalized3 = vector.normalized;
+			// The depth error is taken as a fraction of the distance range; its sign flips when
+			// the target is behind the camera.
+			float num18 = (magnitude - num17) / (followParams.distanceFromTargetMax - followParams.distanceFromTargetMin);
+			float num19 = Vector3.Dot(((Component)m_CamRef).transform.forward, normalized3);
+			if (num19 < 0f)
+			{
+				num18 *= -1f;
+			}
+			num18 = Mathf.Clamp(num18, -10f, 10f);
+			nextCamPosition += normalized3 * num18 * followParams.springStiffnessDepth * num;
+		}
+		float pitchFromDepth = GetPitchFromDepth(magnitude, m_CameraPolicy);
+		float num20 = pitchFromDepth - nextCamRotation.x;
+		if (Mathf.Abs(num20) > 0.1f)
+		{
+			nextCamRotation.x += num20 * num;
+		}
+		SaveCurrentCameraData(nextCamPosition, nextCamRotation, m_CurrentFOV, m_TargetTransform, vector2.z);
+	}
+
+	/// <summary>
+	/// Linear from pitchMin at the minimum distance to pitchMax at the maximum, clamped outside
+	/// that range. The cameraPolicy argument is not used.
+	/// </summary>
+	private float GetPitchFromDepth(float targetDepth, Rules.CameraPolicy cameraPolicy)
+	{
+		float num = 0f;
+		Rules.FollowCamParams followParams = m_CameraPolicy.followParams;
+		if (targetDepth <= followParams.distanceFromTargetMin)
+		{
+			num = followParams.pitchMin;
+		}
+		else if (targetDepth >= followParams.distanceFromTargetMax)
+		{
+			num = followParams.pitchMax;
+		}
+		else
+		{
+			float num2 = (targetDepth - followParams.distanceFromTargetMin) / (followParams.distanceFromTargetMax - followParams.distanceFromTargetMin);
+			num = (followParams.pitchMax - followParams.pitchMin) * num2 + followParams.pitchMin;
+		}
+		return num;
+	}
+
+	/// <summary>
+	/// Reads the pose from a fixed child path of the animated camera. The FOV is stored in the x of
+	/// the CameraFOV child's local position.
+	/// </summary>
+	private void GetCameraFrameFromAnimation(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
+	{
+		if (!(m_TargetTransform == null))
+		{
+			Transform transform = m_TargetTransform.FindChild("WorldRoot1_joint/CamPosition");
+			if (transform != null)
+			{
+				nextCamPosition = transform.position;
+				nextCamRotation = transform.eulerAngles;
+				Transform transform2 = transform.FindChild("CameraFOV");
+				if (transform2 != null)
+				{
+					FOV = Mathf.Abs(transform2.localPosition.x);
+				}
+			}
+			SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, m_TargetLastDepth);
+		}
+	}
+}

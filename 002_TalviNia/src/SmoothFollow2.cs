@@ -1,0 +1,52 @@
+using UnityEngine;
+
+public class SmoothFollow2 : MonoBehaviour
+{
+	public Transform target;
+
+	public float distance = 1.8f;
+
+	public float height = 2f;
+
+	public float damping = 6f;
+
+	public bool smoothRotation = true;
+
+	public bool followBehind = true;
+
+	public float rotationDamping = 10f;
+
+	public float targetHeightOffset = 1.2f;
+
+	private void Update()
+	{
+		// Falls back to the main player as the target; if that is also null, target stays null.
+		if (target == null && Singleton<LevelManager>.Instance.MainPlayer != null)
+		{
+			target = Singleton<LevelManager>.Instance.MainPlayer.transform;
+		}
+		Vector3 b;
+		if (followBehind)
+		{
+			b = target.TransformPoint(0f, height, 0f - distance);
+		}
+		else
+		{
+			b = target.TransformPoint(0f, height, distance);
+		}
+		((Component)this).transform.position = Vector3.Lerp(((Component)this).transform.position, b, Time.deltaTime * damping);
+		Vector3 position = target.position;
+		position.y += targetHeightOffset;
+		if (smoothRotation)
+		{
+			// Looks at a point targetHeightOffset above the target's pivot, using the target's up,
+			// so the camera rolls when the target tilts.
+			Quaternion b2 = Quaternion.LookRotation(position - ((Component)this).transform.position, target.up);
+			((Component)this).transform.rotation = Quaternion.Slerp(((Component)this).transform.rotation, b2, Time.deltaTime * rotationDamping);
+		}
+		else
+		{
+			((Component)this).transform.LookAt(position, target.up);
+		}
+	}
+}
