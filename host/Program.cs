@@ -1,0 +1,157 @@
+// The start: plays the engine's part for the game. Builds the boot scene, runs frames at a fixed
+// 1/30 s and reads commands from standard input (see README.md).
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+static class Program
+{
+	const int MaxBootFrames = 3000;
+
+	static int Main(string[] args)
+	{
+		Engine.Reset();
+		string boot = FindBootScene();
+		if (boot == null)
+		{
+			Console.WriteLine("No boot scene (a scene file holding GameLoader) under " + Engine.ResourcesPath);
+			return 1;
+		}
+		Console.WriteLine("Boot scene: " + boot);
+		Engine.LoadScene(boot);
+		if (Engine.MissingTypes.Count > 0)
+		{
+			Console.WriteLine("Not in the build yet: " + string.Join(", ", Engine.MissingTypes.Distinct()));
+		}
+
+		string line = Console.In.ReadLine();
+		if (line == null)
+		{
+			// No input: run until the boot scene has handed over to the landing screen, then look.
+			for (int i = 0; i < MaxBootFrames && Application.loadedLevelName != "LandingScreen" && !Engine.QuitRequested; i++)
+			{
+				Engine.Frame();
+			}
+			Engine.Step(30);
+			Look();
+			return 0;
+		}
+		for (; line != null && !Engine.QuitRequested; line = Console.In.ReadLine())
+		{
+			if (!Run(line.Trim()))
+			{
+				break;
+			}
+		}
+		return 0;
+	}
+
+	static bool Run(string line)
+	{
+		string[] words = line.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0)
+		{
+			return true;
+		}
+		string arg = words.Length > 1 ? words[1].Trim() : "";
+		Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+		switch (words[0])
+		{
+			case "step":
+				int n;
+				Engine.Step(int.TryParse(arg, out n) ? n : 1);
+				break;
+			case "tap":
+				Tap(arg);
+				break;
+			case "down":
+				Engine.PointerDown(centre);
+				Engine.Frame();
+				break;
+			case "up":
+				Engine.PointerUp();
+				Engine.Frame();
+				break;
+			case "key":
+				try
+				{
+					Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+					Engine.Frame();
+				}
+				catch (ArgumentException)
+				{
+					Console.WriteLine("No key " + arg);
+				}
+				break;
+			case "look":
+				Look();
+				break;
+			case "quit":
+				return false;
+			default:
+				Console.WriteLine("Commands: step N, tap PATH, down, up, key NAME, look, quit");
+				break;
+		}
+		return true;
+	}
+
+	// A UI click as NGUI's camera sends it: only to an active object whose collider is enabled.
+	static void Tap(string path)
+	{
+		GameObject go = GameObject.Find(path);
+		if (go == null || !go.activeInHierarchy)
+		{
+			Console.WriteLine("Nothing active at " + path);
+			return;
+		}
+		Collider collider = go.GetComponent<Collider>();
+		if (collider != null && !collider.enabled)
+		{
+			Console.WriteLine(path + " is disabled");
+			return;
+		}
+		UICamera.Notify(go, "OnClick", null);
+		Engine.Frame();
+	}
+
+	static void Look()
+	{
+		Console.WriteLine("scene: " + Application.loadedLevelName);
+		foreach (GameObject go in Engine.AllObjects)
+		{
+			if (!go.activeInHierarchy)
+			{
+				continue;
+			}
+			UILabel label = go.GetComponent<UILabel>();
+			if (label != null && label.enabled)
+			{
+				Console.WriteLine("  " + PathOf(go.transform) + ": " + label.text);
+			}
+		}
+	}
+
+	static string PathOf(Transform t)
+	{
+		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+	}
+
+	static string FindBootScene()
+	{
+		string dir = Path.Combine(Engine.ResourcesPath, "Scenes");
+		if (!Directory.Exists(dir))
+		{
+			return null;
+		}
+		foreach (string file in Directory.GetFiles(dir, "*.scene").OrderBy(f => f))
+		{
+			if (File.ReadLines(file).Any(l => !l.TrimStart().StartsWith("#") && l.Contains("GameLoader")))
+			{
+				return Path.GetFileNameWithoutExtension(file);
+			}
+		}
+		return null;
+	}
+}
