@@ -22,6 +22,7 @@ namespace Unity.Ads.Scripts
             switch (parameterType)
             {
                 case ParameterType.Trigger:
+                    animator.SetTrigger(parameterName);
                     break;
                 case ParameterType.Bool:
                     animator.SetBool(parameterName, ValueAsBool());

@@ -1,0 +1,6 @@
+// Stand-in for EasyTouch: the panel tuner base component (no behaviour).
+using UnityEngine;
+
+public class EasyTouchPanelTuner : MonoBehaviour
+{
+}
