@@ -134,7 +134,8 @@ namespace UnityEngine
 		}
 		public static void Log(object message, Object context = null) { Write("", message); }
 		public static void LogWarning(object message, Object context = null) { Write("Warning: ", message); }
-		public static void LogError(object message, Object context = null) { Write("Error: ", message); }
+		public static void LogError(object message) { Write("Error: ", message); }
+		public static void LogError(object message, Object context) { Write("Error: ", message); }
 		public static void LogException(Exception exception) { Write("Exception: ", exception); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) { }

@@ -40,6 +40,7 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return m_Transform; } }
+		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return m_ActiveSelf; } }
 		public bool activeInHierarchy
 		{

@@ -17,7 +17,6 @@ namespace UnityEngine
 		readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
 		volatile bool m_Done;
 
-		public string url { get; private set; }
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; }
 		public Dictionary<string, string> responseHeaders { get; private set; }
@@ -32,13 +31,8 @@ namespace UnityEngine
 		{
 		}
 
-		public WWW(string url, byte[] postData) : this(url, postData, null)
-		{
-		}
-
 		public WWW(string url, byte[] postData, Hashtable headers)
 		{
-			this.url = url;
 			responseHeaders = new Dictionary<string, string>();
 			Uri target = MapHost(url);
 			if (target == null)
