@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
+using AdService;
 
 static class Program
 {
@@ -12,6 +13,7 @@ static class Program
 
 	static int Main(string[] args)
 	{
+		StartServices();
 		Engine.Reset();
 		string boot = FindBootScene();
 		if (boot == null)
@@ -46,6 +48,17 @@ static class Program
 			}
 		}
 		return 0;
+	}
+
+	// The outside services the game reaches, as stand-ins on this machine, unless GAME_HOSTS names others.
+	static void StartServices()
+	{
+		if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_HOSTS")))
+		{
+			return;
+		}
+		int ads = new AdServiceStandIn().Start();
+		Environment.SetEnvironmentVariable("GAME_HOSTS", "ads.example.invalid=127.0.0.1:" + ads);
 	}
 
 	static bool Run(string line)
