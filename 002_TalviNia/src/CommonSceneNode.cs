@@ -60,7 +60,7 @@ public class CommonSceneNode : MonoBehaviour
     /// Read only access to the prefab manager group layer this node is a part of
     /// </summary>
     [HideInInspector]
-    public PrefabGroupLayer m_layer = null;
+    public PrefabGroupLayer m_layer;
 	
 	protected LevelManager m_levelManager = null;
 	protected CameraController m_cameraController = null;		

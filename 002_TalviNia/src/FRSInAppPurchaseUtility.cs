@@ -163,7 +163,7 @@ public class FRSInAppPurchaseUtility : Singleton<FRSInAppPurchaseUtility>
 	{
 		Debug.Log("here buy store become infactuniqueid : " + uniqueid);
 		
-		if (response == StoreManager.PurchaseState.Success || response == StoreManager.PurchaseState.AlreadyOwned)
+		if (response == StoreManager.PurchaseState.Successful || response == StoreManager.PurchaseState.AlreadyOwned)
 		{
 			//if we just bought the item, then it wasn't an owned item, so override the message sent from the platform
 			if (response == StoreManager.PurchaseState.AlreadyOwned)
@@ -185,7 +185,7 @@ public class FRSInAppPurchaseUtility : Singleton<FRSInAppPurchaseUtility>
 			if (m_curItem.slots[0].slot.Equals("GoldPurchase"))
 			{
 				PlayerData myPlayerData = Singleton<GameManager>.Instance.SavedData.PersistentPlayerData;
-				myPlayerData.premiumCurrency += (uint)m_curItem.numUses;
+				myPlayerData.premiumCurrency += (int)m_curItem.numUses;
 				myPlayerData.numPurchases++;
 			}
 			else
@@ -309,7 +309,7 @@ public class FRSInAppPurchaseUtility : Singleton<FRSInAppPurchaseUtility>
 			case "season_opener111":
 				Debug.LogError("here the package ONE buy item");
 				myPlayerData.boosts["w"].Num += SEASON_OPENER_WAXES;
-				myPlayerData.premiumCurrency += (uint)SEASON_OPENER_PREMIUM_CURRENCY;
+				myPlayerData.premiumCurrency += (int)SEASON_OPENER_PREMIUM_CURRENCY;
 				Singleton<SwrveAnalyticsWrapper>.Instance.CurrencyGiven("PremiumCurrency", 250.0);
 				myPlayerData.ticketCount = Mathf.Max(SEASON_OPENER_TICKET_COUNT, myPlayerData.ticketCount);
 				foundConsumable = true;

@@ -341,7 +341,7 @@ public class InventoryScreenContext : TalviNia.CommonInventoryCallbacks
             m_manager.RefreshCurrentItem();
 
             GameLogicFunctions.ApplyCosts(costData);
-            ((ModuleContext.GetModule("PlayerBar", true) as PlayerBarModule).RefreshPlayerStats());
+            (ModuleContext.GetModule("PlayerBar", true) as PlayerBarModule).RefreshPlayerStats();
             SetItemIconStates();
 
             Singleton<SwrveAnalyticsWrapper>.Instance.Purchase("InventoryBuy." + itemData.name,

@@ -463,14 +463,14 @@ public class LandingScreenContext : ScreenContext
 
 	void openSelfcenter()
 	{
-		Popup popup = RulesManager.Instance().GetByName<Popup>("selfcontrols", true);
+		Rules.Popup popup = RulesManager.Instance().GetByName<Rules.Popup>("selfcontrols", true);
 		popup.Execute();
 		GameObject.Find("AutoControl").GetComponent<AutoCtril>().onOpen();
 	}
 
 	void OpenOptions()
 	{
-		Popup popup = RulesManager.Instance().GetByName<Popup>("frontEndOptions", true);
+		Rules.Popup popup = RulesManager.Instance().GetByName<Rules.Popup>("frontEndOptions", true);
 		popup.Execute();
 	}
 	void StartTutorial()

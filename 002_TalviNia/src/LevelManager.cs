@@ -264,6 +264,7 @@ public class LevelManager : Singleton<LevelManager>
     // Subscribed again on each Initialize, so calling it twice on the same callbacks fires the
     // handler twice.
     GetCallbacks<CommonLevelManagerCallbacks>().OnLevelComplete += GetCallbacks<CommonLevelManagerCallbacks>().levelEvent_OnLevelComplete;
+    GetCallbacks<CommonLevelManagerCallbacks>().OnLevelStart += GetCallbacks<CommonLevelManagerCallbacks>().levelEvent_OnLevelStart;
     
 		SettingUpLevel = false;
     

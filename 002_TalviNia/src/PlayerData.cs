@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Rules;
 
 using TalviNia;
-using TalviNia.PersistenceManager;
+using static TalviNia.PersistenceManager;
 
 /// <summary>
 /// Persistent save record for the player's tickets, currencies, boosts and gear inventory; loaded

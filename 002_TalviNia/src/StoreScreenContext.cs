@@ -416,7 +416,7 @@ public class StoreScreenContext : CommonInventoryCallbacks
 	{
 		m_loadingIndicator.SetActive( false );
 
-		if( response == StoreManager.PurchaseState.Purchased || response == StoreManager.PurchaseState.AlreadyOwned )
+		if( response == StoreManager.PurchaseState.Successful || response == StoreManager.PurchaseState.AlreadyOwned )
 		{
 			m_manager.SetCurrentItemState(CommonInventoryManager.InventoryStates.Purchaseable);
 		}

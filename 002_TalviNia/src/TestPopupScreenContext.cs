@@ -25,7 +25,7 @@ public class TestPopupScreenContext : ScreenContext
 	{
 		if(Input.GetKeyDown(KeyCode.Space))
 		{
-			foreach(PopupUIManager uiManager in PopupUIManager.GlobalUIPopupManagers)
+			foreach(TalviNia.PopupUIManager uiManager in TalviNia.PopupUIManager.GlobalUIPopupManagers)
 			{
 				uiManager.CloseAllPopupDialog();
 			}
@@ -39,7 +39,7 @@ public class TestPopupScreenContext : ScreenContext
 				e.gameObject.SetActive(false);
 			}			
 			
-			PopupManager.Instance.ClearAllRequests();
+			TalviNia.PopupManager.Instance.ClearAllRequests();
 		
 		
 			if(!string.IsNullOrEmpty(popupName))

@@ -69,7 +69,7 @@ public class TransactionData : PersistenceManager.IPersistentDataObject
 	}
 
 	/// <summary>
-	/// Starts revalidation for just the first PURCHASED entry and returns true; the caller has to
+	/// Starts revalidation for just the first Succeeded entry and returns true; the caller has to
 	/// call again, for instance from the completion callback, to reach later ones.
 	/// </summary>
 	public bool CheckForUnfinishedTransactions( StoreCallbacks.RevalidationCompleteCallback revalidationCompleteCallback )
@@ -78,7 +78,7 @@ public class TransactionData : PersistenceManager.IPersistentDataObject
 		for (int i = 0; i < len; ++i)
 		{
 			StoredTransaction trans = storedTransactions[i];
-			if (trans.transactionState == (int)StoredTransactionState.PURCHASED)
+			if (trans.transactionState == (int)StoredTransactionState.Succeeded)
 			{
 				StoreManager.Instance.RevalidateTransaction( trans, revalidationCompleteCallback );
 				return true;

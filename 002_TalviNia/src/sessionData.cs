@@ -376,7 +376,7 @@ public class SessionData
 
 		foreach( TalviNia.CommonInventoryManager.ItemStatus item in Singleton<GameManager>.Instance.SavedData.PersistentPlayerData.inventory )
 		{
-			if( item.state == TalviNia.CommonInventoryManager.State.MAILTRUCK )
+			if( item.state == (int)TalviNia.CommonInventoryManager.InventoryStates.InDelivery )
 			{
 				TalviNia.LocalNotificationData gearDeliveredNotification = new TalviNia.LocalNotificationData();
 				// Measured against the device clock, and items already past their delivery time

@@ -27,6 +27,15 @@ namespace TalviNia
 			/// </summary>
 			NumStates,
 		};
+
+		/// <summary>
+		/// Saved states of granted gear: the starting kit ("freeGear") is worn, reward gear
+		/// ("playerGear") is owned.
+		/// </summary>
+		public enum ItemState {
+			NORMAL_STATE = InventoryStates.Equipped,
+			REWARD_STATE = InventoryStates.Owned,
+		};
 		#endregion
 
 		#region Inner Classes

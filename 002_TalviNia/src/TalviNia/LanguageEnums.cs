@@ -7,5 +7,5 @@ namespace TalviNia
 	/// <summary>
 	/// Entries line up by position with LanguageCode, so append to both together.
 	/// </summary>
-	public enum LanguageText {None, English, English_csv, Français, Italiano, Deutsch, Español, Pусский, 日本人, 한국의, 中文, Hindi, Português, Bahasa_indonesia, Polski, Türkçe };
+	public enum LanguageText {None, English, English_csv, Français, Italiano, Deutsch, Español, Pусский, 日本人, 한국의, 中文, Hindi, Português, Bahasa_indonesia, Polski, Türkçe, ErrorDefault };
 }

@@ -21,7 +21,7 @@ public class TutorialCallbacks : ITutorialCallbacks
 		Debug.Log("<color=orange>[Tutorial] " + text + "</color>");
 	}
 
-	public void Initialize(global::TutorialManager manager, global::TutorialManager.TutorialRestoreFunction tutorialRestoreFunction)
+	public void Initialize(TutorialManager manager, TutorialManager.TutorialRestoreFunction tutorialRestoreFunction)
 	{
 		this.m_gameManager = Singleton<GameManager>.Instance;
 		this.m_gameManager.OnPreTransitionScene += this.preTransitionScene;
@@ -64,7 +64,7 @@ public class TutorialCallbacks : ITutorialCallbacks
 		{
 			for (int i = 0; i < 22; i++)
 			{
-				this.m_tutorialManager.Unlock(((global::UnlockType)i).ToString());
+				this.m_tutorialManager.Unlock(((UnlockType)i).ToString());
 			}
 			this.m_tutorialManager.ExportTutorials();
 		}
@@ -374,7 +374,7 @@ public class TutorialCallbacks : ITutorialCallbacks
 
 	private GameManager m_gameManager;
 
-	private global::TutorialManager m_tutorialManager;
+	private TutorialManager m_tutorialManager;
 
 	private bool m_bypassTutorial = false;
 
@@ -384,7 +384,7 @@ public class TutorialCallbacks : ITutorialCallbacks
 
 	private TutorialPersistentData m_persistantData = new TutorialPersistentData();
 	
-	private event global::TutorialManager.TutorialRestoreFunction TutorialRestoreFunction;
+	private event TutorialManager.TutorialRestoreFunction TutorialRestoreFunction;
 
 	public class ExportTutorialsData
 	{

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using TalviNia.PersistenceManager;
+using static TalviNia.PersistenceManager;
 
 
 namespace Tutorial

@@ -1,0 +1,68 @@
+#if CORE_PENDING
+// Members that need files still outside the build (sessionData.cs, savedData.cs, Tutorial/Storyboard.cs,
+// EntityObjectManager.cs): define CORE_PENDING in Game.csproj once those compile.
+using Tutorial;
+using UnityEngine;
+
+/// <summary>
+/// The saved progress and this run's session state the GameManager owns.
+/// </summary>
+public partial class GameManager
+{
+	public SavedData SavedData;
+
+	public SessionData SessionData;
+
+	public void Initialize()
+	{
+		SavedData = new SavedData();
+		SessionData = new SessionData();
+	}
+
+	public void Save()
+	{
+		SavedData.SavePlayerData(true);
+		SavedData.SaveCampaignData();
+		SavedData.StoredTransactionData.AttemptSave();
+	}
+}
+
+public partial class ScreenContext
+{
+	/// <summary>
+	/// Shows the screen's elements tagged with the unlock's name.
+	/// </summary>
+	public void Unlock(UnlockType unlockType)
+	{
+		foreach (UIElementTag element in UIElementTag.GetElements(unlockType.ToString()))
+		{
+			element.gameObject.SetActive(true);
+		}
+	}
+}
+
+namespace Utilities
+{
+	public static class WorldObjectHelpers
+	{
+		/// <summary>
+		/// An entity of the rules Object from the EntityObjectManager, named, placed and put under parent.
+		/// </summary>
+		public static GameObject SpawnObject(GameObject parent, string name, Rules.Object definition, Vector3 position, Quaternion rotation)
+		{
+			GameObject spawned = Singleton<EntityObjectManager>.Instance.Reuse(definition);
+			if (!string.IsNullOrEmpty(name))
+			{
+				spawned.name = name;
+			}
+			if (parent != null)
+			{
+				spawned.transform.parent = parent.transform;
+			}
+			spawned.transform.position = position;
+			spawned.transform.rotation = rotation;
+			return spawned;
+		}
+	}
+}
+#endif
