@@ -252,9 +252,9 @@ public class LevelResultsScreen : ScreenContext
 			{
 				// Get the completed mission in question.
 				int index			= raceResultsData.newCompletedRaceIDs.IndexOf(medal_index);
-				// Takes an index from newCompletedRaceIDs and uses it on completedMissions, so the
-				// two lists must hold their entries in the same order.
-				Mission mission		= raceResultsData.completedMissions[index];
+				// newCompletedRaceIDs and newCompletedMissions are filled together, so the index
+				// picks the same mission.
+				Mission mission		= raceResultsData.newCompletedMissions[index];
 				m_animationSequencer.AddStep(UIAnimationSequencer.StepTypes.SetActive,	true,				medal.gameObject);
 				m_animationSequencer.AddStep(SetSpriteController,						"ACTIVE",			medal.gameObject, 0.5f);
 				m_animationSequencer.AddStep(FireRulesEvent,							"medal_sequence",	medal.gameObject);

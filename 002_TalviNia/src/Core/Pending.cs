@@ -1,6 +1,6 @@
 #if CORE_PENDING
-// Members that need files still outside the build (sessionData.cs, savedData.cs, Tutorial/Storyboard.cs,
-// EntityObjectManager.cs): define CORE_PENDING in Game.csproj once those compile.
+// Members that need files still outside the build (sessionData.cs, savedData.cs, Tutorial/Storyboard.cs):
+// define CORE_PENDING in Game.csproj once those compile.
 using Tutorial;
 using UnityEngine;
 
@@ -37,31 +37,6 @@ public partial class ScreenContext
 		foreach (UIElementTag element in UIElementTag.GetElements(unlockType.ToString()))
 		{
 			element.gameObject.SetActive(true);
-		}
-	}
-}
-
-namespace Utilities
-{
-	public static class WorldObjectHelpers
-	{
-		/// <summary>
-		/// An entity of the rules Object from the EntityObjectManager, named, placed and put under parent.
-		/// </summary>
-		public static GameObject SpawnObject(GameObject parent, string name, Rules.Object definition, Vector3 position, Quaternion rotation)
-		{
-			GameObject spawned = Singleton<EntityObjectManager>.Instance.Reuse(definition);
-			if (!string.IsNullOrEmpty(name))
-			{
-				spawned.name = name;
-			}
-			if (parent != null)
-			{
-				spawned.transform.parent = parent.transform;
-			}
-			spawned.transform.position = position;
-			spawned.transform.rotation = rotation;
-			return spawned;
 		}
 	}
 }

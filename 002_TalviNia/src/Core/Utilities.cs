@@ -87,6 +87,28 @@ namespace Utilities
 		}
 	}
 
+	public static class WorldObjectHelpers
+	{
+		/// <summary>
+		/// An entity of the rules Object from the EntityObjectManager, named, placed and put under parent.
+		/// </summary>
+		public static GameObject SpawnObject(GameObject parent, string name, Rules.Object definition, Vector3 position, Quaternion rotation)
+		{
+			GameObject spawned = Singleton<EntityObjectManager>.Instance.Reuse(definition);
+			if (!string.IsNullOrEmpty(name))
+			{
+				spawned.name = name;
+			}
+			if (parent != null)
+			{
+				spawned.transform.parent = parent.transform;
+			}
+			spawned.transform.position = position;
+			spawned.transform.rotation = rotation;
+			return spawned;
+		}
+	}
+
 	public static class LayerHelpers
 	{
 		/// <summary>

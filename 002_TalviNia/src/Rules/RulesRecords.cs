@@ -169,6 +169,17 @@ namespace Rules
 		public ConditionList showConditions = new ConditionList();
 	}
 
+	/// <summary>
+	/// An achievement: reached when its count is; uniqueID names it to the networks.
+	/// </summary>
+	public class AchievementDescription
+	{
+		public string name;
+		public string uniqueID;
+		public bool invisible;
+		public int count = 1;
+	}
+
 	// ---- Track building ----
 
 	/// <summary>
@@ -290,8 +301,12 @@ namespace Rules
 		public List<EventTriggerAgent> eventTriggerList = new List<EventTriggerAgent>();
 	}
 
+	/// <summary>
+	/// A racer's trigger: fires the event name at each event node within distance.
+	/// </summary>
 	public class EventTriggerAgent
 	{
+		public string name;
 		public string tag;
 		public float distance;
 	}
