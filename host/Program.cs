@@ -6,6 +6,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using AdService;
+using GameServer;
 
 static class Program
 {
@@ -58,7 +59,9 @@ static class Program
 			return;
 		}
 		int ads = new AdServiceStandIn().Start();
-		Environment.SetEnvironmentVariable("GAME_HOSTS", "ads.example.invalid=127.0.0.1:" + ads);
+		int game = new GameServerStandIn().Start();
+		Environment.SetEnvironmentVariable("GAME_HOSTS", "ads.example.invalid=127.0.0.1:" + ads
+			+ ",gameserver.invalid=127.0.0.1:" + game + ",203.0.113.10=127.0.0.1:" + game);
 	}
 
 	static bool Run(string line)

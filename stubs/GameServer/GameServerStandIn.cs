@@ -174,7 +174,8 @@ namespace GameServer
 				}
 				break;
 			case "getleaderboard":
-				return players.Where(p => p.Value.scores.ContainsKey(tid)).OrderBy(p => Convert.ToSingle(p.Value.scores[tid]["Time"]))
+				// The friends' best times; the client looks each id up among its friends.
+				return players.Where(p => p.Key != me && p.Value.scores.ContainsKey(tid)).OrderBy(p => Convert.ToSingle(p.Value.scores[tid]["Time"]))
 					.Select(p => Row("SocialID", p.Key, "Time", p.Value.scores[tid]["Time"])).ToArray();
 			case "getghost":
 				Player owner = Field(f, "gid") != "" && players.ContainsKey(Field(f, "gid")) ? players[Field(f, "gid")] : player;
@@ -193,7 +194,10 @@ namespace GameServer
 				player.tutorials = Field(f, "d");
 				break;
 			case "resetplayer":
-				players[me] = new Player { name = player.name };
+				if (players.ContainsKey(me))
+				{
+					players[me] = new Player { name = player.name };
+				}
 				break;
 			case "linkaccount":
 			case "addfriends":
