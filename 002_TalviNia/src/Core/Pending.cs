@@ -1,8 +1,7 @@
 #if CORE_PENDING
-// Members that need files still outside the build (sessionData.cs, savedData.cs, Tutorial/Storyboard.cs):
-// define CORE_PENDING in Game.csproj once those compile.
+// Members that need files still outside the build (sessionData.cs, savedData.cs, Tutorial/Storyboard.cs and
+// what they need): define CORE_PENDING in Game.csproj in the step that brings those in.
 using Tutorial;
-using UnityEngine;
 
 /// <summary>
 /// The saved progress and this run's session state the GameManager owns.

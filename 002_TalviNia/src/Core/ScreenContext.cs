@@ -53,14 +53,14 @@ public partial class ScreenContext : MonoBehaviour
 	/// <summary>
 	/// Looks among the screen's children first, then the whole scene, inactive objects included.
 	/// </summary>
-	public GameObject GetElement(string name)
+	public GameObject GetElement(string elementName)
 	{
-		GameObject element = ModuleContext.FindChild(transform, name);
+		GameObject element = ModuleContext.FindChild(transform, elementName);
 		if (element == null)
 		{
 			foreach (Object t in Resources.FindObjectsOfTypeAll(typeof(Transform)))
 			{
-				if (t.name == name)
+				if (t.name == elementName)
 				{
 					return ((Transform)t).gameObject;
 				}
@@ -103,9 +103,11 @@ public partial class ScreenContext : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Messages sent to the screen by name (rules affects, buttons); screens act on the ones they know.
+	/// </summary>
 	public virtual void ScreenMessageReciever(string message)
 	{
-		FireScreenEvent(message);
 	}
 
 	protected virtual void transitionSceneEvent_OnPreTransitionScene()
@@ -129,6 +131,14 @@ public class ModuleContext : MonoBehaviour
 	private static Dictionary<string, ModuleContext> s_modules = new Dictionary<string, ModuleContext>();
 
 	public virtual void Awake()
+	{
+		Initialize();
+	}
+
+	/// <summary>
+	/// Registers the module; modules set up while still inactive call it themselves.
+	/// </summary>
+	public void Initialize()
 	{
 		s_modules[name] = this;
 	}
