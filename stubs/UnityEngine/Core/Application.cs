@@ -179,6 +179,13 @@ namespace UnityEngine
 			Object o;
 			if (!Engine.s_Assets.TryGetValue(path, out o)) Engine.s_Assets[path] = o = Engine.LoadAsset(path);
 			if (o is GameObject && typeof(Component).IsAssignableFrom(systemTypeInstance)) return ((GameObject)o).GetComponent(systemTypeInstance);
+			// Missing art asked for by type: a blank placeholder named after the path's last part.
+			Type t = systemTypeInstance;
+			if (o == null && new[] { typeof(Texture), typeof(Texture2D), typeof(Material), typeof(Mesh), typeof(Font) }.Contains(t))
+			{
+				o = t == typeof(Material) ? new Material((Shader)null) : typeof(Texture).IsAssignableFrom(t) ? new Texture2D(1, 1) : (Object)Activator.CreateInstance(t);
+				o.name = Path.GetFileName(path);
+			}
 			return systemTypeInstance.IsInstanceOfType(o) ? o : null;
 		}
 		public static Object[] FindObjectsOfTypeAll(Type type) { return Engine.Collect(type, Engine.AllObjects.Concat(Engine.AssetObjects), false); }
