@@ -1,6 +1,3 @@
-#if CORE_PENDING
-// Members that need files still outside the build (sessionData.cs, savedData.cs, Tutorial/Storyboard.cs and
-// what they need): define CORE_PENDING in Game.csproj in the step that brings those in.
 using Tutorial;
 
 /// <summary>
@@ -39,4 +36,3 @@ public partial class ScreenContext
 		}
 	}
 }
-#endif
