@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 
 namespace AdService
 {
-	public class AdServiceStandIn
+	public class AdServiceStandIn : StandInServers.LocalServer
 	{
 		// Image name -> pixel size; close sits at the frame's top right corner.
 		static readonly Dictionary<string, int[]> s_Images = new Dictionary<string, int[]>
@@ -19,9 +19,6 @@ namespace AdService
 			{ "body", new[] { 400, 240 } }, { "frame", new[] { 440, 280 } }, { "close", new[] { 40, 40 } }
 		};
 
-		HttpListener m_Listener;
-
-		public int port { get; private set; }
 		public int configurationStatus = 200;
 		// Scene file text served as the creative bundle; null serves the static ad.
 		public string sceneBundle;
@@ -36,42 +33,7 @@ namespace AdService
 			get { return "http://127.0.0.1:" + port + "/landing"; }
 		}
 
-		public int Start()
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			m_Listener = new HttpListener();
-			m_Listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			m_Listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
-			return port;
-		}
-
-		public void Stop()
-		{
-			m_Listener.Close();
-		}
-
-		void Serve()
-		{
-			while (true)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = m_Listener.GetContext();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				Answer(context);
-			}
-		}
-
-		void Answer(HttpListenerContext context)
+		protected override void Answer(HttpListenerContext context)
 		{
 			HttpListenerRequest request = context.Request;
 			string body = new StreamReader(request.InputStream).ReadToEnd();

@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 
 namespace GameServer
 {
-	public class GameServerStandIn
+	public class GameServerStandIn : StandInServers.LocalServer
 	{
 		public class Player
 		{
@@ -31,10 +31,8 @@ namespace GameServer
 			public bool matchGear, accepted, raced, claimed;
 		}
 
-		HttpListener m_Listener;
 		int m_NextID = 1;
 
-		public int port { get; private set; }
 		// Social id -> player; every other player counts as a friend.
 		public readonly Dictionary<string, Player> players = new Dictionary<string, Player>();
 		public readonly List<Challenge> challenges = new List<Challenge>();
@@ -43,61 +41,31 @@ namespace GameServer
 		// "c=<command>" for each form command, or the path of another request.
 		public readonly List<string> commands = new List<string>();
 
-		public int Start()
+		protected override void Answer(HttpListenerContext context)
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			m_Listener = new HttpListener();
-			m_Listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			m_Listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
-			return port;
-		}
-
-		public void Stop()
-		{
-			m_Listener.Close();
-		}
-
-		void Serve()
-		{
-			while (true)
+			var form = new Dictionary<string, string>();
+			foreach (string pair in new StreamReader(context.Request.InputStream).ReadToEnd().Split('&'))
 			{
-				HttpListenerContext context;
-				try
+				string[] kv = pair.Split(new[] { '=' }, 2);
+				if (kv.Length == 2)
 				{
-					context = m_Listener.GetContext();
+					form[WebUtility.UrlDecode(kv[0])] = WebUtility.UrlDecode(kv[1]);
 				}
-				catch (Exception)
-				{
-					return;
-				}
-				var form = new Dictionary<string, string>();
-				foreach (string pair in new StreamReader(context.Request.InputStream).ReadToEnd().Split('&'))
-				{
-					string[] kv = pair.Split(new[] { '=' }, 2);
-					if (kv.Length == 2)
-					{
-						form[WebUtility.UrlDecode(kv[0])] = WebUtility.UrlDecode(kv[1]);
-					}
-				}
-				object reply;
-				lock (this)
-				{
-					string path = context.Request.Url.AbsolutePath;
-					commands.Add(form.ContainsKey("c") ? "c=" + form["c"] : path);
-					reply = path.EndsWith("/game_return.php") ? HighScore(form) : Answer(form);
-				}
-				byte[] body = Encoding.UTF8.GetBytes(reply == null ? "{\"error\":\"unknown command\"}" : JsonConvert.SerializeObject(reply));
-				HttpListenerResponse response = context.Response;
-				response.StatusCode = reply == null ? 400 : 200;
-				response.ContentType = "application/json";
-				response.ContentLength64 = body.Length;
-				response.OutputStream.Write(body, 0, body.Length);
-				response.Close();
 			}
+			object reply;
+			lock (this)
+			{
+				string path = context.Request.Url.AbsolutePath;
+				commands.Add(form.ContainsKey("c") ? "c=" + form["c"] : path);
+				reply = path.EndsWith("/game_return.php") ? HighScore(form) : Answer(form);
+			}
+			byte[] body = Encoding.UTF8.GetBytes(reply == null ? "{\"error\":\"unknown command\"}" : JsonConvert.SerializeObject(reply));
+			HttpListenerResponse response = context.Response;
+			response.StatusCode = reply == null ? 400 : 200;
+			response.ContentType = "application/json";
+			response.ContentLength64 = body.Length;
+			response.OutputStream.Write(body, 0, body.Length);
+			response.Close();
 		}
 
 		object Answer(Dictionary<string, string> f)
