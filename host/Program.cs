@@ -128,6 +128,8 @@ static class Program
 			Console.WriteLine(path + " is disabled");
 			return;
 		}
+		UICamera.Notify(go, "OnPress", true);
+		UICamera.Notify(go, "OnPress", false);
 		UICamera.Notify(go, "OnClick", null);
 		Engine.Frame();
 	}

@@ -79,6 +79,8 @@ public class UnityCloudAdScreenContext : ScreenContext
 	private void GoToNextScene()
 	{
 		Debug.Log("UnityCloudAd exiting" );
+		// Leaves once: Update would otherwise finish again every frame and restart the transition.
+		enabled = false;
 		Interstitial.onShowInterstitialSuccess = null;
 		Interstitial.onError = null;
 		m_gameManager.SessionData.adScreenSetup.playUnityCloudAd = false;

@@ -68,6 +68,20 @@ public class CampaignTests
 	}
 
 	[Fact]
+	public void StartTutorialOnTheLandingScreenStartsTheTutorialAndOpensTheMap()
+	{
+		Boot();
+		Engine.Step(40);
+		Assert.False(Shown("UI/GoRace", "Play"));
+
+		Tap("UI/GoRace/Tutorial");
+
+		Assert.Equal("campaign_screen", Application.loadedLevelName);
+		Assert.Equal(new[] { "welcomeToFreeride" }, Tutorial.TutorialManager.Instance.ActiveTutorialSteps.Keys);
+		Assert.True(Shown("Map/Node1", "InProgress"));
+	}
+
+	[Fact]
 	public void MapShowsEachNodeStateFromTheRulesCampaignAndSavedResults()
 	{
 		GameManager gm = Boot();
@@ -102,13 +116,6 @@ public class CampaignTests
 		GameManager gm = Boot();
 		gm.SavedData.LevelResults[1].ratingAchieved = 3;
 		gm.SavedData.LevelResults[2].ratingAchieved = 3;
-		foreach (Node node in new Node[] { NodeNamed("1"), NodeNamed("2") })
-		{
-			foreach (Mission mission in node.missionList)
-			{
-				mission.repeatable = true;
-			}
-		}
 		RulesManager.Instance().GetByName<Mission>("2_gold").cooldown = 3600;
 		uint now = (uint)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
 		gm.SavedData.CampaignData.SetProgressionValue(CampaignScreenContext.PROGRESS_KEY, "{\"2_gold\":\"" + (now - 600) + "\"}");
@@ -120,6 +127,7 @@ public class CampaignTests
 		Assert.Equal(NodeState.COOLDOWN, NodeNamed("2").state);
 		Assert.Matches("^(50m 00s|49m 5[0-9]s)$", Text("Map/Node2/Count"));
 		Tap("Map/Node2");
+		RulesManager.Instance().GetByName<Mission>("2_gold").cooldown = 0;
 		Assert.Equal("campaign_screen", Application.loadedLevelName);
 	}
 
@@ -201,12 +209,14 @@ public class CampaignTests
 	[Fact]
 	public void WaxButtonWithoutWaxLeadsToTheBoostShop()
 	{
-		GameManager gm = PreRace(5, 0, 0);
+		PreRace(5, 0, 0);
 
 		Tap("UI/WaxToggleButton");
 
 		Assert.Equal("boost_screen", Application.loadedLevelName);
-		Assert.Equal("Wax", gm.SessionData.itemShopScreenSetup.category);
+		CommonInventoryManager shop = Singleton<CommonInventoryManager>.Instance;
+		Assert.NotEqual(0, shop.GetCurrentCategory());
+		Assert.Equal(shop.GetCategoryIndex("Wax"), shop.GetCurrentCategory());
 	}
 
 	[Fact]

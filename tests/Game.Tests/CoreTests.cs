@@ -31,6 +31,7 @@ public class CoreTests
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid()));
 		Engine.Reset();
+		PopupManager.Instance.ClearAllRequests();
 	}
 
 	[Fact]

@@ -224,7 +224,7 @@ public class OnlineTests : IDisposable
 	public void AchievementProgressIsReportedSavedAndRestored()
 	{
 		// The shipped rules data: completedChallenges2 is reached at 5.
-		Rules.RulesManager.Init(null);
+		RulesSystemCallbacks.Init();
 		Rules.RulesManager.Instance().ReadXMLFile("Data/game.xml");
 		PersistenceManager.Create().Initialize();
 		SignedInNetwork network = new SignedInNetwork();

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using Rules;
 using TalviNia;
 using UnityEngine;
@@ -114,6 +116,37 @@ public class RulesTests
 		Assert.True(mixin.HasStatusWithTag("inAir"));
 		Engine.Step(20);
 		Assert.False(mixin.HasStatusWithTag("inAir"));
+	}
+
+	[Fact]
+	public void TheGamesConditionsAnswerFromTheSavedData()
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "rules-tests-" + Guid.NewGuid()));
+		Engine.Reset();
+		Engine.LoadScene("boot");
+		for (int i = 0; i < 3000 && Application.loadedLevelName != "LandingScreen"; i++)
+		{
+			Engine.Frame();
+		}
+		GameManager gm = Singleton<GameManager>.Instance;
+		RulesManager rm = RulesSystemCallbacks.RulesManager;
+		gm.SessionData.currentCampaign = rm.GetByName<Campaign>("ForgeWorld");
+		Node second = rm.GetByName<Node>("2");
+		ConditionList boostsAndGold = new ConditionList
+		{
+			new Condition { type = "PlayerBoostCount", value = "Flow", comparison = Comparison.GTE, compareTo = 2 },
+			new Condition { type = "MedalCount" },
+		};
+		boostsAndGold[1].datas.Add(new KeyValue("GoldMedals", "1"));
+		Assert.False(second.conditions.Evaluate("node 2", second, second));
+		Assert.False(boostsAndGold.Evaluate("boosts", null, null));
+
+		gm.SavedData.LevelResults[1].ratingAchieved = 3;
+		gm.SavedData.PersistentPlayerData.boosts["f"].Num = 2;
+		Assert.True(second.conditions.Evaluate("node 2", second, second));
+		Assert.True(boostsAndGold.Evaluate("boosts", null, null));
+		gm.SavedData.PersistentPlayerData.boosts["f"].Num = 1;
+		Assert.False(boostsAndGold.Evaluate("boosts", null, null));
 	}
 
 	[Fact]

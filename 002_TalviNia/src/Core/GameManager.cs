@@ -36,6 +36,8 @@ public partial class GameManager : Singleton<GameManager>
 
 	private bool m_loading;
 
+	private int m_transitions;
+
 	public void UseTransitionWipe(string name, string folder)
 	{
 		GameObject prefab = Singleton<AssetManager>.Instance.GetAsset(name, folder) as GameObject;
@@ -72,6 +74,7 @@ public partial class GameManager : Singleton<GameManager>
 
 	private IEnumerator Transition(string sceneName, bool skipWipe)
 	{
+		int transition = ++m_transitions;
 		if (OnPreTransitionScene != null)
 		{
 			OnPreTransitionScene();
@@ -96,7 +99,8 @@ public partial class GameManager : Singleton<GameManager>
 		yield return null;
 		yield return null;
 		SceneLoaded();
-		if (monitor != null)
+		// A newer transition may already be covering (a screen leaving from its Start): leave its wipe alone.
+		if (monitor != null && transition == m_transitions)
 		{
 			monitor.SceneLoaded();
 		}

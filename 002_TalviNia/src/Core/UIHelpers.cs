@@ -52,7 +52,8 @@ public class ButtonSpriteController : MonoBehaviour
 }
 
 /// <summary>
-/// Puts the text of locID in the current language on the label beside it, each time it is shown.
+/// Puts the text of locID in the current language on the label beside it, each time it is shown and
+/// on Start (so an id set right after the label was added applies).
 /// </summary>
 public class LocaliseLabel : MonoBehaviour
 {
@@ -64,6 +65,11 @@ public class LocaliseLabel : MonoBehaviour
 		{
 			DoLocaliseLabel();
 		}
+	}
+
+	public void Start()
+	{
+		OnEnable();
 	}
 
 	public void DoLocaliseLabel()

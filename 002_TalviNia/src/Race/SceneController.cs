@@ -60,6 +60,11 @@ public class SceneController : Singleton<SceneController>
 		if (!m_started)
 		{
 			m_started = true;
+			// The pre-race screen left the wipe up for the scene to lift once its track is built.
+			if (Singleton<GameManager>.Instance.TransitionWipe != null)
+			{
+				Singleton<GameManager>.Instance.TransitionWipe.GetComponent<TransitionMonitor>().StartEnter();
+			}
 			levelManager.StartLevel();
 		}
 		else if (!m_completed && levelManager.MainPlayer.GetComponent<RulesHandle>().RulesMixin.HasStatusWithTag("finishingRace"))

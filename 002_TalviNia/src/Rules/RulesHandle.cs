@@ -91,7 +91,9 @@ public class RulesAffectCallbacks
 {
 	public static List<IAffectCallback> Get()
 	{
-		return new List<IAffectCallback> { new SendMessage() };
+		List<IAffectCallback> affects = new List<IAffectCallback> { new SendMessage() };
+		affects.AddRange(Tutorial.TutorialAffects.Get());
+		return affects;
 	}
 
 	public class SendMessage : IAffectCallback

@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using AdService;
+using TalviNia;
+using Unity.Ads;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+public class AdScreenTests : IDisposable
+{
+	// Interstitial keeps its manager in a static field for the whole run: each test starts and ends without one.
+	static readonly FieldInfo s_Manager = typeof(Interstitial).GetField("m_Manager", BindingFlags.NonPublic | BindingFlags.Static);
+
+	readonly AdServiceStandIn m_Service = new AdServiceStandIn();
+	readonly string m_DataDir = Path.Combine(Path.GetTempPath(), "adscreen-tests-" + Guid.NewGuid());
+
+	public AdScreenTests()
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_DataDir);
+		Environment.SetEnvironmentVariable("GAME_HOSTS", "ads.example.invalid=127.0.0.1:" + m_Service.Start());
+		s_Manager.SetValue(null, null);
+	}
+
+	public void Dispose()
+	{
+		m_Service.Stop();
+		Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+		s_Manager.SetValue(null, null);
+		Time.timeScale = 1f;
+		Directory.Delete(m_DataDir, true);
+	}
+
+	// The game as the host starts it: the boot scene until the landing screen.
+	static GameManager Boot()
+	{
+		Engine.Reset();
+		PopupManager.Instance.ClearAllRequests();
+		Engine.LoadScene("boot");
+		for (int i = 0; i < 3000 && Application.loadedLevelName != "LandingScreen"; i++)
+		{
+			Engine.Frame();
+		}
+		Assert.Equal("LandingScreen", Application.loadedLevelName);
+		return Singleton<GameManager>.Instance;
+	}
+
+	static bool RunUntil(Func<bool> done)
+	{
+		for (int i = 0; i < 1000 && !done(); i++)
+		{
+			Engine.Frame();
+			Thread.Sleep(5);
+		}
+		return done();
+	}
+
+	static int Events(string scene, string name)
+	{
+		return RulesEventsTracker.GetEventCount(scene, name);
+	}
+
+	[Fact]
+	public void InterstitialAdBreakShowsAnAdThenGoesToTheInventory()
+	{
+		GameManager gm = Boot();
+		gm.SessionData.adScreenSetup.playUnityCloudAd = true;
+		gm.TransitionScene(GameConst.SceneNames.UNITYCLOUDAD, false);
+		Assert.True(RunUntil(() => Application.loadedLevelName == "UnityCloudAd"));
+		Engine.Frame();
+
+		Assert.True(RunUntil(() => Interstitial.showing));
+		Assert.Equal(1, Events("UnityCloudAd", "ad_start"));
+		Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("YOUR_APP_ID:YOUR_APP_SIGNATURE")), m_Service.configurationAuth[0]);
+		Assert.Equal(0f, Time.timeScale);
+		Engine.Step(200);
+		Assert.Equal("UnityCloudAd", Application.loadedLevelName);
+		Camera camera = GameObject.Find("UnityCloudCamera").GetComponent<Camera>();
+		Vector3 close = camera.WorldToScreenPoint(GameObject.Find("UnityCloudInterstitial").transform.GetChild(0).position);
+		Engine.PointerDown(new Vector2(close.x, close.y));
+		Engine.Frame();
+		Engine.PointerUp();
+
+		Assert.True(RunUntil(() => Application.loadedLevelName == "inventory_screen"));
+		Assert.Equal(1, Events("UnityCloudAd", "ad_finished"));
+		Assert.False(gm.SessionData.adScreenSetup.playUnityCloudAd);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void InterstitialAdBreakLeavesOnAServiceErrorOrWithoutTheFlag()
+	{
+		GameManager gm = Boot();
+		m_Service.configurationStatus = 401;
+		gm.SessionData.adScreenSetup.playUnityCloudAd = true;
+		gm.TransitionScene(GameConst.SceneNames.UNITYCLOUDAD, false);
+
+		Assert.True(RunUntil(() => Application.loadedLevelName == "inventory_screen"));
+		Assert.Equal(0, Events("UnityCloudAd", "ad_start"));
+		Assert.Empty(m_Service.adRequests);
+		Assert.False(gm.SessionData.adScreenSetup.playUnityCloudAd);
+
+		gm.TransitionScene(GameConst.SceneNames.UNITYCLOUDAD, false);
+		Assert.True(RunUntil(() => Application.loadedLevelName == "UnityCloudAd"));
+		Engine.Step(10);
+		Assert.Equal("inventory_screen", Application.loadedLevelName);
+		Assert.Single(m_Service.configurationAuth);
+	}
+
+	[Fact]
+	public void VideoAdBreakAsksAdColonyAfterASecondAndGoesToTheInventoryWhenItFails()
+	{
+		GameManager gm = Boot();
+		AdColonyHelper.requestedZones.Clear();
+		gm.SessionData.adScreenSetup.playVideo = true;
+		gm.SessionData.adScreenSetup.zoneKey = "zone1";
+		gm.TransitionScene(GameConst.SceneNames.AD, false);
+		Assert.True(RunUntil(() => Application.loadedLevelName == "ad"));
+		Engine.Step(20);
+		Assert.Empty(AdColonyHelper.requestedZones);
+
+		Assert.True(RunUntil(() => Application.loadedLevelName == "inventory_screen"));
+		Assert.Equal(new[] { "zone1" }, AdColonyHelper.requestedZones);
+		Assert.False(gm.SessionData.adScreenSetup.playVideo);
+	}
+
+	[Fact]
+	public void ChartboostInterstitialOnReturnFromTheCampaignAtMostOncePerMinute()
+	{
+		GameManager gm = Boot();
+		Chartboost.calls.Clear();
+		for (int visit = 0; visit < 2; visit++)
+		{
+			gm.TransitionScene("campaign_screen", false);
+			Assert.True(RunUntil(() => Application.loadedLevelName == "campaign_screen"));
+			gm.TransitionScene("LandingScreen", false);
+			Assert.True(RunUntil(() => Application.loadedLevelName == "LandingScreen"));
+			Engine.Step(40);
+		}
+		Assert.Equal(new[] { "showInterstitial(Campaign_To_Landing)" }, Chartboost.calls.Where(c => c.StartsWith("show")));
+
+		Singleton<ChartboostZalbeniaManager>.Instance.minimumTimeBetweenIntersitials = 0.01f;
+		Thread.Sleep(50);
+		Singleton<ChartboostZalbeniaManager>.Instance.ShowInterstitial("Store");
+		Engine.Frame();
+		Assert.Equal("showInterstitial(Store)", Chartboost.calls.Last());
+	}
+}

@@ -1,0 +1,231 @@
+using System;
+using System.IO;
+using Rules;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+public class RaceTests
+{
+	// The game as the host starts it (boot scene to the landing screen), then node 1 picked on the map and
+	// Play tapped on its pre-race screen.
+	static GameManager StartRace()
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "race-tests-" + Guid.NewGuid()));
+		Engine.Reset();
+		TalviNia.PopupManager.Instance.ClearAllRequests();
+		Engine.LoadScene("boot");
+		for (int i = 0; i < 3000 && Application.loadedLevelName != "LandingScreen"; i++)
+		{
+			Engine.Frame();
+		}
+		GameManager gm = Singleton<GameManager>.Instance;
+		gm.TransitionScene("campaign_screen", true);
+		Engine.Step(10);
+		UICamera.Notify(GameObject.Find("Map/Node1"), "OnClick", null);
+		Engine.Step(10);
+		return Play(gm, null);
+	}
+
+	// Play on the pre-race screen (racing the given ghost) loads the race scene with its setup.
+	static GameManager Play(GameManager gm, string ghostID)
+	{
+		gm.SessionData.raceSetupData.ghostID = ghostID;
+		UICamera.Notify(GameObject.Find("UI/Play"), "OnClick", null);
+		for (int i = 0; i < 30 && Application.loadedLevelName != "prototype_level"; i++)
+		{
+			Engine.Frame();
+		}
+		Engine.Step(2);
+		Assert.Equal("prototype_level", Application.loadedLevelName);
+		return gm;
+	}
+
+	static GameObject Player
+	{
+		get { return Singleton<LevelManager>.Instance.MainPlayer; }
+	}
+
+	static float Travelled
+	{
+		get { return Player.GetComponent<MovementController>().TotalDistanceTravelled; }
+	}
+
+	static void Tap()
+	{
+		Engine.PointerDown(new Vector2(640, 360));
+		Engine.Frame();
+		Engine.PointerUp();
+		Engine.Frame();
+	}
+
+	static void RunTo(float distance)
+	{
+		for (int i = 0; i < 3000 && Travelled < distance; i++)
+		{
+			Engine.Frame();
+		}
+	}
+
+	static EventNode Node(string status)
+	{
+		foreach (EventNode node in UnityEngine.Object.FindObjectsOfType<EventNode>())
+		{
+			if (Array.IndexOf(node.m_rulesStatuses, status) >= 0)
+			{
+				return node;
+			}
+		}
+		return null;
+	}
+
+	[Fact]
+	public void TheTrackIsBuiltFromTheRulesSceneAndThePlayerWaitsOnTheSplineForTheStartTap()
+	{
+		StartRace();
+		LevelManager level = Singleton<LevelManager>.Instance;
+
+		CommonSceneNode first = level.GetFirstActiveSceneNode(PrefabGroupLayer.GAMEPLAY);
+		Assert.Equal("track_start(Clone)", first.name);
+		Assert.NotNull(first.m_next.m_next);
+		Assert.Equal(first.GetLastControlPoint(0).position, first.m_next.GetFirstControlPoint(0).position);
+		Assert.Equal(first.GetFirstControlPoint(0).position, Player.transform.position);
+		Assert.True(Player.GetComponent<RulesHandle>().RulesMixin.HasStatusWithTag("inStartSequence"));
+		Assert.False(Singleton<GameManager>.Instance.TransitionWipe.transform.Find("Wipe").gameObject.activeSelf);
+		Engine.Step(30);
+		Assert.Equal(0f, Travelled);
+		Assert.Equal(0f, Player.GetComponent<GameplayStatTracker>().GetTimeScore());
+
+		Tap();
+		Engine.Step(60);
+
+		Assert.True(Player.GetComponent<RulesHandle>().RulesMixin.HasStatusWithTag("active"));
+		Assert.True(Travelled > 5f);
+		Assert.InRange(Player.GetComponent<GameplayStatTracker>().GetTimeScore(), 2f, 2.1f);
+		Assert.NotNull(level.GameplayCamera.GetCurrentCameraPolicy());
+	}
+
+	[Fact]
+	public void ATapJustBeforeTheJumpScoresPerfectAndIsLogged()
+	{
+		StartRace();
+		Tap();
+		EventNode jump = Node("jump");
+		RunTo(jump.dist - 1.6f);
+		float speed = Player.GetComponent<SpeedModel>().GetCurrentSpeed();
+
+		Tap();
+		RunTo(jump.dist + 1f);
+
+		LevelEvent scored = Player.GetComponent<LevelEventTracker>().RetrieveLevelEvent(jump.m_ID.ToString());
+		Assert.True(Convert.ToSingle(scored.MetaData["JS"]) >= 90f);
+		Assert.True(Player.GetComponent<SpeedModel>().GetCurrentSpeed() >= speed);
+		Assert.True(Player.GetComponent<RulesHandle>().RulesMixin.HasStatusWithTag("inAir"));
+	}
+
+	[Fact]
+	public void NoTapAtTheJumpIsAMissThatSlowsTheRacer()
+	{
+		StartRace();
+		Tap();
+		EventNode jump = Node("jump");
+		RunTo(jump.dist - 1f);
+		float speed = Player.GetComponent<SpeedModel>().GetCurrentSpeed();
+
+		RunTo(jump.dist + 1f);
+
+		Assert.Equal(0f, Convert.ToSingle(Player.GetComponent<LevelEventTracker>().RetrieveLevelEvent(jump.m_ID.ToString()).MetaData["JS"]));
+		Assert.True(Player.GetComponent<SpeedModel>().GetCurrentSpeed() < speed - 1f);
+	}
+
+	[Fact]
+	public void ARewindBoostReturnsToTheLastCheckpointAfterACountdown()
+	{
+		GameManager gm = StartRace();
+		Tap();
+		EventNode jump = Node("jump");
+		RunTo(jump.dist + 5f);
+		LevelEvent checkpoint = Player.GetComponent<LevelEventTracker>().RetrieveMostRecentEventWithMetaType("CKT");
+		gm.SavedData.PersistentPlayerData.boosts["rw"].Num = 1;
+
+		GameObject.Find("HUD/Rewind").SendMessage("OnClick");
+		Engine.Step(3);
+
+		Assert.Equal(0, gm.SavedData.PersistentPlayerData.boosts["rw"].Num);
+		Assert.Equal(checkpoint.Progress, Travelled, 1);
+		Assert.Equal(Convert.ToSingle(checkpoint.MetaData["CKT"]), Player.GetComponent<GameplayStatTracker>().GetTimeScore(), 2);
+		Assert.Equal("3", PlayerHUD.instance.GetElement<UILabel>("Countdown").text);
+		Assert.Null(Player.GetComponent<LevelEventTracker>().RetrieveLevelEvent(jump.m_ID.ToString()));
+		Engine.Step(60);
+		Assert.Equal(checkpoint.Progress, Travelled, 1);
+		Engine.Step(60);
+		Assert.True(Travelled > checkpoint.Progress + 5f);
+		Assert.False(PlayerHUD.instance.GetElement("Countdown").activeSelf);
+	}
+
+	[Fact]
+	public void ReachingTheEndFinishesTheRaceAndHandsItsResultsToTheResultsScreen()
+	{
+		GameManager gm = StartRace();
+		Tap();
+		RunTo(320f);
+		RunTo(Node("finishLine").dist + 1f);
+		float time = Player.GetComponent<GameplayStatTracker>().GetTimeScore();
+		Engine.Step(60);
+		Assert.Equal(time, Player.GetComponent<GameplayStatTracker>().GetTimeScore());
+		Assert.True(PlayerHUD.instance.GetElement("WinBanner").activeSelf);
+
+		Engine.Step(200);
+
+		Assert.Equal("level_results_screen", Application.loadedLevelName);
+		SessionData.RaceResultsData results = gm.SessionData.raceResultsData;
+		Assert.Equal((float)Math.Round(time, 3), results.levelTime);
+		Assert.True(results.win);
+		Assert.Equal(3, results.completedMissions.Count);
+		Assert.Equal(results.levelTime, gm.SavedData.LevelResults[1].bestTime);
+		Assert.Equal(1, results.jumpStats.numEvents);
+		Assert.NotNull(results.ghostForResult);
+	}
+
+	[Fact]
+	public void AGhostSavedFromAFinishedRaceReplaysItsTapsInTheNextRace()
+	{
+		GameManager gm = StartRace();
+		Tap();
+		EventNode jump = Node("jump");
+		RunTo(jump.dist - 3f);
+		Tap();
+		float prep = Convert.ToSingle(Player.GetComponent<LevelEventTracker>().RetrieveLevelEvent(jump.m_ID.ToString()).MetaData["JPE"]);
+		Engine.Step(600);
+		gm.SavedData.SaveLevelResults(1, gm.SessionData.raceResultsData.ghostForResult, false);
+
+		gm.TransitionScene("pre_race_screen", false);
+		Engine.Step(10);
+		Play(gm, "1");
+		GameObject ghost = Singleton<LevelManager>.Instance.Players[1];
+		Assert.True(ghost.activeSelf);
+		Assert.NotNull(ghost.GetComponent<GhostController>());
+		Engine.Step(500);
+
+		LevelEvent replayed = ghost.GetComponent<LevelEventTracker>().RetrieveLevelEvent(Node("jump").m_ID.ToString());
+		Assert.Equal(prep, Convert.ToSingle(replayed.MetaData["JPE"]), 2);
+		Assert.True(replayed.MetaData.ContainsKey("JS"));
+	}
+
+	[Fact]
+	public void TheCameraFollowsThePlayerByTheRaceCameraPolicy()
+	{
+		StartRace();
+		Tap();
+		RunTo(150f);
+		Transform camera = Singleton<LevelManager>.Instance.GameplayCamera.transform;
+		FollowCamParams follow = RulesSystemCallbacks.RulesManager.GetByName<CameraPolicy>("raceCam").followParams;
+
+		Vector3 toPlayer = Player.transform.position - camera.position;
+
+		Assert.Equal("raceCam", Singleton<LevelManager>.Instance.GameplayCamera.GetCurrentCameraPolicy().CameraPolicy.name);
+		Assert.True(toPlayer.magnitude < follow.distanceFromTargetMax * 2f);
+		Assert.True(Vector3.Dot(camera.forward, toPlayer.normalized) > 0.8f);
+		Assert.True(Vector3.Dot(Player.transform.forward, toPlayer.normalized) > 0.5f);
+	}
+}
