@@ -35,26 +35,18 @@ public class AdScreenTests : IDisposable
 		Directory.Delete(m_DataDir, true);
 	}
 
-	// The game as the host starts it: the boot scene until the landing screen.
 	static GameManager Boot()
 	{
-		Engine.Reset();
-		PopupManager.Instance.ClearAllRequests();
-		Engine.LoadScene("boot");
-		for (int i = 0; i < 3000 && Application.loadedLevelName != "LandingScreen"; i++)
-		{
-			Engine.Frame();
-		}
-		Assert.Equal("LandingScreen", Application.loadedLevelName);
-		return Singleton<GameManager>.Instance;
+		return GameStart.Boot(null);
 	}
 
+	// Frames at a phone's pace, so the screen's 5 s timeout is real time for the ad service's replies.
 	static bool RunUntil(Func<bool> done)
 	{
 		for (int i = 0; i < 1000 && !done(); i++)
 		{
 			Engine.Frame();
-			Thread.Sleep(5);
+			Thread.Sleep(33);
 		}
 		return done();
 	}

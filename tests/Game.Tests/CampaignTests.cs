@@ -9,19 +9,9 @@ using Xunit;
 
 public class CampaignTests
 {
-	// The game as the host starts it: the boot scene until the landing screen.
 	static GameManager Boot()
 	{
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "campaign-tests-" + Guid.NewGuid()));
-		Engine.Reset();
-		PopupManager.Instance.ClearAllRequests();
-		Engine.LoadScene("boot");
-		for (int i = 0; i < 3000 && Application.loadedLevelName != "LandingScreen"; i++)
-		{
-			Engine.Frame();
-		}
-		Assert.Equal("LandingScreen", Application.loadedLevelName);
-		return Singleton<GameManager>.Instance;
+		return GameStart.Boot("campaign-tests");
 	}
 
 	static void Enter(string scene)

@@ -9,19 +9,9 @@ using Xunit;
 
 public class EconomyTests
 {
-	// The game as the host starts it: the boot scene until the landing screen.
 	static PlayerData Boot()
 	{
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "econ-tests-" + Guid.NewGuid()));
-		Engine.Reset();
-		PopupManager.Instance.ClearAllRequests();
-		Engine.LoadScene("boot");
-		for (int i = 0; i < 3000 && Application.loadedLevelName != "LandingScreen"; i++)
-		{
-			Engine.Frame();
-		}
-		Assert.Equal("LandingScreen", Application.loadedLevelName);
-		return Singleton<GameManager>.Instance.SavedData.PersistentPlayerData;
+		return GameStart.Boot("econ-tests").SavedData.PersistentPlayerData;
 	}
 
 	// Items of level 1 unlock once one track has a medal.

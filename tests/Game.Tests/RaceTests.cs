@@ -11,15 +11,7 @@ public class RaceTests
 	// Play tapped on its pre-race screen.
 	static GameManager StartRace()
 	{
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "race-tests-" + Guid.NewGuid()));
-		Engine.Reset();
-		TalviNia.PopupManager.Instance.ClearAllRequests();
-		Engine.LoadScene("boot");
-		for (int i = 0; i < 3000 && Application.loadedLevelName != "LandingScreen"; i++)
-		{
-			Engine.Frame();
-		}
-		GameManager gm = Singleton<GameManager>.Instance;
+		GameManager gm = GameStart.Boot("race-tests");
 		gm.TransitionScene("campaign_screen", true);
 		Engine.Step(10);
 		UICamera.Notify(GameObject.Find("Map/Node1"), "OnClick", null);
