@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using Rules;
 using TalviNia;
 using UnityEngine;
@@ -121,14 +119,7 @@ public class RulesTests
 	[Fact]
 	public void TheGamesConditionsAnswerFromTheSavedData()
 	{
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "rules-tests-" + Guid.NewGuid()));
-		Engine.Reset();
-		Engine.LoadScene("boot");
-		for (int i = 0; i < 3000 && Application.loadedLevelName != "LandingScreen"; i++)
-		{
-			Engine.Frame();
-		}
-		GameManager gm = Singleton<GameManager>.Instance;
+		GameManager gm = GameStart.Boot("rules-tests");
 		RulesManager rm = RulesSystemCallbacks.RulesManager;
 		gm.SessionData.currentCampaign = rm.GetByName<Campaign>("ForgeWorld");
 		Node second = rm.GetByName<Node>("2");
