@@ -20,6 +20,10 @@ namespace AdService
 		};
 
 		public int configurationStatus = 200;
+		// Configuration reply body; null answers "{}".
+		public string configurationBody;
+		// "<display_class> <orientation>" of each creative in the ad.
+		public string[] creatives = { "phone landscape", "phone portrait", "tablet landscape", "tablet portrait", "desktop landscape", "desktop portrait" };
 		// Scene file text served as the creative bundle; null serves the static ad.
 		public string sceneBundle;
 		public readonly List<string> startPings = new List<string>();
@@ -52,6 +56,7 @@ namespace AdService
 				{
 					configurationAuth.Add(request.Headers["Authorization"]);
 					status = configurationStatus;
+					reply = Encoding.UTF8.GetBytes(configurationBody ?? "{}");
 				}
 				else if (path.EndsWith("/interstitials"))
 				{
@@ -90,20 +95,18 @@ namespace AdService
 		string AdJson()
 		{
 			string root = "http://127.0.0.1:" + port;
-			var creatives = new List<string>();
-			foreach (string displayClass in new[] { "phone", "tablet", "desktop" })
+			var list = new List<string>();
+			foreach (string creative in creatives)
 			{
-				foreach (string orientation in new[] { "landscape", "portrait" })
-				{
-					creatives.Add(sceneBundle != null
-						? string.Format("{{\"display_class\":\"{0}\",\"orientation\":\"{1}\",\"url\":\"{2}/bundle\"}}", displayClass, orientation, root)
-						: string.Format("{{\"display_class\":\"{0}\",\"orientation\":\"{1}\",\"base\":{{\"url\":\"{2}/images/body.png\"}},"
-							+ "\"frame\":{{\"url\":\"{2}/images/frame.png\"}},\"close\":{{\"url\":\"{2}/images/close.png\",\"offset\":{{\"x\":180,\"y\":100}}}}}}",
-							displayClass, orientation, root));
-				}
+				string[] parts = creative.Split(' ');
+				list.Add(sceneBundle != null
+					? string.Format("{{\"display_class\":\"{0}\",\"orientation\":\"{1}\",\"url\":\"{2}/bundle\"}}", parts[0], parts[1], root)
+					: string.Format("{{\"display_class\":\"{0}\",\"orientation\":\"{1}\",\"base\":{{\"url\":\"{2}/images/body.png\"}},"
+						+ "\"frame\":{{\"url\":\"{2}/images/frame.png\"}},\"close\":{{\"url\":\"{2}/images/close.png\",\"offset\":{{\"x\":180,\"y\":100}}}}}}",
+						parts[0], parts[1], root));
 			}
 			return string.Format("{{\"interstitial_id\":\"local-1\",\"target_url\":\"{0}\",\"kind\":\"{1}\",\"creatives\":[{2}]}}",
-				targetUrl, sceneBundle != null ? "scene" : "static", string.Join(",", creatives));
+				targetUrl, sceneBundle != null ? "scene" : "static", string.Join(",", list));
 		}
 
 		// A plain grey PNG of the given size (8-bit greyscale, one zlib-compressed IDAT).

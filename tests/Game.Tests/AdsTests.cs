@@ -135,6 +135,109 @@ UnityCloudAdRoot/Close.Transform.localScale = 0.1 0.1 0.1
 		}
 
 		[Fact]
+		public void SecondShowWhileOneIsShowingIsRefused()
+		{
+			ShowAd();
+
+			Interstitial.Show();
+
+			Assert.True(RunUntil(() => m_Events.Count == 3));
+			Assert.Equal("error Already showing an interstitial", m_Events[2]);
+			Assert.True(Interstitial.showing);
+			Assert.Single(m_Service.adRequests);
+		}
+
+		[Fact]
+		public void CachedAdsAreKeptReadyUpToTheLimitAndShownWithoutANewRequest()
+		{
+			var cached = new List<string>();
+			Interstitial.onCacheInterstitialSuccess = key => cached.Add(key);
+
+			// Ids are trimmed and each run of whitespace becomes one underscore, so these two collide.
+			Interstitial.Cache(" my \t ad ");
+			Interstitial.Cache("my ad");
+			for (int i = 0; i < 4; i++)
+			{
+				Assert.NotNull(Interstitial.Cache());
+			}
+			Assert.Null(Interstitial.Cache());
+
+			Assert.Equal(new[] { "error Interstitial already cached: my ad", "error Reached maximum number of cached interstitials" }, m_Events);
+			Assert.True(RunUntil(() => cached.Count == 5));
+			Assert.Contains("my_ad", cached);
+			// Only this screen's display class (phone) is downloaded, in both orientations, then marked ready.
+			string folder = Path.Combine(Application.temporaryCachePath, "CachedInterstitials", "my_ad");
+			Assert.True(File.Exists(Path.Combine(folder, "__READY__")));
+			var creatives = new List<string>(Directory.GetDirectories(folder));
+			creatives.Sort();
+			Assert.Equal(new[] { Path.Combine(folder, "phoneLandscape"), Path.Combine(folder, "phonePortrait") }, creatives);
+
+			Interstitial.Show("my ad");
+
+			Assert.True(RunUntil(() => Interstitial.showing));
+			Assert.Equal(5, m_Service.adRequests.Count);
+			Assert.False(Directory.Exists(folder));
+		}
+
+		[Fact]
+		public void AdWithoutACreativeForThisDisplayClassAndOrientationIsNotShown()
+		{
+			m_Service.creatives = new[] { "tablet landscape", "phone portrait" };
+
+			Interstitial.Show();
+
+			Assert.True(RunUntil(() => m_Events.Count == 2));
+			Assert.Equal("error No creative for display class: phone, current display orientation: LandscapeLeft", m_Events[1]);
+			Assert.False(Interstitial.showing);
+			Assert.Empty(Directory.GetDirectories(Path.Combine(Application.temporaryCachePath, "CachedInterstitials")));
+		}
+
+		[Fact]
+		public void ServiceRepliesAreJudgedByStatusLineAndBody()
+		{
+			// Configuration status, body, and the error the session start reports.
+			string[][] cases =
+			{
+				// An HTTP error keeps the transport's text as details and ignores the body.
+				new[] { "500", "{\"message\":\"m\",\"details\":[]}", "Internal Server Error (ads,500): 500 Internal Server Error" },
+				// Other non-OK replies take message and details from the body: details entries joined, else the whole body.
+				new[] { "203", "{\"message\":\"Bad\",\"details\":[{\"field\":\"a\"},{\"field\":\"b\"}]}", "Bad (ads,203): {\"field\":\"a\"},{\"field\":\"b\"}" },
+				new[] { "302", "{\"message\":\"Moved\",\"details\":\"x\"}", "Moved (ads,302): {\"message\":\"Moved\",\"details\":\"x\"}" },
+				new[] { "302", "", "Found (ads,302): " },
+			};
+			foreach (string[] reply in cases)
+			{
+				m_Events.Clear();
+				m_Service.configurationStatus = int.Parse(reply[0]);
+				m_Service.configurationBody = reply[1];
+				Interstitial.StartSession();
+				Assert.True(RunUntil(() => m_Events.Count == 1));
+				Assert.Equal("error " + reply[2], m_Events[0]);
+			}
+
+			// A reply without a status line is a fake 203 when its body has both message and details, else a fake 200.
+			Assert.Equal("Fake 203 Non-Authoritative Information", StatusOfReplyWithoutStatusLine("{\"message\":\"m\",\"details\":[]}"));
+			Assert.Equal("Fake 200 OK", StatusOfReplyWithoutStatusLine("{\"message\":\"m\"}"));
+		}
+
+		// The engine's WWW always reports a status line, so this reply is set up by hand and parsed by REST.Response.
+		static string StatusOfReplyWithoutStatusLine(string body)
+		{
+			var www = new WWW("none:reply");
+			byte[] bytes = Encoding.UTF8.GetBytes(body);
+			typeof(WWW).GetProperty("error").SetValue(www, null);
+			typeof(WWW).GetProperty("bytes").SetValue(www, bytes);
+			typeof(WWW).GetProperty("responseHeaders").SetValue(www, new Dictionary<string, string>
+			{
+				{ "CONTENT-TYPE", "application/json" }, { "CONTENT-LENGTH", bytes.Length.ToString() }
+			});
+			Type type = typeof(Interstitial).Assembly.GetType("Unity.Ads.REST+Response");
+			object response = Activator.CreateInstance(type);
+			type.GetMethod("Set").Invoke(response, new object[] { www, 15000L });
+			return (string)type.GetProperty("status").GetValue(response);
+		}
+
+		[Fact]
 		public void UnknownAppSignatureFailsTheSessionAndTheShow()
 		{
 			m_Service.configurationStatus = 401;
