@@ -45,7 +45,15 @@ namespace StandInServers
 				{
 					return;
 				}
-				Answer(context);
+				try
+				{
+					Answer(context);
+				}
+				catch (Exception)
+				{
+					// A request cut short (its client gone, a test stopping) must not end the process.
+					context.Response.Abort();
+				}
 			}
 		}
 	}
