@@ -77,10 +77,10 @@ public class AdScreenTests : IDisposable
 		Engine.Frame();
 		Engine.PointerUp();
 
-		Assert.True(RunUntil(() => Application.loadedLevelName == "inventory_screen"));
+		// The game resumes once the library's Displayed report has its reply, which may come after the scene change.
+		Assert.True(RunUntil(() => Application.loadedLevelName == "inventory_screen" && Time.timeScale == 1f));
 		Assert.Equal(1, Events("UnityCloudAd", "ad_finished"));
 		Assert.False(gm.SessionData.adScreenSetup.playUnityCloudAd);
-		Assert.Equal(1f, Time.timeScale);
 	}
 
 	[Fact]

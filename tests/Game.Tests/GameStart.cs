@@ -6,8 +6,8 @@ using Xunit;
 
 static class GameStart
 {
-	// The game as the host starts it: the boot scene until the landing screen, in a fresh data folder
-	// when one is named.
+	// The game as the host starts it: the boot scene until the landing screen has started, in a fresh
+	// data folder when one is named.
 	public static GameManager Boot(string dataFolderName)
 	{
 		if (dataFolderName != null)
@@ -22,6 +22,8 @@ static class GameStart
 			Engine.Frame();
 		}
 		Assert.Equal("LandingScreen", Application.loadedLevelName);
+		// The landing screen starts on the next frame; leaving before would leave its handlers behind.
+		Engine.Step(2);
 		return Singleton<GameManager>.Instance;
 	}
 }

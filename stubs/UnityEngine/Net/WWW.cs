@@ -42,6 +42,8 @@ namespace UnityEngine
 				return;
 			}
 			var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, target);
+			// One connection a request, as the phone's WWW: no pooled connection outlives a stopped server.
+			request.Headers.ConnectionClose = true;
 			if (postData != null)
 			{
 				request.Content = new ByteArrayContent(postData);
