@@ -6,6 +6,7 @@ using TalviNia;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using static GameStart;
 
 public class BootTests : IDisposable
 {
@@ -55,11 +56,6 @@ public class BootTests : IDisposable
 	{
 		UICamera.Notify(GameObject.Find(path), "OnClick", null);
 		Engine.Frame();
-	}
-
-	static string Text(string path)
-	{
-		return GameObject.Find(path).GetComponent<UILabel>().text;
 	}
 
 	static float Volume(string category)

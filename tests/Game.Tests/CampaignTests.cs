@@ -6,6 +6,7 @@ using TalviNia;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using static GameStart;
 
 public class CampaignTests
 {
@@ -14,28 +15,10 @@ public class CampaignTests
 		return GameStart.Boot("campaign-tests");
 	}
 
-	static void Enter(string scene)
-	{
-		Singleton<GameManager>.Instance.TransitionScene(scene, true);
-		Engine.Step(10);
-		Assert.Equal(scene, Application.loadedLevelName);
-	}
-
 	// Taps an object as the host does, then lets a scene change finish.
-	static void Tap(string path)
-	{
-		UICamera.Notify(GameObject.Find(path), "OnClick", null);
-		Engine.Step(10);
-	}
-
 	static bool Shown(string path, string child)
 	{
 		return GameObject.Find(path).transform.Find(child).gameObject.activeSelf;
-	}
-
-	static string Text(string path)
-	{
-		return GameObject.Find(path).GetComponent<UILabel>().text;
 	}
 
 	static Node NodeNamed(string name)

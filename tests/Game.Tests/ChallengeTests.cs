@@ -7,42 +7,13 @@ using TalviNia;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using static GameStart;
 
 public class ChallengeTests
 {
-	// The game as the host starts it: the boot scene until the landing screen has started. Nobody is signed in
-	// and the server stays OFFLINE.
 	static GameManager Boot()
 	{
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "challenge-tests-" + Guid.NewGuid()));
-		Engine.Reset();
-		PopupManager.Instance.ClearAllRequests();
-		Engine.LoadScene("boot");
-		for (int i = 0; i < 3000 && Application.loadedLevelName != "LandingScreen"; i++)
-		{
-			Engine.Frame();
-		}
-		Assert.Equal("LandingScreen", Application.loadedLevelName);
-		Engine.Step(2);
-		return Singleton<GameManager>.Instance;
-	}
-
-	static void Enter(string scene)
-	{
-		Singleton<GameManager>.Instance.TransitionScene(scene, true);
-		Engine.Step(10);
-		Assert.Equal(scene, Application.loadedLevelName);
-	}
-
-	static void Tap(string path)
-	{
-		UICamera.Notify(GameObject.Find(path), "OnClick", null);
-		Engine.Step(10);
-	}
-
-	static string Text(string path)
-	{
-		return GameObject.Find(path).GetComponent<UILabel>().text;
+		return GameStart.Boot("challenge-tests");
 	}
 
 	// An object under the screen's UI root, shown or not.

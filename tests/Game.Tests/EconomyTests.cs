@@ -6,6 +6,7 @@ using TalviNia;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using static GameStart;
 
 public class EconomyTests
 {
@@ -37,11 +38,6 @@ public class EconomyTests
 	{
 		UICamera.Notify(go, "OnClick", null);
 		Engine.Frame();
-	}
-
-	static string Text(string path)
-	{
-		return GameObject.Find(path).GetComponent<UILabel>().text;
 	}
 
 	static bool Shown(string popup)

@@ -26,4 +26,24 @@ static class GameStart
 		Engine.Step(2);
 		return Singleton<GameManager>.Instance;
 	}
+
+	// A scene change without the wipe, as a button leads there.
+	public static void Enter(string scene)
+	{
+		Singleton<GameManager>.Instance.TransitionScene(scene, true);
+		Engine.Step(10);
+		Assert.Equal(scene, Application.loadedLevelName);
+	}
+
+	// A UI click as NGUI sends it, then the frames the screen needs to answer.
+	public static void Tap(string path)
+	{
+		UICamera.Notify(GameObject.Find(path), "OnClick", null);
+		Engine.Step(10);
+	}
+
+	public static string Text(string path)
+	{
+		return GameObject.Find(path).GetComponent<UILabel>().text;
+	}
 }

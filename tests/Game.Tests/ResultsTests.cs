@@ -8,6 +8,7 @@ using Tutorial;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using static GameStart;
 
 public class ResultsTests : IDisposable
 {
@@ -25,20 +26,9 @@ public class ResultsTests : IDisposable
 		Environment.SetEnvironmentVariable("GAME_HOSTS", null);
 	}
 
-	// The game as the host starts it: the boot scene until the landing screen has started.
 	static GameManager Boot()
 	{
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "results-tests-" + Guid.NewGuid()));
-		Engine.Reset();
-		PopupManager.Instance.ClearAllRequests();
-		Engine.LoadScene("boot");
-		for (int i = 0; i < 3000 && Application.loadedLevelName != "LandingScreen"; i++)
-		{
-			Engine.Frame();
-		}
-		Assert.Equal("LandingScreen", Application.loadedLevelName);
-		Engine.Step(2);
-		return Singleton<GameManager>.Instance;
+		return GameStart.Boot("results-tests");
 	}
 
 	// Node 1 as the campaign and pre-race screens hand it to the race, without a ghost.
@@ -102,11 +92,6 @@ public class ResultsTests : IDisposable
 		return results;
 	}
 
-	static string Text(string path)
-	{
-		return GameObject.Find(path).GetComponent<UILabel>().text;
-	}
-
 	// An object under the screen's UI root, shown or not.
 	static GameObject Find(string path)
 	{
@@ -124,12 +109,6 @@ public class ResultsTests : IDisposable
 		PersistenceManager.Instance.FlushCache();
 		gm.SavedData.InitializeLevelResults();
 		return gm.SavedData.LevelResults[1];
-	}
-
-	static void Tap(string path)
-	{
-		UICamera.Notify(GameObject.Find(path), "OnClick", null);
-		Engine.Step(10);
 	}
 
 	static List<string> Rows(string column)
