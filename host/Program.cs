@@ -39,7 +39,6 @@ static class Program
 			}
 			Engine.Step(30);
 			Look();
-			return 0;
 		}
 		for (; line != null && !Engine.QuitRequested; line = Console.In.ReadLine())
 		{
@@ -48,6 +47,8 @@ static class Program
 				break;
 			}
 		}
+		// Every way out (quit, the end of input, the game's own Application.Quit) is the engine's quit.
+		Engine.Quit();
 		return 0;
 	}
 
@@ -80,7 +81,16 @@ static class Program
 				Engine.Step(int.TryParse(arg, out n) ? n : 1);
 				break;
 			case "tap":
-				Tap(arg);
+				string[] tap = arg.Split(' ');
+				int nth;
+				if (tap.Length > 1 && int.TryParse(tap[tap.Length - 1], out nth))
+				{
+					Tap(arg.Substring(0, arg.LastIndexOf(' ')), nth);
+				}
+				else
+				{
+					Tap(arg, 1);
+				}
 				break;
 			case "down":
 				Engine.PointerDown(centre);
@@ -104,22 +114,28 @@ static class Program
 			case "look":
 				Look();
 				break;
+			case "pause":
+			case "resume":
+				// The phone sends the game to the background and back.
+				Engine.Pause(words[0] == "pause");
+				break;
 			case "quit":
 				return false;
 			default:
-				Console.WriteLine("Commands: step N, tap PATH, down, up, key NAME, look, quit");
+				Console.WriteLine("Commands: step N, tap PATH [N], down, up, key NAME, look, pause, resume, quit");
 				break;
 		}
 		return true;
 	}
 
-	// A UI click as NGUI's camera sends it: only to an active object whose collider is enabled.
-	static void Tap(string path)
+	// A UI click as NGUI's camera sends it: only to an active object whose collider is enabled; the nth (from 1)
+	// of the active objects at PATH, whose names may carry the #k that look prints.
+	static void Tap(string path, int nth)
 	{
-		GameObject go = GameObject.Find(path);
-		if (go == null || !go.activeInHierarchy)
+		GameObject go = Find(path, nth);
+		if (go == null)
 		{
-			Console.WriteLine("Nothing active at " + path);
+			Console.WriteLine("Nothing active at " + path + (nth > 1 ? " " + nth : ""));
 			return;
 		}
 		Collider collider = go.GetComponent<Collider>();
@@ -151,9 +167,39 @@ static class Program
 		}
 	}
 
+	static GameObject Find(string path, int nth)
+	{
+		string[] parts = path.Split('/');
+		foreach (GameObject go in Engine.AllObjects)
+		{
+			Transform t = go.transform;
+			int i = parts.Length - 1;
+			for (; i >= 0 && t != null && (t.name == parts[i] || NameOf(t) == parts[i]); i--)
+			{
+				t = t.parent;
+			}
+			if (i < 0 && go.activeInHierarchy && --nth == 0)
+			{
+				return go;
+			}
+		}
+		return null;
+	}
+
 	static string PathOf(Transform t)
 	{
-		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+		return t.parent == null ? t.name : PathOf(t.parent) + "/" + NameOf(t);
+	}
+
+	// An object's name, with "#k" (from 1) where active siblings share it, as tap takes it back.
+	static string NameOf(Transform t)
+	{
+		if (t.parent == null)
+		{
+			return t.name;
+		}
+		Transform[] same = t.parent.Cast<Transform>().Where(s => s.name == t.name && s.gameObject.activeInHierarchy).ToArray();
+		return same.Length > 1 ? t.name + "#" + (Array.IndexOf(same, t) + 1) : t.name;
 	}
 
 	static string FindBootScene()

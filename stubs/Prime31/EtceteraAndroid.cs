@@ -1,5 +1,6 @@
-// Stand-in for Prime31 Etcetera (Android): local notifications are recorded, not shown.
+// Stand-in for Prime31 Etcetera (Android): local notifications are recorded and logged, not shown.
 using System.Collections.Generic;
+using UnityEngine;
 
 public static class EtceteraAndroid
 {
@@ -27,11 +28,13 @@ public static class EtceteraAndroid
 		n.tickerText = tickerText;
 		n.extraData = extraData;
 		scheduled.Add(n);
+		Debug.Log("Notification " + n.id + " scheduled in " + secondsFromNow + " s: " + title + " / " + subtitle);
 		return n.id;
 	}
 
 	public static void cancelNotification(int notificationId)
 	{
+		Debug.Log("Notification " + notificationId + " cancelled");
 		scheduled.RemoveAll(delegate(Notification n) { return n.id == notificationId; });
 	}
 }

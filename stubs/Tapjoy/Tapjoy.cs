@@ -1,5 +1,6 @@
-// Stand-in for the Tapjoy plug-in: completed actions are recorded.
+// Stand-in for the Tapjoy plug-in: completed actions are recorded and logged.
 using System.Collections.Generic;
+using UnityEngine;
 
 public class TapjoyEvent
 {
@@ -12,5 +13,6 @@ public static class TapjoyPlugin
 	public static void ActionComplete(string actionID)
 	{
 		completedActions.Add(actionID);
+		Debug.Log("Tapjoy: action complete " + actionID);
 	}
 }

@@ -20,7 +20,7 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static string persistentDataPath { get { return Engine.DataPath; } }
 		public static string temporaryCachePath { get { return Directory.CreateDirectory(Path.Combine(Engine.DataPath, "cache")).FullName; } }
-		public static void OpenURL(string url) { Engine.OpenedUrls.Add(url); }
+		public static void OpenURL(string url) { Engine.OpenedUrls.Add(url); Debug.Log("Open URL: " + url); }
 		public static void Quit() { Engine.QuitRequested = true; }
 		public static void LoadLevel(string name) { Engine.s_Loads.Add(Tuple.Create(name, false, (AsyncOperation)null)); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string levelName)

@@ -10,10 +10,12 @@ namespace UnityEngine
 		{
 		}
 
-		// Recorded as "Method(arg1,arg2)"; the device answers nothing.
+		// Recorded and logged as "Method(arg1,arg2)"; the device answers nothing.
 		public void Call(string methodName, params object[] args)
 		{
-			Engine.AndroidCalls.Add(methodName + "(" + string.Join(",", args) + ")");
+			string call = methodName + "(" + string.Join(",", args) + ")";
+			Engine.AndroidCalls.Add(call);
+			Debug.Log("Android: " + call);
 		}
 
 		public void Dispose()
