@@ -55,6 +55,27 @@ public class CampaignTests
 	}
 
 	[Fact]
+	public void TheGearShopTellsOfNewGearOnceTheTutorialReachesTheTrackThatOpensIt()
+	{
+		GameManager gm = Boot();
+		Tap("UI/GoRace/Tutorial");
+		Tutorial.TutorialManager.TrySendEvent("tap_start");
+		gm.SavedData.LevelResults[1].ratingAchieved = 1;
+		Enter("campaign_screen");
+		Enter("inventory_screen");
+		Assert.False(Shown("UI/Popups/new_gear_message", "Panel"));
+
+		Tutorial.TutorialManager.TrySendEvent("tap_start");
+		gm.SavedData.LevelResults[2].ratingAchieved = 1;
+		Enter("campaign_screen");
+		Enter("inventory_screen");
+
+		Assert.True(Shown("UI/Popups/new_gear_message", "Panel"));
+		Assert.Equal("1 " + LocManager.Instance.GetLocString("gear_update_pant_unlocked_id"), Text("UI/Popups/new_gear_message/Panel/ExtraInfo").Split('\n')[0]);
+		Assert.NotEqual("gear_update_pant_unlocked_id", LocManager.Instance.GetLocString("gear_update_pant_unlocked_id"));
+	}
+
+	[Fact]
 	public void MapShowsEachNodeStateFromTheRulesCampaignAndSavedResults()
 	{
 		GameManager gm = Boot();
