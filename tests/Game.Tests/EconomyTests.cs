@@ -102,7 +102,7 @@ public class EconomyTests
 	{
 		PlayerData player = Boot();
 		player.loot = 1000;
-		player.premiumCurrency = 15;
+		player.premiumCurrency = 6;
 		Singleton<GameManager>.Instance.SavedData.CampaignData.myCampaignProgress = 3;
 		Enter<InventoryScreenContext>("inventory_screen");
 		GameObject ullr = Child("UI/Items/ItemsTable", 1);
@@ -112,6 +112,7 @@ public class EconomyTests
 		CommonInventoryManager.ItemStatus bought = player.inventory.Find(delegate(CommonInventoryManager.ItemStatus s) { return s.name == "ski_F_Ullr"; });
 		Assert.Equal((int)CommonInventoryManager.InventoryStates.InDelivery, bought.state);
 		Assert.Equal(100, player.loot);
+		Assert.Equal(6, player.premiumCurrency);
 		Assert.Equal("6", ullr.transform.Find("drawer/state_indelivery/Cost/VALUE_TEXT").GetComponent<UILabel>().text);
 
 		Click(ullr.transform.Find("drawer/state_indelivery/Button").gameObject);
