@@ -98,7 +98,7 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void ATapJustBeforeTheJumpScoresPerfectAndIsLogged()
+	public void ATapJustBeforeTheJumpScoresPerfectShowsItsFeedbackAndIsLogged()
 	{
 		StartRace();
 		Tap();
@@ -108,6 +108,7 @@ public class RaceTests
 
 		Tap();
 		RunTo(jump.dist + 1f);
+		Assert.Equal("Perfect!", GameStart.Text("HUD/Perfect/feedback_perfect/Panel/Title"));
 
 		LevelEvent scored = Player.GetComponent<LevelEventTracker>().RetrieveLevelEvent(jump.m_ID.ToString());
 		Assert.True(Convert.ToSingle(scored.MetaData["JS"]) >= 90f);
