@@ -354,7 +354,7 @@ public class LevelResultsScreen : ScreenContext
 			DisplayMissionDetails(medal_completion_index);
 			m_trackPassStatusLabel.text = LocManager.Instance.GetSubstitutedLocString(raceResultsData.win ? "passed_id" : "passed_not_id", new string[] {"${trackName}"}, new string[] {LocManager.Instance.GetLocString(m_gameManager.SessionData.currentNode.locName.id)});
 		}
-		else if(m_gameManager.SessionData.raceSetupData.enableGhost)
+		else if(m_gameManager.SessionData.raceSetupData.enableGhost && m_gameManager.SessionData.raceSetupData.targetGoal.opponent != null)
 		{
 			// The target is beaten only when it is strictly greater than this race's time. A tie
 			// counts as lost.

@@ -16,13 +16,12 @@ public class RaceTests
 		Engine.Step(10);
 		UICamera.Notify(GameObject.Find("Map/Node1"), "OnClick", null);
 		Engine.Step(10);
-		return Play(gm, null);
+		return Play(gm);
 	}
 
-	// Play on the pre-race screen (racing the given ghost) loads the race scene with its setup.
-	static GameManager Play(GameManager gm, string ghostID)
+	// Play on the pre-race screen loads the race scene with its setup.
+	static GameManager Play(GameManager gm)
 	{
-		gm.SessionData.raceSetupData.ghostID = ghostID;
 		UICamera.Notify(GameObject.Find("UI/Play"), "OnClick", null);
 		for (int i = 0; i < 30 && Application.loadedLevelName != "prototype_level"; i++)
 		{
@@ -181,7 +180,7 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void AGhostSavedFromAFinishedRaceReplaysItsTapsInTheNextRace()
+	public void TheNextRaceRunsAgainstTheGhostOfThePlayersBestPickedOnThePreRaceLeaderboard()
 	{
 		GameManager gm = StartRace();
 		Tap();
@@ -189,20 +188,24 @@ public class RaceTests
 		RunTo(jump.dist - 3f);
 		Tap();
 		float prep = Convert.ToSingle(Player.GetComponent<LevelEventTracker>().RetrieveLevelEvent(jump.m_ID.ToString()).MetaData["JPE"]);
-		Engine.Step(600);
-		gm.SavedData.SaveLevelResults(1, gm.SessionData.raceResultsData.ghostForResult, false);
+		Engine.Step(800);
+		GameStart.Tap("UI/Retry");
+		Assert.Equal("Personal Best", GameStart.Text("UI/Leaderboard/List/Grid/LeaderboardItem(Clone)/NAME"));
 
-		gm.TransitionScene("pre_race_screen", false);
-		Engine.Step(10);
-		Play(gm, "1");
+		Play(gm);
+		Assert.Equal("Self", gm.SessionData.raceSetupData.ghostID);
 		GameObject ghost = Singleton<LevelManager>.Instance.Players[1];
-		Assert.True(ghost.activeSelf);
 		Assert.NotNull(ghost.GetComponent<GhostController>());
+		Tap();
 		Engine.Step(500);
 
 		LevelEvent replayed = ghost.GetComponent<LevelEventTracker>().RetrieveLevelEvent(Node("jump").m_ID.ToString());
 		Assert.Equal(prep, Convert.ToSingle(replayed.MetaData["JPE"]), 2);
 		Assert.True(replayed.MetaData.ContainsKey("JS"));
+		Assert.True(ghost.GetComponent<MovementController>().TotalDistanceTravelled > jump.dist);
+		Engine.Step(700);
+		Assert.Equal("level_results_screen", Application.loadedLevelName);
+		Assert.Equal("Best Time", GameStart.Text("UI/Stats/TimeToBeat/HEADER"));
 	}
 
 	[Fact]
