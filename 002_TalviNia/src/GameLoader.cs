@@ -140,6 +140,7 @@ public class GameLoader : MonoBehaviour
 		PopupManager.Create();
 		Singleton<SwrveAnalyticsWrapper>.AttemptCreatePrefab();
 		Singleton<ChartboostZalbeniaManager>.AttemptCreatePrefab();
+		UnityCloudHelper.Initialize();
 		PrintTime("After first creates");
 		Singleton<UserPictureDownloader>.Create();
 		PersistenceManager.Create();

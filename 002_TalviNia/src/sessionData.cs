@@ -230,6 +230,10 @@ public class SessionData
 	public void Initialize()
 	{
 		CreateInventoryPlayer();	
+		// This session's ad breaks, each met once on the way to the inventory screen.
+		adScreenSetup.playUnityCloudAd = true;
+		adScreenSetup.playVideo = true;
+		adScreenSetup.zoneKey = "YOUR_ZONE_KEY";
 	}
 	
 	public void CreateInventoryPlayer()

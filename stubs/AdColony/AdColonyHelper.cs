@@ -1,4 +1,5 @@
-// Stand-in for the AdColony plug-in helper: no ad service is reachable, so every video request is recorded and fails.
+// Stand-in for the AdColony plug-in helper: a video request is recorded and plays a video without a picture (started, then
+// finished a moment later); a request without a zone key fails.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -42,12 +43,30 @@ public class AdColonyHelper : MonoBehaviour
 	public void PlayVideoAd(string zoneKey)
 	{
 		requestedZones.Add(zoneKey);
-		if (OnAdFailed != null)
+		Debug.Log("AdColony stand-in: video requested for zone " + zoneKey);
+		if (string.IsNullOrEmpty(zoneKey))
 		{
-			AdFailEvent fail = new AdFailEvent();
-			fail.zoneKey = zoneKey;
-			fail.reason = "stand-in: no ad service";
-			OnAdFailed(fail);
+			if (OnAdFailed != null)
+			{
+				AdFailEvent fail = new AdFailEvent();
+				fail.zoneKey = zoneKey;
+				fail.reason = "no zone key";
+				OnAdFailed(fail);
+			}
+			return;
+		}
+		if (OnAdStarted != null)
+		{
+			OnAdStarted();
+		}
+		Invoke("FinishVideo", 1f);
+	}
+
+	void FinishVideo()
+	{
+		if (OnAdFinished != null)
+		{
+			OnAdFinished();
 		}
 	}
 }

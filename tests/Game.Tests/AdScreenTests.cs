@@ -56,16 +56,21 @@ public class AdScreenTests : IDisposable
 		return RulesEventsTracker.GetEventCount(scene, name);
 	}
 
+	// The results screen's Continue: a button that leads to the inventory screen.
+	static void Continue()
+	{
+		new GameObject("Continue").AddComponent<ButtonSceneChange>().sceneName = GameConst.SceneNames.INVENTORY_SCREEN;
+		GameStart.Tap("Continue");
+	}
+
 	[Fact]
-	public void InterstitialAdBreakShowsAnAdThenGoesToTheInventory()
+	public void OneSessionMeetsEachAdBreakOnceOnTheWayToTheInventory()
 	{
 		GameManager gm = Boot();
-		gm.SessionData.adScreenSetup.playUnityCloudAd = true;
-		gm.TransitionScene(GameConst.SceneNames.UNITYCLOUDAD, false);
-		Assert.True(RunUntil(() => Application.loadedLevelName == "UnityCloudAd"));
-		Engine.Frame();
-
+		AdColonyHelper.requestedZones.Clear();
+		Continue();
 		Assert.True(RunUntil(() => Interstitial.showing));
+		Assert.Equal("UnityCloudAd", Application.loadedLevelName);
 		Assert.Equal(1, Events("UnityCloudAd", "ad_start"));
 		Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("YOUR_APP_ID:YOUR_APP_SIGNATURE")), m_Service.configurationAuth[0]);
 		Assert.Equal(0f, Time.timeScale);
@@ -80,43 +85,40 @@ public class AdScreenTests : IDisposable
 		// The game resumes once the library's Displayed report has its reply, which may come after the scene change.
 		Assert.True(RunUntil(() => Application.loadedLevelName == "inventory_screen" && Time.timeScale == 1f));
 		Assert.Equal(1, Events("UnityCloudAd", "ad_finished"));
-		Assert.False(gm.SessionData.adScreenSetup.playUnityCloudAd);
+
+		// The next way to the inventory plays the video: asked a second after the screen starts, finished a moment later.
+		Continue();
+		Assert.Equal("ad", Application.loadedLevelName);
+		Engine.Step(20);
+		Assert.Empty(AdColonyHelper.requestedZones);
+		Assert.True(RunUntil(() => Application.loadedLevelName == "inventory_screen"));
+		Assert.Equal(new[] { "YOUR_ZONE_KEY" }, AdColonyHelper.requestedZones);
+		Assert.Equal(1, Events("ad", "ad_start"));
+		Assert.Equal(1, Events("ad", "ad_finished"));
+
+		Continue();
+		Assert.Equal("inventory_screen", Application.loadedLevelName);
+		Assert.Single(m_Service.adRequests);
 	}
 
 	[Fact]
-	public void InterstitialAdBreakLeavesOnAServiceErrorOrWithoutTheFlag()
+	public void AdBreaksLeaveOnAServiceErrorOrAVideoWithoutZoneKey()
 	{
-		GameManager gm = Boot();
 		m_Service.configurationStatus = 401;
-		gm.SessionData.adScreenSetup.playUnityCloudAd = true;
-		gm.TransitionScene(GameConst.SceneNames.UNITYCLOUDAD, false);
+		GameManager gm = Boot();
+		AdColonyHelper.requestedZones.Clear();
+		gm.SessionData.adScreenSetup.zoneKey = null;
+		Continue();
 
 		Assert.True(RunUntil(() => Application.loadedLevelName == "inventory_screen"));
 		Assert.Equal(0, Events("UnityCloudAd", "ad_start"));
 		Assert.Empty(m_Service.adRequests);
 		Assert.False(gm.SessionData.adScreenSetup.playUnityCloudAd);
 
-		gm.TransitionScene(GameConst.SceneNames.UNITYCLOUDAD, false);
-		Assert.True(RunUntil(() => Application.loadedLevelName == "UnityCloudAd"));
-		Engine.Step(10);
-		Assert.Equal("inventory_screen", Application.loadedLevelName);
-		Assert.Single(m_Service.configurationAuth);
-	}
-
-	[Fact]
-	public void VideoAdBreakAsksAdColonyAfterASecondAndGoesToTheInventoryWhenItFails()
-	{
-		GameManager gm = Boot();
-		AdColonyHelper.requestedZones.Clear();
-		gm.SessionData.adScreenSetup.playVideo = true;
-		gm.SessionData.adScreenSetup.zoneKey = "zone1";
-		gm.TransitionScene(GameConst.SceneNames.AD, false);
-		Assert.True(RunUntil(() => Application.loadedLevelName == "ad"));
-		Engine.Step(20);
-		Assert.Empty(AdColonyHelper.requestedZones);
-
+		Continue();
 		Assert.True(RunUntil(() => Application.loadedLevelName == "inventory_screen"));
-		Assert.Equal(new[] { "zone1" }, AdColonyHelper.requestedZones);
+		Assert.Equal(new string[] { null }, AdColonyHelper.requestedZones);
+		Assert.Equal(0, Events("ad", "ad_start"));
 		Assert.False(gm.SessionData.adScreenSetup.playVideo);
 	}
 

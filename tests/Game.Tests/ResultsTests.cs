@@ -201,6 +201,8 @@ public class ResultsTests : IDisposable
 		Assert.Equal("pre_race_screen", Application.loadedLevelName);
 
 		ShowResults(gm, BronzeIn80s(gm));
+		// With no ad break left this session (AdScreenTests take the way through them).
+		gm.SessionData.adScreenSetup = new SessionData.AdScreenSetup();
 		Tap("UI/Continue");
 		Assert.Equal("inventory_screen", Application.loadedLevelName);
 		Assert.Equal(progress + 1, gm.SessionData.inventoryScreenSetup.campaignLevel);

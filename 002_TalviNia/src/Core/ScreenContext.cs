@@ -99,7 +99,11 @@ public partial class ScreenContext : MonoBehaviour
 		ButtonSceneChange change = source != null ? source.GetComponent<ButtonSceneChange>() : null;
 		if (change != null && !string.IsNullOrEmpty(change.sceneName))
 		{
-			m_gameManager.TransitionScene(change.sceneName, false);
+			// The way to the inventory passes through an ad screen whose ad is still due this session.
+			SessionData.AdScreenSetup ads = m_gameManager.SessionData.adScreenSetup;
+			bool toInventory = change.sceneName == GameConst.SceneNames.INVENTORY_SCREEN;
+			m_gameManager.TransitionScene(toInventory && ads.playUnityCloudAd ? GameConst.SceneNames.UNITYCLOUDAD
+				: toInventory && ads.playVideo ? GameConst.SceneNames.AD : change.sceneName, false);
 		}
 	}
 
