@@ -24,8 +24,31 @@ namespace AdService
 		public string configurationBody;
 		// "<display_class> <orientation>" of each creative in the ad.
 		public string[] creatives = { "phone landscape", "phone portrait", "tablet landscape", "tablet portrait", "desktop landscape", "desktop portrait" };
-		// Scene file text served as the creative bundle; null serves the static ad.
-		public string sceneBundle;
+		// The scene ad: start relays to a spawn; a tap passes the nth-pulse gate to show a panel, animate the logo,
+		// close the ad and open its link.
+		public const string SceneAd = @"# scene UnityCloudInterstitialScene
+UnityCloudAdRoot : PulseOnStart
+UnityCloudAdRoot.PulseOnStart.pulseTargets.targets = @UnityCloudAdRoot/Relay
+UnityCloudAdRoot/Relay : RelayPulse
+UnityCloudAdRoot/Relay.RelayPulse.pulseTargets.targets = @UnityCloudAdRoot/Spawner
+UnityCloudAdRoot/Spawner : InstatiateOnPulse
+UnityCloudAdRoot/Spawner.InstatiateOnPulse.thingToInstantiate = @UnityCloudAdRoot/Snowflake
+UnityCloudAdRoot/Snowflake.GameObject.active = false
+UnityCloudAdRoot/Body : BoxCollider, PulseOnTap
+UnityCloudAdRoot/Body.PulseOnTap.pulseTargets.targets = @UnityCloudAdRoot/Nth
+UnityCloudAdRoot/Nth : PulseOnNthIncomingPulse
+UnityCloudAdRoot/Nth.PulseOnNthIncomingPulse.countUntil = 1
+UnityCloudAdRoot/Nth.PulseOnNthIncomingPulse.pulseTargets.targets = @UnityCloudAdRoot/Thanks @UnityCloudAdRoot/Logo @UnityCloudAdRoot/Close @UnityCloudAdRoot/Open
+UnityCloudAdRoot/Thanks : ActivateOnPulse
+UnityCloudAdRoot/Thanks.GameObject.active = false
+UnityCloudAdRoot/Logo : Animator, SetAnimatorParameterOnPulse
+UnityCloudAdRoot/Logo.SetAnimatorParameterOnPulse.parameterName = Tapped
+UnityCloudAdRoot/Close : CloseInterstitialOnPulse
+UnityCloudAdRoot/Open : OpenTargetURLOnPulse
+";
+
+		// Scene file text served as the creative bundle; null serves the static ad. AD_CREATIVE=scene serves SceneAd.
+		public string sceneBundle = Environment.GetEnvironmentVariable("AD_CREATIVE") == "scene" ? SceneAd : null;
 		public readonly List<string> startPings = new List<string>();
 		public readonly List<string> configurationAuth = new List<string>();
 		public readonly List<string> adRequests = new List<string>();
@@ -67,6 +90,7 @@ namespace AdService
 				{
 					JObject impression = JObject.Parse(body);
 					impressions.Add(impression["interstitial_id"] + " " + impression["event"]);
+					Console.WriteLine("Ad service stand-in: impression " + impressions[impressions.Count - 1]);
 					reply = new byte[0];
 				}
 				else if (path == "/bundle" && sceneBundle != null)

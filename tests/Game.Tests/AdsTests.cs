@@ -19,17 +19,6 @@ namespace Game.Tests
 
 	public class AdsTests : IDisposable
 	{
-		// A scene creative: its bundle is a scene file whose pulse scripts show a panel on start and close the ad on a tap.
-		const string SceneBundle = @"# scene UnityCloudInterstitialScene
-UnityCloudAdRoot : PulseOnStart
-UnityCloudAdRoot.PulseOnStart.pulseTargets.targets = @UnityCloudAdRoot/Panel
-UnityCloudAdRoot/Panel : ActivateOnPulse
-UnityCloudAdRoot/Panel.GameObject.active = false
-UnityCloudAdRoot/Close : BoxCollider, PulseOnTap, CloseInterstitialOnPulse
-UnityCloudAdRoot/Close.PulseOnTap.pulseTargets.targets = @UnityCloudAdRoot/Close
-UnityCloudAdRoot/Close.Transform.localScale = 0.1 0.1 0.1
-";
-
 		// Interstitial keeps its manager in a static field for the whole run: each test starts and ends without one.
 		static readonly FieldInfo s_Manager = typeof(Interstitial).GetField("m_Manager", BindingFlags.NonPublic | BindingFlags.Static);
 
@@ -122,16 +111,18 @@ UnityCloudAdRoot/Close.Transform.localScale = 0.1 0.1 0.1
 		[Fact]
 		public void SceneAdRunsItsPulseScriptsAndClosesThroughThePresenter()
 		{
-			m_Service.sceneBundle = SceneBundle;
+			m_Service.sceneBundle = AdServiceStandIn.SceneAd;
 			ShowAd();
-			Assert.True(RunUntil(() => GameObject.Find("UnityCloudAdRoot/Panel") != null));
+			// Start relays to the spawner.
+			Assert.True(RunUntil(() => GameObject.Find("Snowflake(Clone)") != null));
 
+			// A tap passes the gate: the ad closes and its link opens.
 			Tap(new Vector2(640, 360));
-
 			Assert.True(RunUntil(() => m_Events.Contains("hidden")));
 			Assert.Null(GameObject.Find("UnityCloudAdRoot"));
 			Assert.Equal(1f, Time.timeScale);
-			Assert.Equal(new[] { "local-1 0" }, m_Service.impressions);
+			Assert.Equal(new[] { "local-1 0", "local-1 2" }, m_Service.impressions);
+			Assert.Equal(new[] { m_Service.targetUrl }, Engine.OpenedUrls);
 		}
 
 		[Fact]
