@@ -119,10 +119,19 @@ static class Program
 				// The phone sends the game to the background and back.
 				Engine.Pause(words[0] == "pause");
 				break;
+			case "set":
+				if (!Engine.Set(arg))
+				{
+					Console.WriteLine("Nothing at " + arg);
+				}
+				break;
+			case "open":
+				Open(arg);
+				break;
 			case "quit":
 				return false;
 			default:
-				Console.WriteLine("Commands: step N, tap PATH [N], down, up, key NAME, look, pause, resume, quit");
+				Console.WriteLine("Commands: step N, tap PATH [N], down, up, key NAME, look, set PATH.Component.field = value, open SCENE, pause, resume, quit");
 				break;
 		}
 		return true;
@@ -147,6 +156,18 @@ static class Program
 		UICamera.Notify(go, "OnPress", true);
 		UICamera.Notify(go, "OnPress", false);
 		UICamera.Notify(go, "OnClick", null);
+		Engine.Frame();
+	}
+
+	// Opens a named scene as a developer does in the editor: loaded at once, the boot's kept objects stay.
+	static void Open(string scene)
+	{
+		if (!File.Exists(Path.Combine(Engine.ResourcesPath, "Scenes", scene + ".scene")))
+		{
+			Console.WriteLine("No scene " + scene);
+			return;
+		}
+		Engine.LoadScene(scene);
 		Engine.Frame();
 	}
 

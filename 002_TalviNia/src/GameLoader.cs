@@ -301,6 +301,8 @@ public class GameLoader : MonoBehaviour
 		Object.DontDestroyOnLoad(Singleton<FRSInAppPurchaseUtility>.Instance);
 		Object.DontDestroyOnLoad(Singleton<NotificationManager>.Instance);
 		Object.DontDestroyOnLoad(Singleton<Tutorial.TutorialManager>.Instance);
+		Singleton<DataDebugHelper>.AttemptCreatePrefab();
+		Object.DontDestroyOnLoad(Singleton<DataDebugHelper>.Instance);
 		Singleton<GameManager>.Instance.SessionData.InitializeGameSideNotifications();
 		// Runs last so saved quality, sound and language apply once all services exist.
 		SetupGameSettings();
