@@ -43,8 +43,9 @@ public class AdColonyHelper : MonoBehaviour
 	public void PlayVideoAd(string zoneKey)
 	{
 		requestedZones.Add(zoneKey);
-		Debug.Log("AdColony stand-in: video requested for zone " + zoneKey);
-		if (string.IsNullOrEmpty(zoneKey))
+		bool fails = string.IsNullOrEmpty(zoneKey);
+		Debug.Log("AdColony stand-in: video for zone " + zoneKey + (fails ? " failed: no zone key" : " started, finishes in a second"));
+		if (fails)
 		{
 			if (OnAdFailed != null)
 			{

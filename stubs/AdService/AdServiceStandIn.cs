@@ -33,8 +33,11 @@ UnityCloudAdRoot/Relay : RelayPulse
 UnityCloudAdRoot/Relay.RelayPulse.pulseTargets.targets = @UnityCloudAdRoot/Spawner
 UnityCloudAdRoot/Spawner : InstatiateOnPulse
 UnityCloudAdRoot/Spawner.InstatiateOnPulse.thingToInstantiate = @UnityCloudAdRoot/Snowflake
+UnityCloudAdRoot/Snowflake : UILabel
+UnityCloudAdRoot/Snowflake.UILabel.text = *
 UnityCloudAdRoot/Snowflake.GameObject.active = false
-UnityCloudAdRoot/Body : BoxCollider, PulseOnTap
+UnityCloudAdRoot/Body : BoxCollider, PulseOnTap, UILabel
+UnityCloudAdRoot/Body.UILabel.text = Ride the new skis: tap here
 UnityCloudAdRoot/Body.PulseOnTap.pulseTargets.targets = @UnityCloudAdRoot/Nth
 UnityCloudAdRoot/Nth : PulseOnNthIncomingPulse
 UnityCloudAdRoot/Nth.PulseOnNthIncomingPulse.countUntil = 1
