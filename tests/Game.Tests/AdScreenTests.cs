@@ -40,13 +40,12 @@ public class AdScreenTests : IDisposable
 		return GameStart.Boot(null);
 	}
 
-	// Frames at a phone's pace, so the screen's 5 s timeout is real time for the ad service's replies.
+	// Frames until done (the engine paces them while the ad service has not answered).
 	static bool RunUntil(Func<bool> done)
 	{
 		for (int i = 0; i < 1000 && !done(); i++)
 		{
 			Engine.Frame();
-			Thread.Sleep(33);
 		}
 		return done();
 	}

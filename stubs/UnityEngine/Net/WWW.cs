@@ -16,6 +16,8 @@ namespace UnityEngine
 
 		readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
 		volatile bool m_Done;
+		// Requests sent and not yet answered: while there are any, frames take their real time (Engine.Frame).
+		internal static int s_InFlight;
 
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; }
@@ -65,6 +67,7 @@ namespace UnityEngine
 					}
 				}
 			}
+			Interlocked.Increment(ref s_InFlight);
 			Task.Run(() => Send(request));
 		}
 
@@ -96,6 +99,7 @@ namespace UnityEngine
 			{
 				error = e.Message;
 			}
+			Interlocked.Decrement(ref s_InFlight);
 			m_Done = true;
 		}
 
