@@ -294,6 +294,7 @@ public class LandingScreenContext : ScreenContext
 	{	
 		m_gameManager.OnPreTransitionScene -= preTransitionScreen;
 		m_gameManager.OnPreTransitionScene -= transitionSceneEvent_OnPreTransitionScene;
+		m_gameManager.OnTransitionScene -= transitionScreen;
 		m_gameManager.SessionData.CreateInventoryPlayer();
 		GameLogicFunctions.EquipPlayerObjectFromWargearManager(m_gameManager.SessionData.InventoryPlayerObject, true);
 		m_gameManager.SessionData.garbageCollectorSceneSetup.sceneName = "LandingScreen";

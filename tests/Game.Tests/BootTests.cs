@@ -173,6 +173,13 @@ public class BootTests : IDisposable
 		Engine.Step(10);
 		Assert.Equal("LandingScreen", Application.loadedLevelName);
 		Assert.Equal(0, QualitySettings.GetQualityLevel());
+
+		Engine.Step(40);
+		Tap("UI/GoRace/Tutorial");
+		Engine.Step(10);
+		Tap("Map/Node1");
+		Engine.Step(10);
+		Assert.Equal("pre_race_screen", Application.loadedLevelName);
 	}
 
 	[Fact]
