@@ -114,33 +114,31 @@ public class ServicesTests : IDisposable
 	}
 
 	[Fact]
-	public void ResetProgressClearsTheSavesAndWaitsForTheServer()
+	public void ResetProgressFromTheSettingsAsksFirstThenClearsTheSavesAndWaitsForTheServer()
 	{
-		Boot();
-		Singleton<GameManager>.Instance.SavedData.PersistentPlayerData.ticketCount = 1;
-		Singleton<GameManager>.Instance.SavedData.SavePlayerData(false);
-		GameObject settings = Engine.BuildFromText(string.Join("\n",
-			"Settings : PopupUIManager, ResetProgressHelper",
-			"Settings/confirmation_reset",
-			"Settings/confirmation_reset/Yes : UIButton",
-			"Settings/confirmation_reset/No : UIButton",
-			"Settings/confirmation_reset/Loading",
-			"Settings.ResetProgressHelper.m_popupManager = @Settings",
-			"Settings.ResetProgressHelper.m_confirmationButton = @Settings/confirmation_reset/Yes",
-			"Settings.ResetProgressHelper.m_cancelButton = @Settings/confirmation_reset/No",
-			"Settings.ResetProgressHelper.m_loadingIndicator = @Settings/confirmation_reset/Loading"));
+		GameManager gm = GameStart.Boot(null);
+		gm.SavedData.PersistentPlayerData.ticketCount = 1;
+		gm.SavedData.SavePlayerData(false);
+		GameStart.Tap("UI/Options");
+		GameStart.Tap("UI/Popups/settings/Panel/Reset");
+		Assert.Equal("Reset all progress? This cannot be undone.", GameStart.Text("UI/Popups/confirmation_reset/Title"));
+
+		GameStart.Tap("UI/Popups/confirmation_reset/No");
+		Assert.Null(GameObject.Find("UI/Popups/confirmation_reset"));
+		Assert.NotNull(GameObject.Find("UI/Popups/settings/Panel/Reset"));
 		Assert.True(File.Exists(Path.Combine(m_DataDir, "PersistentPlayerData.dat")));
 
-		settings.SendMessage("ResetConfirmed");
+		GameStart.Tap("UI/Popups/settings/Panel/Reset");
+		UICamera.Notify(GameObject.Find("UI/Popups/confirmation_reset/Yes"), "OnClick", null);
 		Assert.Empty(Directory.GetFiles(m_DataDir));
-		Assert.True(settings.transform.Find("confirmation_reset/Loading").gameObject.activeSelf);
+		Assert.NotNull(GameObject.Find("UI/Popups/confirmation_reset/Loading"));
 
-		for (int i = 0; i < 200 && settings.transform.Find("confirmation_reset").gameObject.activeSelf; i++)
+		for (int i = 0; i < 200 && GameObject.Find("UI/Popups/confirmation_reset") != null; i++)
 		{
 			Engine.Frame();
 			System.Threading.Thread.Sleep(5);
 		}
-		Assert.False(settings.transform.Find("confirmation_reset").gameObject.activeSelf);
-		Assert.NotEqual(1, Singleton<GameManager>.Instance.SavedData.PersistentPlayerData.ticketCount);
+		Assert.Null(GameObject.Find("UI/Popups/confirmation_reset"));
+		Assert.NotEqual(1, gm.SavedData.PersistentPlayerData.ticketCount);
 	}
 }
