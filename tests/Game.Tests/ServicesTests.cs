@@ -114,6 +114,18 @@ public class ServicesTests : IDisposable
 	}
 
 	[Fact]
+	public void NewStartShowsNoSocialNetworkAsConnected()
+	{
+		GameStart.Boot(null);
+		Engine.Step(40);
+
+		Assert.NotNull(GameObject.Find("UI/Social"));
+		Assert.Null(GameObject.Find("UI/Social/FacebookEnabled"));
+		Assert.Null(GameObject.Find("UI/Social/GooglePlayEnabled"));
+		Assert.Null(GameObject.Find("UI/Social/GameCenterEnabled"));
+	}
+
+	[Fact]
 	public void ResetProgressFromTheSettingsAsksFirstThenClearsTheSavesAndWaitsForTheServer()
 	{
 		GameManager gm = GameStart.Boot(null);
