@@ -221,19 +221,24 @@ public class CoreTests
 		Popup.PopupOkButtonPressed += delegate { oks++; };
 
 		PopupManager.Instance.RequestPopup(new PopupManager.PopupInfo("elsewhere"));
-		PopupManager.Instance.RequestPopup(new PopupManager.PopupInfo("store_confirmation", "best_time_id", "Bought!", string.Empty, 100, 100, false, false, false, -1f, -1f, string.Empty, "loc_id", PopupManager.ButtonsEnabled.CLOSE));
+		PopupManager.Instance.RequestPopup(new PopupManager.PopupInfo("store_confirmation", "best_time_id", "Bought! Your new skis wait at the lodge, waxed and ready.", string.Empty, 20, 30, false, false, false, -1f, -1f, string.Empty, "loc_id", PopupManager.ButtonsEnabled.CLOSE));
 		Engine.Step(2);
 
 		Assert.True(window.activeSelf);
 		Assert.Equal("Best Time", window.transform.Find("Title").GetComponent<UILabel>().text);
-		Assert.Equal("Bought!", window.transform.Find("Description").GetComponent<UILabel>().text);
+		Assert.Equal("Bought! Your new skis\nwait at the", window.transform.Find("Description").GetComponent<UILabel>().text);
 		Assert.True(PopupManager.Instance.WasOverlayRequested(null));
 		Assert.Equal("elsewhere", PopupManager.Instance.GetRequestedOverlay(null).name);
 
 		window.transform.Find("Ok").gameObject.SendMessage("OnClick");
 		Engine.Frame();
 
-		Assert.Equal(1, oks);
+		Assert.True(window.activeSelf);
+		Assert.Equal("lodge, waxed\nand ready.", window.transform.Find("Description").GetComponent<UILabel>().text.Trim());
+		window.transform.Find("Ok").gameObject.SendMessage("OnClick");
+		Engine.Frame();
+
+		Assert.Equal(2, oks);
 		Assert.False(window.activeSelf);
 		PopupManager.Instance.ClearAllRequests();
 	}

@@ -24,6 +24,8 @@ namespace TalviNia
 			public string extraInfo;
 			public string textFormat;
 			public string icon;
+			public int width;
+			public int height;
 			public float lifetime = -1f;
 			public ButtonsEnabled buttons = ButtonsEnabled.CLOSE;
 			public Rules.Popup popupDefinition;
@@ -52,6 +54,8 @@ namespace TalviNia
 				this.title = title;
 				this.description = description;
 				this.extraInfo = extraInfo;
+				this.width = width;
+				this.height = height;
 				this.lifetime = lifetime;
 				this.textFormat = textFormat;
 				this.buttons = buttons;
@@ -230,7 +234,7 @@ namespace TalviNia
 			m_current.SetActive(true);
 			if (!string.IsNullOrEmpty(info.description))
 			{
-				m_current.SetDescription(loc ? LocManager.Instance.GetLocString(info.description) : info.description, 0, 0, false);
+				m_current.SetDescription(loc ? LocManager.Instance.GetLocString(info.description) : info.description, info.width, info.height, false);
 			}
 			if (!string.IsNullOrEmpty(m_current.sfxName))
 			{
