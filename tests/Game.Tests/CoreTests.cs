@@ -242,4 +242,24 @@ public class CoreTests
 		Assert.False(window.activeSelf);
 		PopupManager.Instance.ClearAllRequests();
 	}
+
+	[Fact]
+	public void APopupLeftUnshownOnItsScreenDoesNotShowOnTheNext()
+	{
+		GameStart.Boot("core-tests");
+		Tutorial.TutorialManager.Instance.Unlock("NewGearNotification");
+		Rules.RulesManager.Instance().GetByName<Rules.Popup>("feedbackLate", true).Execute();
+		Engine.Step(2);
+		Assert.True(PopupManager.Instance.WasOverlayRequested("feedbackLate"));
+
+		GameStart.Enter("inventory_screen");
+
+		Assert.Equal("WELCOME TO THE GEAR SHOP", GameStart.Text("UI/Popups/new_gear_message/Panel/Title"));
+
+		Singleton<GameManager>.Instance.SavedData.LevelResults[1].ratingAchieved = 1;
+		GameStart.Enter("boost_screen");
+		GameStart.Tap("UI/Selected/Buy");
+
+		Assert.Equal("Not enough Gold", GameStart.Text("UI/Popups/cost_fail/Panel/Title"));
+	}
 }

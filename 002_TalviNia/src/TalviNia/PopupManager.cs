@@ -6,7 +6,8 @@ namespace TalviNia
 {
 	/// <summary>
 	/// Queues popup requests; each screen's PopupUIManager takes the ones it has a window for, one at
-	/// a time. A request no window has taken yet is an overlay the next screen may pick up.
+	/// a time. A request no window has taken yet is an overlay its screen may pick up; one still
+	/// waiting when the scene changes is dropped, so it never shows on another screen.
 	/// </summary>
 	public class PopupManager
 	{
@@ -65,6 +66,7 @@ namespace TalviNia
 
 		private static PopupManager s_instance;
 		private List<PopupInfo> m_requests = new List<PopupInfo>();
+		private string m_scene;
 
 		public static PopupManager Instance
 		{
@@ -87,6 +89,7 @@ namespace TalviNia
 
 		public void RequestPopup(PopupInfo info)
 		{
+			DropOtherScenesRequests();
 			m_requests.Add(info);
 		}
 
@@ -105,6 +108,7 @@ namespace TalviNia
 		/// </summary>
 		public PopupInfo GetRequestedOverlay(string name)
 		{
+			DropOtherScenesRequests();
 			return m_requests.Find(delegate(PopupInfo r) { return name == null || r.name == name; });
 		}
 
@@ -115,9 +119,19 @@ namespace TalviNia
 
 		public PopupInfo TakeRequest(PopupUIManager ui)
 		{
+			DropOtherScenesRequests();
 			PopupInfo info = m_requests.Find(delegate(PopupInfo r) { return ui.GetWindow(r) != null; });
 			m_requests.Remove(info);
 			return info;
+		}
+
+		private void DropOtherScenesRequests()
+		{
+			if (m_scene != Application.loadedLevelName)
+			{
+				m_requests.Clear();
+				m_scene = Application.loadedLevelName;
+			}
 		}
 	}
 
