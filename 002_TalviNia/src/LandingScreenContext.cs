@@ -474,14 +474,6 @@ public class LandingScreenContext : ScreenContext
 		Rules.Popup popup = RulesManager.Instance().GetByName<Rules.Popup>("frontEndOptions", true);
 		popup.Execute();
 	}
-
-	/// <summary>
-	/// The settings popup's Reset button: its ResetProgressHelper answers Yes and No.
-	/// </summary>
-	void OpenResetConfirmation()
-	{
-		m_popupValidator.m_popupManager.GetPopupByName("confirmation_reset").SetActive(true);
-	}
 	void StartTutorial()
 	{
 		Singleton<TutorialManager>.Instance.SendEvent("tutorial_start");

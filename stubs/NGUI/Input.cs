@@ -1,4 +1,4 @@
-// Stand-in for NGUI (UI plug-in): click delivery (UICamera.Notify) to listeners, button messages and buttons.
+// Stand-in for NGUI (UI plug-in): click delivery (UICamera.Notify) to listeners, button messages, button activation and buttons.
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -85,4 +85,16 @@ public class UIButtonMessage : MonoBehaviour
 
 public class UIButtonSound : MonoBehaviour
 {
+}
+
+// A click sets its target active (state) or inactive.
+public class UIButtonActivate : MonoBehaviour
+{
+	public GameObject target;
+	public bool state = true;
+
+	void OnClick()
+	{
+		if (target != null) target.SetActive(state);
+	}
 }
