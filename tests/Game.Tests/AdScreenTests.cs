@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using AdService;
 using TalviNia;
 using Unity.Ads;
@@ -137,7 +136,6 @@ public class AdScreenTests : IDisposable
 		Assert.Equal(new[] { "showInterstitial(Campaign_To_Landing)" }, Chartboost.calls.Where(c => c.StartsWith("show")));
 
 		Singleton<ChartboostZalbeniaManager>.Instance.minimumTimeBetweenIntersitials = 0.01f;
-		Thread.Sleep(50);
 		Singleton<ChartboostZalbeniaManager>.Instance.ShowInterstitial("Store");
 		Engine.Frame();
 		Assert.Equal("showInterstitial(Store)", Chartboost.calls.Last());

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine (engine): Application, Time, Input, Screen, SystemInfo, PlayerPrefs, Debug, Random, Resources.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -33,13 +32,13 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		internal static float s_Time, s_Delta, s_LevelTime;
+		// s_Real: the frames' unscaled time, as a phone's clock runs while the host plays its frames.
+		internal static float s_Time, s_Delta, s_LevelTime, s_Real;
 		internal static int s_Frame;
-		static Stopwatch s_Clock = Stopwatch.StartNew();
 		public static float timeScale = 1f;
 		public static float time { get { return s_Time; } }
 		public static float deltaTime { get { return s_Delta; } }
-		public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
+		public static float realtimeSinceStartup { get { return s_Real; } }
 		public static int frameCount { get { return s_Frame; } }
 	}
 
