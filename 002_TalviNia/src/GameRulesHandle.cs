@@ -26,7 +26,11 @@ public sealed class GameRulesHandle : RulesHandle
 	public void OnTapForStart(Hashtable data)
 	{
 		FireEvent("tap_start", gameObject);
-		Tutorial.TutorialManager.TrySendEvent("tap_start");
+		// Only the player's own start leads the tutorial on; a ghost replays its start through here too.
+		if (gameObject == Singleton<LevelManager>.Instance.MainPlayer)
+		{
+			Tutorial.TutorialManager.TrySendEvent("tap_start");
+		}
 	}
 
 	public void OnStartLevel(Hashtable data)

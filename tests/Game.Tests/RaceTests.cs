@@ -85,14 +85,14 @@ public class RaceTests
 		Assert.False(Singleton<GameManager>.Instance.TransitionWipe.transform.Find("Wipe").gameObject.activeSelf);
 		Engine.Step(30);
 		Assert.Equal(0f, Travelled);
-		Assert.Equal(0f, Player.GetComponent<GameplayStatTracker>().GetTimeScore());
+		Assert.InRange(Player.GetComponent<GameplayStatTracker>().GetTimeScore(), 0.9f, 1.1f);
 
 		Tap();
 		Engine.Step(60);
 
 		Assert.True(Player.GetComponent<RulesHandle>().RulesMixin.HasStatusWithTag("active"));
 		Assert.True(Travelled > 5f);
-		Assert.InRange(Player.GetComponent<GameplayStatTracker>().GetTimeScore(), 2f, 2.1f);
+		Assert.InRange(Player.GetComponent<GameplayStatTracker>().GetTimeScore(), 3f, 3.1f);
 		Assert.NotNull(level.GameplayCamera.GetCurrentCameraPolicy());
 	}
 
@@ -206,6 +206,53 @@ public class RaceTests
 		Engine.Step(700);
 		Assert.Equal("level_results_screen", Application.loadedLevelName);
 		Assert.Equal("Best Time", GameStart.Text("UI/Stats/TimeToBeat/HEADER"));
+	}
+
+	// The frames until the results screen, then the race time it was handed.
+	static float Finish(GameManager gm)
+	{
+		Engine.Step(1000);
+		Assert.Equal("level_results_screen", Application.loadedLevelName);
+		return gm.SessionData.raceResultsData.levelTime;
+	}
+
+	[Fact]
+	public void AGhostLeavesWhenTheRecordedRunLeftSoTheSameStartGivesTheSameTimeAndOneTutorialStep()
+	{
+		GameManager gm = GameStart.Boot("race-tests");
+		Engine.Step(40);
+		GameStart.Tap("UI/GoRace/Tutorial");
+		GameStart.Tap("Map/Node1");
+		Play(gm);
+		Engine.Step(60);
+		Tap();
+		float alone = Finish(gm);
+		GameStart.Tap("UI/Retry");
+
+		Play(gm);
+		Engine.Step(30);
+		Assert.Equal(0f, Singleton<LevelManager>.Instance.Players[1].GetComponent<MovementController>().TotalDistanceTravelled);
+		Engine.Step(30);
+		Tap();
+
+		Assert.Equal(new[] { "gameplay3-1" }, Tutorial.TutorialManager.Instance.ActiveTutorialSteps.Keys);
+		Assert.InRange(Finish(gm), alone - 0.04f, alone + 0.04f);
+	}
+
+	[Fact]
+	public void TheStartIsScoredByTheRaceClockAtTheTapSoASoonerTapIsPerfectAndFaster()
+	{
+		GameManager gm = StartRace();
+		Engine.Step(75);
+		Tap();
+		Assert.Equal("Late", GameStart.Text("HUD/Late/feedback_late/Panel/Title"));
+		float late = Finish(gm);
+		GameStart.Tap("UI/Retry");
+
+		Play(gm);
+		Tap();
+		Assert.Equal("Perfect!", GameStart.Text("HUD/Perfect/feedback_perfect/Panel/Title"));
+		Assert.True(Finish(gm) < late - 2f);
 	}
 
 	[Fact]

@@ -181,8 +181,8 @@ public class CommonMovementController : EntityComponent
 }
 
 /// <summary>
-/// The racer's forward speed in units per second: while the racer is racing (rules tag "active",
-/// time not paused) it accelerates to its top speed, set between the slowest and fastest top speed
+/// The racer's forward speed in units per second: while the racer is racing (rules tag "active" past
+/// the start sequence, time not paused) it accelerates to its top speed, set between the slowest and fastest top speed
 /// by m_speedBlend (the gear's 0..1 top speed stat); penalties and boosts adjust it.
 /// </summary>
 public class SpeedModel : MonoBehaviour
@@ -243,7 +243,7 @@ public class SpeedModel : MonoBehaviour
 
 	public void Update()
 	{
-		if (m_rulesHandle != null && m_rulesHandle.RulesMixin.HasStatusWithTag("active") && !m_rulesHandle.RulesMixin.HasStatusWithTag("pause_time"))
+		if (m_rulesHandle != null && m_rulesHandle.RulesMixin.HasStatusWithTag("active") && !m_rulesHandle.RulesMixin.HasStatusWithTag("inStartSequence") && !m_rulesHandle.RulesMixin.HasStatusWithTag("pause_time"))
 		{
 			float acceleration = m_acceleration * (m_curveTime > 0f ? CurveAccelerationModifier : 1f);
 			m_currentSpeed = Mathf.MoveTowards(m_currentSpeed, TopSpeed, acceleration * Time.deltaTime);
