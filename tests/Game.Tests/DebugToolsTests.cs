@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using TalviNia;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -29,5 +31,15 @@ public class DebugToolsTests
 		Engine.Step(2);
 
 		Assert.Equal(LocManager.Instance.GetLocString("boost_last_chance_id"), GameStart.Text("UI/Popups/dialog/Panel/Description"));
+
+		// Later presses step through the rules popups, each in the window of its type.
+		List<string> shown = new List<string>();
+		for (int i = 0; i < 6; i++)
+		{
+			Engine.PressKey(KeyCode.Space);
+			Engine.Step(2);
+			shown.Add(Object.FindObjectsOfType<Popup>().Single(p => p.IsActive()).name);
+		}
+		Assert.Superset(new HashSet<string> { "feedback_perfect", "feedback_good", "feedback_late", "hint", "settings" }, new HashSet<string>(shown));
 	}
 }
