@@ -1,6 +1,7 @@
 // The start: plays the engine's part for the game. Builds the boot scene, runs frames at a fixed
 // 1/30 s and reads commands from standard input (see README.md).
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -93,11 +94,11 @@ static class Program
 				}
 				break;
 			case "down":
-				Engine.PointerDown(centre);
+				Engine.PointerDown(Position(arg) ?? centre);
 				Engine.Frame();
 				break;
 			case "up":
-				Engine.PointerUp();
+				Engine.PointerUp(Position(arg));
 				Engine.Frame();
 				break;
 			case "key":
@@ -131,7 +132,7 @@ static class Program
 			case "quit":
 				return false;
 			default:
-				Console.WriteLine("Commands: step N, tap PATH [N], down, up, key NAME, look, set PATH.Component.field = value, open SCENE, pause, resume, quit");
+				Console.WriteLine("Commands: step N, tap PATH [N], down [X Y], up [X Y], key NAME, look, set PATH.Component.field = value, open SCENE, pause, resume, quit");
 				break;
 		}
 		return true;
@@ -157,6 +158,19 @@ static class Program
 		UICamera.Notify(go, "OnPress", false);
 		UICamera.Notify(go, "OnClick", null);
 		Engine.Frame();
+	}
+
+	// A screen position "X Y" in pixels from the bottom left, as the engine's Input gives it; none when not given.
+	static Vector2? Position(string arg)
+	{
+		string[] xy = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		float x, y;
+		if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+			&& float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+		{
+			return new Vector2(x, y);
+		}
+		return null;
 	}
 
 	// Opens a named scene as a developer does in the editor: loaded at once, the boot's kept objects stay.

@@ -7,6 +7,9 @@ using Xunit;
 // The start as a player drives it: commands on standard input, the screen as text on standard output.
 public class HostTests : IDisposable
 {
+	// Interstitial keeps its ad manager in a static field: each start begins without one, as in the host's own process.
+	static readonly FieldInfo s_AdManager = typeof(Unity.Ads.Interstitial).GetField("m_Manager", BindingFlags.NonPublic | BindingFlags.Static);
+
 	readonly string m_DataDir = Path.Combine(Path.GetTempPath(), "host-tests-" + Guid.NewGuid());
 
 	public HostTests()
@@ -22,6 +25,7 @@ public class HostTests : IDisposable
 	static string Host(params string[] commands)
 	{
 		TalviNia.PopupManager.Instance.ClearAllRequests();
+		s_AdManager.SetValue(null, null);
 		TextReader input = Console.In;
 		TextWriter output = Console.Out;
 		StringWriter screen = new StringWriter();
@@ -54,5 +58,16 @@ public class HostTests : IDisposable
 		PlayerData player = Singleton<GameManager>.Instance.SavedData.PersistentPlayerData;
 		Assert.Equal(new[] { 2, 250 }, new[] { player.premiumCurrency, player.loot });
 		Assert.Matches(@"Notification (\d+) scheduled[\s\S]*Notification \1 cancelled", run);
+	}
+
+	[Fact]
+	public void StaticInterstitialAfterARaceClosesByItsCloseImageOnTheWayToTheGearShop()
+	{
+		string run = Host("step 400", "tap UI/Popups/selfcontrols/Panel/Ok", "tap UI/GoRace/Tutorial", "step 60", "tap Map/Node1", "step 60",
+			"tap UI/Play", "step 120", "down", "up", "step 900", "tap UI/Continue", "step 200", "down 1000 560", "up", "step 60", "look", "quit");
+
+		Assert.Matches(@"impression \S+ 0[\s\S]*scene: inventory_screen", run);
+		Assert.DoesNotMatch(@"impression \S+ 2", run);
+		Assert.DoesNotContain("Open URL", run);
 	}
 }

@@ -66,7 +66,12 @@ namespace UnityEngine
 			s_Down = Time.frameCount + 1;
 			s_Up = int.MaxValue;
 		}
-		internal static void Up() { s_Up = Math.Max(Time.frameCount + 1, s_Down + 1); }
+		// The touch ends where it went down, or at pos where it moved there.
+		internal static void Up(Vector2? pos)
+		{
+			if (pos.HasValue) s_Pos = pos.Value;
+			s_Up = Math.Max(Time.frameCount + 1, s_Down + 1);
+		}
 
 		static int F { get { return Time.frameCount; } }
 		public static Vector3 mousePosition { get { return new Vector3(s_Pos.x, s_Pos.y, 0f); } }
