@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using AdService;
 using TalviNia;
@@ -12,9 +11,6 @@ using Xunit;
 
 public class AdScreenTests : IDisposable
 {
-	// Interstitial keeps its manager in a static field for the whole run: each test starts and ends without one.
-	static readonly FieldInfo s_Manager = typeof(Interstitial).GetField("m_Manager", BindingFlags.NonPublic | BindingFlags.Static);
-
 	readonly AdServiceStandIn m_Service = new AdServiceStandIn();
 	readonly string m_DataDir = Path.Combine(Path.GetTempPath(), "adscreen-tests-" + Guid.NewGuid());
 
@@ -22,14 +18,14 @@ public class AdScreenTests : IDisposable
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_DataDir);
 		Environment.SetEnvironmentVariable("GAME_HOSTS", "ads.example.invalid=127.0.0.1:" + m_Service.Start());
-		s_Manager.SetValue(null, null);
+		GameStart.ForgetAdManager();
 	}
 
 	public void Dispose()
 	{
 		m_Service.Stop();
 		Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-		s_Manager.SetValue(null, null);
+		GameStart.ForgetAdManager();
 		Time.timeScale = 1f;
 		Directory.Delete(m_DataDir, true);
 	}

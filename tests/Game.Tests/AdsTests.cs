@@ -19,9 +19,6 @@ namespace Game.Tests
 
 	public class AdsTests : IDisposable
 	{
-		// Interstitial keeps its manager in a static field for the whole run: each test starts and ends without one.
-		static readonly FieldInfo s_Manager = typeof(Interstitial).GetField("m_Manager", BindingFlags.NonPublic | BindingFlags.Static);
-
 		readonly AdServiceStandIn m_Service = new AdServiceStandIn();
 		readonly List<string> m_Events = new List<string>();
 		readonly string m_DataDir = Path.Combine(Path.GetTempPath(), "ads-tests-" + Guid.NewGuid());
@@ -32,7 +29,7 @@ namespace Game.Tests
 			Environment.SetEnvironmentVariable("GAME_HOSTS", "ads.example.invalid=127.0.0.1:" + m_Service.Start());
 			Engine.Reset();
 			Time.timeScale = 1f;
-			s_Manager.SetValue(null, null);
+			GameStart.ForgetAdManager();
 			new GameObject("App").AddComponent<AdsTestApp>();
 			Interstitial.onError = e => m_Events.Add("error " + e.Message);
 			Interstitial.onStartSessionSuccess = () => m_Events.Add("session");
@@ -44,7 +41,7 @@ namespace Game.Tests
 		{
 			m_Service.Stop();
 			Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-			s_Manager.SetValue(null, null);
+			GameStart.ForgetAdManager();
 			Time.timeScale = 1f;
 			Directory.Delete(m_DataDir, true);
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -40,6 +41,13 @@ static class GameStart
 	{
 		UICamera.Notify(GameObject.Find(path), "OnClick", null);
 		Engine.Step(10);
+	}
+
+	// Interstitial keeps its ad manager in a static field for the whole run: each test and each start of the host
+	// begins without one, as a new process does.
+	public static void ForgetAdManager()
+	{
+		typeof(Unity.Ads.Interstitial).GetField("m_Manager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 	}
 
 	public static string Text(string path)

@@ -7,9 +7,6 @@ using Xunit;
 // The start as a player drives it: commands on standard input, the screen as text on standard output.
 public class HostTests : IDisposable
 {
-	// Interstitial keeps its ad manager in a static field: each start begins without one, as in the host's own process.
-	static readonly FieldInfo s_AdManager = typeof(Unity.Ads.Interstitial).GetField("m_Manager", BindingFlags.NonPublic | BindingFlags.Static);
-
 	readonly string m_DataDir = Path.Combine(Path.GetTempPath(), "host-tests-" + Guid.NewGuid());
 
 	public HostTests()
@@ -25,7 +22,7 @@ public class HostTests : IDisposable
 	static string Host(params string[] commands)
 	{
 		TalviNia.PopupManager.Instance.ClearAllRequests();
-		s_AdManager.SetValue(null, null);
+		GameStart.ForgetAdManager();
 		TextReader input = Console.In;
 		TextWriter output = Console.Out;
 		StringWriter screen = new StringWriter();
