@@ -9,25 +9,10 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-public class AdScreenTests : IDisposable
+public class AdScreenTests : AdServiceRun
 {
-	readonly AdServiceStandIn m_Service = new AdServiceStandIn();
-	readonly string m_DataDir = Path.Combine(Path.GetTempPath(), "adscreen-tests-" + Guid.NewGuid());
-
-	public AdScreenTests()
+	public AdScreenTests() : base("adscreen-tests")
 	{
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_DataDir);
-		Environment.SetEnvironmentVariable("GAME_HOSTS", "ads.example.invalid=127.0.0.1:" + m_Service.Start());
-		GameStart.ForgetAdManager();
-	}
-
-	public void Dispose()
-	{
-		m_Service.Stop();
-		Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-		GameStart.ForgetAdManager();
-		Time.timeScale = 1f;
-		Directory.Delete(m_DataDir, true);
 	}
 
 	static GameManager Boot()

@@ -17,33 +17,19 @@ namespace Game.Tests
 	{
 	}
 
-	public class AdsTests : IDisposable
+	public class AdsTests : AdServiceRun
 	{
-		readonly AdServiceStandIn m_Service = new AdServiceStandIn();
 		readonly List<string> m_Events = new List<string>();
-		readonly string m_DataDir = Path.Combine(Path.GetTempPath(), "ads-tests-" + Guid.NewGuid());
 
-		public AdsTests()
+		public AdsTests() : base("ads-tests")
 		{
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_DataDir);
-			Environment.SetEnvironmentVariable("GAME_HOSTS", "ads.example.invalid=127.0.0.1:" + m_Service.Start());
 			Engine.Reset();
 			Time.timeScale = 1f;
-			GameStart.ForgetAdManager();
 			new GameObject("App").AddComponent<AdsTestApp>();
 			Interstitial.onError = e => m_Events.Add("error " + e.Message);
 			Interstitial.onStartSessionSuccess = () => m_Events.Add("session");
 			Interstitial.onShowInterstitialSuccess = key => m_Events.Add("shown");
 			Interstitial.onHideInterstitialSuccess = key => m_Events.Add("hidden");
-		}
-
-		public void Dispose()
-		{
-			m_Service.Stop();
-			Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-			GameStart.ForgetAdManager();
-			Time.timeScale = 1f;
-			Directory.Delete(m_DataDir, true);
 		}
 
 		static bool RunUntil(Func<bool> done)

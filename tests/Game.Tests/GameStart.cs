@@ -5,6 +5,30 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
+// A run against the ad service stand-in on this machine, in a fresh data folder, with no ad manager left from before.
+public abstract class AdServiceRun : IDisposable
+{
+	protected readonly AdService.AdServiceStandIn m_Service = new AdService.AdServiceStandIn();
+	readonly string m_DataDir;
+
+	protected AdServiceRun(string dataFolderName)
+	{
+		m_DataDir = Path.Combine(Path.GetTempPath(), dataFolderName + "-" + Guid.NewGuid());
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_DataDir);
+		Environment.SetEnvironmentVariable("GAME_HOSTS", "ads.example.invalid=127.0.0.1:" + m_Service.Start());
+		GameStart.ForgetAdManager();
+	}
+
+	public void Dispose()
+	{
+		m_Service.Stop();
+		Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+		GameStart.ForgetAdManager();
+		Time.timeScale = 1f;
+		Directory.Delete(m_DataDir, true);
+	}
+}
+
 static class GameStart
 {
 	// The game as the host starts it: the boot scene until the landing screen has started, in a fresh
