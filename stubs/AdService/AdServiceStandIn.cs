@@ -24,6 +24,10 @@ namespace AdService
 		public string configurationBody;
 		// "<display_class> <orientation>" of each creative in the ad.
 		public string[] creatives = { "phone landscape", "phone portrait", "tablet landscape", "tablet portrait", "desktop landscape", "desktop portrait" };
+		// The static creatives' "scale" (JSON number text); null leaves it out.
+		public string creativeScale;
+		// Status of the creative image replies.
+		public int imageStatus = 200;
 		// The scene ad: start relays to a spawn; a tap passes the nth-pulse gate to show a panel, animate the logo,
 		// close the ad and open its link.
 		public const string SceneAd = @"# scene UnityCloudInterstitialScene
@@ -103,6 +107,7 @@ UnityCloudAdRoot/Open : OpenTargetURLOnPulse
 				}
 				else if (path.StartsWith("/images/") && s_Images.ContainsKey(name))
 				{
+					status = imageStatus;
 					type = "image/png";
 					reply = Png(s_Images[name][0], s_Images[name][1]);
 				}
@@ -128,9 +133,9 @@ UnityCloudAdRoot/Open : OpenTargetURLOnPulse
 				string[] parts = creative.Split(' ');
 				list.Add(sceneBundle != null
 					? string.Format("{{\"display_class\":\"{0}\",\"orientation\":\"{1}\",\"url\":\"{2}/bundle\"}}", parts[0], parts[1], root)
-					: string.Format("{{\"display_class\":\"{0}\",\"orientation\":\"{1}\",\"base\":{{\"url\":\"{2}/images/body.png\"}},"
+					: string.Format("{{\"display_class\":\"{0}\",\"orientation\":\"{1}\",{3}\"base\":{{\"url\":\"{2}/images/body.png\"}},"
 						+ "\"frame\":{{\"url\":\"{2}/images/frame.png\"}},\"close\":{{\"url\":\"{2}/images/close.png\",\"offset\":{{\"x\":180,\"y\":100}}}}}}",
-						parts[0], parts[1], root));
+						parts[0], parts[1], root, creativeScale == null ? "" : "\"scale\":" + creativeScale + ","));
 			}
 			return string.Format("{{\"interstitial_id\":\"local-1\",\"target_url\":\"{0}\",\"kind\":\"{1}\",\"creatives\":[{2}]}}",
 				targetUrl, sceneBundle != null ? "scene" : "static", string.Join(",", list));
