@@ -263,7 +263,7 @@ namespace Unity.Ads
           yield return StartCoroutine(BeginStartSession(response));
           if (response.error != null)
           {
-            onShowInterstitialError(new InvalidOperationException("Failed to start a session"));
+            onCacheInterstitialError(new InvalidOperationException("Failed to start a session"));
             yield break;
           }
           // The response object is reused for the ad request, so the session result is cleared
@@ -293,6 +293,11 @@ namespace Unity.Ads
         yield return StartCoroutine(interstitial.DownloadCreatives(this, cache, response));
 
         interstitial.Dispose();
+        if (response.error != null)
+        {
+          onCacheInterstitialError(response.error);
+          yield break;
+        }
 
         // Ready is marked only after creatives are downloaded; a ready child is complete and
         // read-only.

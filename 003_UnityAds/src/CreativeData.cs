@@ -148,6 +148,10 @@ namespace Unity.Ads
             response.Clear();
             var request = REST.Get(m_Url, null);
             yield return request.Execute(manager, response);
+            if (response.error == null && response.statusCode != 200)
+            {
+                response.error = new InvalidOperationException("Bundle download failed with status " + response.statusCode);
+            }
             if (response.error == null)
             {
                 // The bundle is stored under the key "bundle", the same key LoadFrom reads.
@@ -182,7 +186,7 @@ namespace Unity.Ads
             scale = kDefaultCreativeScale;
             if (json.ContainsKey("scale"))
             {
-                scale = (float)json["scale"];
+                scale = Convert.ToSingle(json["scale"]);
                 if (scale < float.Epsilon)
                 {
                     throw new ArgumentException("Scale must be positive");
@@ -261,10 +265,10 @@ namespace Unity.Ads
             {
                 var subResponse = keyValue.Value;
                 // The first failing image stops the loop, so images after it are not cached; a
-                // non-200 status with no error string leaves response.error null.
+                // non-200 status with no error string is reported with its status code.
                 if (subResponse.error != null || subResponse.statusCode != 200)
                 {
-                    response.error = subResponse.error;
+                    response.error = subResponse.error ?? new InvalidOperationException("Image download failed with status " + subResponse.statusCode);
                     yield break;
                 }
                 cache.PutData(keyValue.Key, subResponse.bytes, subResponse.contentLength);
