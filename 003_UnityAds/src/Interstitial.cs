@@ -102,8 +102,8 @@ namespace Unity.Ads
     {
       get
       {
-        // Strict comparison, so running exactly the minimum version counts as unsupported.
-        return CloudConstants.kMinimumUnityVersion < CloudConstants.kUnityVersion;
+        // Running exactly the minimum version counts as supported.
+        return CloudConstants.kMinimumUnityVersion <= CloudConstants.kUnityVersion;
       }
     }
 

@@ -79,11 +79,11 @@ namespace Unity.Ads
 
         private void HideInterstitial(InterstitialEventType eventType)
         {
-            // A static ad that is still visible is closed first; the hide event is raised either
-            // way.
+            // A static ad that is still visible is hidden first; the hide event is raised either
+            // way, once.
             if (m_InterstitialStatic != null && m_InterstitialStatic.visible)
             {
-                m_InterstitialStatic.CloseInterstitial();
+                m_InterstitialStatic.Hide();
             }
 
             if (onHideInterstitial != null)

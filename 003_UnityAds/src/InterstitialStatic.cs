@@ -365,9 +365,9 @@ namespace Unity.Ads
             PropertyInfo height = GameViewSize.GetProperty("height");
             int iheight = (int)height.GetValue(viewSize, null);
 
-            // This is integer division. Example: a 1536-pixel camera with a 768-pixel fixed height
-            // gives 2, and a 700-pixel camera gives 0.
-            return m_Camera.pixelHeight / iheight;
+            // Example: a 1536-pixel camera with a 768-pixel fixed height gives 2, and a 700-pixel
+            // camera gives about 0.91.
+            return (float)m_Camera.pixelHeight / iheight;
         }
 
         void CheckTaps()
@@ -420,8 +420,7 @@ namespace Unity.Ads
         }
 
         /// <summary>
-        /// Only the first touch counts. A tap is reported on every frame that touch begins, moves
-        /// or ends, not just once.
+        /// Only the first touch counts, and only on the frame it begins, so one touch is one tap.
         /// </summary>
         bool GetTapsMobile(ref Vector3 position)
         {
@@ -431,7 +430,7 @@ namespace Unity.Ads
             }
 
             TouchPhase phase = Input.touches[0].phase;
-            if (phase == TouchPhase.Began || phase == TouchPhase.Moved || phase == TouchPhase.Ended)
+            if (phase == TouchPhase.Began)
             {
                 position = Input.touches[0].position;
                 return true;
