@@ -92,6 +92,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TouchThatLiftsOverTheBodyIsNoClick()
+		{
+			ShowAd();
+
+			Engine.PointerDown(new Vector2(40, 40));
+			Engine.Frame();
+			Engine.PointerUp(new Vector2(640, 360));
+			Engine.Step(10);
+
+			Assert.True(Interstitial.showing);
+			Assert.Equal(new[] { "local-1 0" }, m_Service.impressions);
+			Assert.Empty(Engine.OpenedUrls);
+		}
+
+		[Fact]
+		public void CreativeWithAWholeNumberScaleIsShown()
+		{
+			m_Service.creativeScale = "1";
+			ShowAd();
+		}
+
+		[Fact]
 		public void SceneAdRunsItsPulseScriptsAndClosesThroughThePresenter()
 		{
 			m_Service.sceneBundle = AdServiceStandIn.SceneAd;
@@ -151,6 +173,25 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => Interstitial.showing));
 			Assert.Equal(5, m_Service.adRequests.Count);
 			Assert.False(Directory.Exists(folder));
+		}
+
+		[Fact]
+		public void CacheFailsWhenACreativeImageIsNotServed()
+		{
+			var cached = new List<string>();
+			Interstitial.onCacheInterstitialSuccess = key => cached.Add(key);
+
+			// A 404 carries the transport's error text, a 401 reply none.
+			m_Service.imageStatus = 404;
+			Interstitial.Cache("a");
+			Assert.True(RunUntil(() => m_Events.Count + cached.Count == 2));
+			m_Service.imageStatus = 401;
+			Interstitial.Cache("b");
+			Assert.True(RunUntil(() => m_Events.Count + cached.Count == 3));
+
+			Assert.Equal(new[] { "session", "error 404 Not Found", "error Image download failed with status 401" }, m_Events);
+			Assert.Empty(cached);
+			Assert.Empty(Directory.GetDirectories(Path.Combine(Application.temporaryCachePath, "CachedInterstitials")));
 		}
 
 		[Fact]
