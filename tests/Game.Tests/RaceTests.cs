@@ -271,4 +271,26 @@ public class RaceTests
 		Assert.True(Vector3.Dot(camera.forward, toPlayer.normalized) > 0.8f);
 		Assert.True(Vector3.Dot(Player.transform.forward, toPlayer.normalized) > 0.5f);
 	}
+
+	// A status's sound alters with restoreAudio put the race music back at its own pitch when the status ends.
+	[Fact]
+	public void APitchAlteringStatusLeavesTheRaceMusicAtItsOwnPitchWhenItEnds()
+	{
+		StartRace();
+		Tap();
+		AudioSource music = UnityEngine.Object.FindObjectOfType<AudioObject>().audio;
+		Rules.RulesMixin rules = Player.GetComponent<RulesHandle>().RulesMixin;
+		foreach (SoundAlter alter in new[] {
+			new SoundAlter { type = "PitchShift", restoreAudio = true, pitchControl = new SoundControl { to = 12f, lerpTime = 1f } },
+			new SoundAlter { type = "SpeedPitchShift", restoreAudio = true, semitonePerSpeedUnit = 0.1f, pitchControl = new SoundControl { max = 12f } } })
+		{
+			Status status = new Status();
+			status.sfxAlterList.Add(alter);
+			rules.AddStatus(status, Player, Player, 0);
+			Engine.Step(30);
+			Assert.True(music.pitch > 1.1f);
+			rules.RemoveStatus(status);
+			Assert.Equal(1f, music.pitch);
+		}
+	}
 }

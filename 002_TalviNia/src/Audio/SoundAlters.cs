@@ -84,8 +84,8 @@ namespace Audio
                 float to = m_definition.cutoffFrequencyControl.to;
                 // Ratio runs from 0 at activation to 1 once m_activeTimer reaches lerpTime, then
                 // holds; with lerpTime 2 and timer 0.5 the cutoff is a quarter of the way from
-                // "from" to "to".
-                float lerpRatio = Mathf.Clamp01(m_activeTimer/m_definition.cutoffFrequencyControl.lerpTime);
+                // "from" to "to". A zero lerpTime jumps straight to "to".
+                float lerpRatio = m_definition.cutoffFrequencyControl.lerpTime == 0 ? 1f : Mathf.Clamp01(m_activeTimer/m_definition.cutoffFrequencyControl.lerpTime);
                 m_filtersByAudioObjectID[soundEffectInstance.GetInstanceID()].cutoffFrequency = Mathf.Lerp(from,to,lerpRatio);
                 return true;
             }
@@ -129,15 +129,25 @@ namespace Audio
         {
             if (base.AddTarget(instance))
             {
-                // Scales the current volume once per successful add; e.g. volume 0.8 with
-                // percentage 0.5 becomes 0.4. Nothing here undoes it on removal.
-                instance.volume *= m_definition.percentage;
+                // Scales the volume on the first add only, keeping the volume it had; e.g. volume 0.8
+                // with percentage 0.5 becomes 0.4. Nothing here undoes it on removal.
+                if (!m_targetVolumesByAudioObjectID.ContainsKey(instance.GetInstanceID()))
+                {
+                    m_targetVolumesByAudioObjectID.Add(instance.GetInstanceID(), instance.volume);
+                    instance.volume *= m_definition.percentage;
+                }
                 return true;
             }
             
             return false;
             
                 
+        }
+
+        public override void ResetInstance()
+        {
+            m_targetVolumesByAudioObjectID.Clear();
+            base.ResetInstance();
         }
 
         public override void ReuseInstance(Rules.SoundAlter definition)
@@ -301,8 +311,8 @@ namespace Audio
             {
                 if (!m_originalPitchByAudioObjectID.ContainsKey(instance.GetInstanceID()))
                 {
-                    // The raw pitch is stored; TransformPitch is applied when it is written back,
-                    // here and in Alter.
+                    // The raw pitch is stored and written back as it is on restore; only Alter's
+                    // semitone values go through TransformPitch.
                     m_originalPitchByAudioObjectID.Add(instance.GetInstanceID(), instance.audio.pitch);
                 }
                 return true;
@@ -316,7 +326,7 @@ namespace Audio
             {
                 if (m_originalPitchByAudioObjectID.ContainsKey(instance.GetInstanceID()))
                 {
-                    instance.audio.pitch = AudioObject.TransformPitch(m_originalPitchByAudioObjectID[instance.GetInstanceID()]);
+                    instance.audio.pitch = m_originalPitchByAudioObjectID[instance.GetInstanceID()];
                 }
             }
             m_originalPitchByAudioObjectID.Remove(instance.GetInstanceID());
@@ -332,8 +342,8 @@ namespace Audio
                 float target = 0f;
                 m_definition.pitchControl.TransformValue(from, out to, out target);
                 // Pitch moves from start to end over pitchControl.lerpTime, clamped at the end
-                // value once the timer passes it.
-                float lerpRatio = Mathf.Clamp01(m_activeTimer / m_definition.pitchControl.lerpTime);
+                // value once the timer passes it; a zero lerpTime jumps straight to the end.
+                float lerpRatio = m_definition.pitchControl.lerpTime == 0 ? 1f : Mathf.Clamp01(m_activeTimer / m_definition.pitchControl.lerpTime);
                 soundEffectInstance.audio.pitch = AudioObject.TransformPitch(Mathf.Lerp(to, target, lerpRatio));
 
                 return true;
@@ -349,7 +359,7 @@ namespace Audio
                 {
                     if (pair.Value != null)
                     {
-                        pair.Value.audio.pitch = AudioObject.TransformPitch(m_originalPitchByAudioObjectID[pair.Key]);
+                        pair.Value.audio.pitch = m_originalPitchByAudioObjectID[pair.Key];
                     }
                 }
             }

@@ -40,7 +40,7 @@ namespace Audio
 			{
 				// Original pitch is restored only when the definition asks for it, but the stored
 				// entry is always dropped.
-				instance.audio.pitch = AudioObject.TransformPitch(m_originalPitchByAudioObjectID[instance.GetInstanceID()]);
+				instance.audio.pitch = m_originalPitchByAudioObjectID[instance.GetInstanceID()];
 			}
 
 			m_originalPitchByAudioObjectID.Remove(instance.GetInstanceID());
@@ -75,7 +75,7 @@ namespace Audio
 					{
 						// Every non-null target is expected to have a stored pitch; the dictionary
 						// lookup throws otherwise.
-						idObjPair.Value.audio.pitch = AudioObject.TransformPitch(m_originalPitchByAudioObjectID[idObjPair.Key]);
+						idObjPair.Value.audio.pitch = m_originalPitchByAudioObjectID[idObjPair.Key];
 					}
 				}
 			}
