@@ -298,6 +298,10 @@ public class SingleCameraPolicyManager
 	private void GetPerfectFramingSpring(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
 	{
 		GetPerfectFramingFromFollowOffset(ref nextCamPosition, ref nextCamRotation, ref FOV);
+		if (m_TargetTransform == null)
+		{
+			return;
+		}
 		Rules.FollowCamParams followParams = m_CameraPolicy.followParams;
 		float num = (followParams.distanceFromTargetMin + followParams.distanceFromTargetMax) / 2f;
 		// Rescales the shifted position back to exactly the mid distance from the target, keeping
@@ -377,8 +381,8 @@ public class SingleCameraPolicyManager
 		FOV = m_CurrentFOV;
 		float orbitSpeed = CameraPolicy.orbitParams.orbitSpeed;
 		float orbitDistance = CameraPolicy.orbitParams.orbitDistance;
-		// Mathf.Sin and Cos take radians, so the value wrapped at 360 here is used as radians.
-		m_orbitAngle = (m_orbitAngle + deltaTime * orbitSpeed) % 360f;
+		// Mathf.Sin and Cos take radians, so the angle is in radians and wraps at a full turn.
+		m_orbitAngle = (m_orbitAngle + deltaTime * orbitSpeed) % (2f * Mathf.PI);
 		nextCamPosition.x = orbitDistance * Mathf.Sin(m_orbitAngle) + position.x;
 		nextCamPosition.y = m_TargetTransform.position.y + CameraPolicy.orbitParams.orbitHeight;
 		nextCamPosition.z = orbitDistance * Mathf.Cos(m_orbitAngle) + position.z;
@@ -418,10 +422,10 @@ public class SingleCameraPolicyManager
 				position.y += m_CameraPolicy.splineParams.lookAtTargetOffset;
 				nextCamRotation = Quaternion.LookRotation(position - nextCamPosition, Vector3.up).eulerAngles;
 			}
-			else
+			else if (m_lookSpline != null)
 			{
-				// When lookAtTarget is off, m_lookSpline is required; a missing look spline has no
-				// null check here.
+				// When lookAtTarget is off, the rotation follows m_lookSpline; with none found it
+				// is left unchanged.
 				Vector3 vector = m_lookSpline.GetPointOnSpline(num2);
 				nextCamRotation = Quaternion.LookRotation(vector - nextCamPosition, Vector3.up).eulerAngles;
 			}

@@ -293,4 +293,28 @@ public class RaceTests
 			Assert.Equal(1f, music.pitch);
 		}
 	}
+
+	// An orbiting event camera goes round the player at its speed (radians a second), also once its angle passes 360.
+	[Fact]
+	public void AnOrbitEventCameraTurnsRoundThePlayerAtItsSpeedEveryFrame()
+	{
+		StartRace();
+		Status status = new Status { cameraPolicy = new CameraPolicy { policyType = CameraPolicyType.ORBIT } };
+		status.cameraPolicy.orbitParams = new OrbitParams { orbitSpeed = 45f, orbitDistance = 10f };
+		Player.GetComponent<RulesHandle>().RulesMixin.AddStatus(status, Player, Player, 0);
+		Transform camera = Singleton<LevelManager>.Instance.GameplayCamera.transform;
+		Engine.Step(3);
+		float last = 0f;
+		for (int i = 0; i < 260; i++)
+		{
+			Engine.Frame();
+			Vector3 offset = camera.position - Player.transform.position;
+			float angle = Mathf.Atan2(offset.x, offset.z);
+			if (i > 0)
+			{
+				Assert.InRange(Mathf.Repeat(angle - last, 2f * Mathf.PI), 1.4f, 1.6f);
+			}
+			last = angle;
+		}
+	}
 }
