@@ -108,11 +108,12 @@ public class CameraController : MonoBehaviour
                     }
                 }
             }
-            // The orbit delay is reset from the policy on every accepted switch, including the
-            // saved-policy path.
-            if (m_currentCameraPolicy.CameraPolicy.policyType == CameraPolicyType.ORBIT)
+            // The orbit delay is reset from the policy on the manager just made: the saved gameplay
+            // one while an event camera is active, else the current one.
+            SingleCameraPolicyManager switched = (m_savedGameplayCameraPolicy != null ? m_savedGameplayCameraPolicy : m_currentCameraPolicy);
+            if (switched.CameraPolicy.policyType == CameraPolicyType.ORBIT)
             {
-                m_currentCameraPolicy.OrbitDelay = m_currentCameraPolicy.CameraPolicy.orbitParams.orbitDelay;
+                switched.OrbitDelay = switched.CameraPolicy.orbitParams.orbitDelay;
             }
         }
     }
@@ -374,9 +375,8 @@ public class CameraController : MonoBehaviour
                     Vector3 debugRot = Vector3.zero;
                     float debugFOV = 0;
                     
-                    // Reads from the current policy, not DebugTunableCamera, which only gates this
-                    // branch.
-                    m_currentCameraPolicy.GetPolicyPlayingNextFrame(ref debugPos, ref debugRot, ref debugFOV);
+                    // Reads from DebugTunableCamera, the copy of the current policy built for tuning.
+                    DebugTunableCamera.GetPolicyPlayingNextFrame(ref debugPos, ref debugRot, ref debugFOV);
                     
                     gameObject.transform.position = debugPos;
                     gameObject.transform.eulerAngles = debugRot;
@@ -485,12 +485,12 @@ public class CameraController : MonoBehaviour
                 if (followOption.springStartLeft > 0)
                 {
                     float prop = (w / 2) * followOption.springStartLeft;
-                    DrawQuad(mx + prop, y0, 3, h, new Color(1, 0, 0, 0.3f));
+                    DrawQuad(mx - prop, y0, 3, h, new Color(1, 0, 0, 0.3f));
                 }
                 if (followOption.springStartRight > 0)
                 {
                     float prop = (w / 2) * followOption.springStartRight;
-                    DrawQuad(mx - prop, y0, 3, h, new Color(1, 0, 0, 0.3f));
+                    DrawQuad(mx + prop, y0, 3, h, new Color(1, 0, 0, 0.3f));
                 }
 
                 //// Green
