@@ -20,10 +20,14 @@ public class SmoothFollow2 : MonoBehaviour
 
 	private void Update()
 	{
-		// Falls back to the main player as the target; if that is also null, target stays null.
+		// Falls back to the main player as the target; if that is also null, the camera waits.
 		if (target == null && Singleton<LevelManager>.Instance.MainPlayer != null)
 		{
 			target = Singleton<LevelManager>.Instance.MainPlayer.transform;
+		}
+		if (target == null)
+		{
+			return;
 		}
 		Vector3 b;
 		if (followBehind)
