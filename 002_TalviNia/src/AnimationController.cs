@@ -144,13 +144,12 @@ public class AnimationController : EntityComponent
 		}
 		else if( when == AnimvarTiming.ON_ENTER_NEXT_STATE )
 		{
-			// The state is always read from layer 0, while the entry is matched later against
-			// av.layer, so for other layers the stored hash is layer 0's state.
-			m_onEnterVars.Add( new AnimVarHelper( av, m_animator.GetCurrentAnimatorStateInfo(0).nameHash, av.layer ) );
+			// The state is read from av.layer, the layer the entry is matched against later.
+			m_onEnterVars.Add( new AnimVarHelper( av, m_animator.GetCurrentAnimatorStateInfo(av.layer).nameHash, av.layer ) );
 		}
 		else if( when == AnimvarTiming.ON_EXIT_NEXT_STATE )
 		{
-			m_onExitVars.Add( new AnimVarHelper( av, m_animator.GetCurrentAnimatorStateInfo(0).nameHash, av.layer ) );
+			m_onExitVars.Add( new AnimVarHelper( av, m_animator.GetCurrentAnimatorStateInfo(av.layer).nameHash, av.layer ) );
 		}
 
 		if( av.avList != null && av.avList.Count > 0 )
