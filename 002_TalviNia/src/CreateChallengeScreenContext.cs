@@ -77,8 +77,9 @@ public class CreateChallengeScreenContext : ScreenContext
 			enumerator.MoveNext();
 			TrackSelected(enumerator.Current);
 		}
-		// check for previously selected friend
-		if(m_gameManager.SessionData.friendChallengeData.user2.user != null)
+		// check for previously selected friend; one who no longer has a row (rating not positive
+		// or no longer a friend) falls back to the default friend
+		if(m_gameManager.SessionData.friendChallengeData.user2.user != null && GetFriendButton(m_gameManager.SessionData.friendChallengeData.user2.user) != null)
 		{
 			UserSelected(m_gameManager.SessionData.friendChallengeData.user2.user);
 		}

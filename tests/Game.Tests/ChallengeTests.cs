@@ -128,6 +128,20 @@ public class ChallengeTests
 	}
 
 	[Fact]
+	public void ARematchWithAFriendNoLongerListedPicksAListedFriend()
+	{
+		GameManager gm = Boot();
+		Challenge(gm, LastChanceScreenContext.Context.Results, 1, 55f).user2.user.Rating = 0;
+		Friend("f:3", "Bob", 4);
+		Enter("last_chance_screen");
+
+		Tap("UI/Results/Rematch");
+		Assert.Equal("create_challenge_screen", Application.loadedLevelName);
+		Assert.Equal("Bob (4)", Text("UI/Friends/HEADER/TITLE"));
+		Assert.True(Active("UI/Next/IMAGE"));
+	}
+
+	[Fact]
 	public void AnAcceptedChallengeShowsBothPlayersAndThePrizeAndRacesTheChallengersGhost()
 	{
 		GameManager gm = Boot();
