@@ -362,6 +362,9 @@ public class LastChanceScreenContext : ScreenContext
 			case Context.Accepted:
 			
 				m_raceSetupData.targetGoal.mission = null;
+				m_raceSetupData.targetGoal.opponent = m_cachedData.user2.user;
+				m_raceSetupData.targetGoal.goalValue = m_cachedData.user2.time.GetValueOrDefault();
+				m_raceSetupData.usingWax = m_waxButton.IsEnabled();
 				m_raceSetupData.enableGhost = true;
 				m_raceSetupData.ghostID = null;
 				
@@ -379,6 +382,7 @@ public class LastChanceScreenContext : ScreenContext
 			case Context.Created:
 				
 				m_raceSetupData.targetGoal.mission = null;
+				m_raceSetupData.usingWax = m_waxButton.IsEnabled();
 				m_raceSetupData.enableGhost = false;
 				m_raceSetupData.ghostID = null;
 				

@@ -146,6 +146,7 @@ public class ChallengeTests
 	{
 		GameManager gm = Boot();
 		Challenge(gm, LastChanceScreenContext.Context.Accepted, 2, 55.5f).ghostData = Ghost();
+		gm.SavedData.PersistentPlayerData.boosts["w"].Num = 1;
 		Enter("last_chance_screen");
 
 		Assert.Equal("Challenge Accepted", Text("UI/Title"));
@@ -158,11 +159,15 @@ public class ChallengeTests
 		Assert.True(Active("UI/Accepted"));
 		Assert.False(Active("UI/Results"));
 
+		Tap("UI/WaxToggleButton");
 		Tap("UI/Action");
 		Engine.Step(10);
 
 		Assert.Equal("prototype_level", Application.loadedLevelName);
 		Assert.Equal(SessionData.RaceSetupData.RaceType.Challenge, gm.SessionData.raceSetupData.type);
+		Assert.True(gm.SessionData.raceSetupData.usingWax);
+		Assert.Equal("Ann", gm.SessionData.raceSetupData.targetGoal.opponent.username);
+		Assert.Equal(55.5f, gm.SessionData.raceSetupData.targetGoal.goalValue);
 		Assert.Equal("track_1", gm.SessionData.sceneDefinitionName);
 		Assert.Equal("ghostCharacter", gm.SessionData.characterData["ghost"]);
 		Assert.NotNull(Singleton<LevelManager>.Instance.Players[1].GetComponent<GhostController>());
