@@ -50,14 +50,20 @@ public class FriendChallengesScreenContext : ScreenContext
 	private Dictionary<UnityEngine.GameObject, FRSOnlineUser>		m_recordButtonToUserData		= new Dictionary<UnityEngine.GameObject, FRSOnlineUser>();
 
 	/// <summary>
-	/// When not connected this returns before the refresh-button handlers are attached, so refresh
-	/// does nothing until the screen is entered again.
+	/// The refresh-button handlers are attached before the connection check, so a login from this
+	/// screen's prompt leaves refresh working for this visit.
 	/// </summary>
 	public override void Start()
 	{
 		base.Start();
 
 		UnityEngine.PlayerPrefs.SetInt("dontUseDisplayGear", 1);
+
+		m_refreshButton.OnAttemptInvoke 	+= OnRefreshAttempt;
+		m_refreshButton.OnSuccess			+= OnRefreshComplete;
+		m_refreshButton.OnFail				+= OnRefreshComplete;
+		m_refreshButton.OnFailCooldown		+= OnRefreshComplete;
+		m_refreshButton.OnPendingExpired	+= OnRefreshComplete;
 
 		if ( !Singleton<OnlineManager>.Instance.SocialNetworkConnected() )
 		{
@@ -69,12 +75,6 @@ public class FriendChallengesScreenContext : ScreenContext
 		{
 			m_loginToFacebook.SetActive(false);
 		}
-
-		m_refreshButton.OnAttemptInvoke 	+= OnRefreshAttempt;
-		m_refreshButton.OnSuccess			+= OnRefreshComplete;
-		m_refreshButton.OnFail				+= OnRefreshComplete;
-		m_refreshButton.OnFailCooldown		+= OnRefreshComplete;
-		m_refreshButton.OnPendingExpired	+= OnRefreshComplete;
 
 		if (Singleton<SwrveAnalyticsWrapper>.Exists)
 		{
@@ -368,8 +368,8 @@ public class FriendChallengesScreenContext : ScreenContext
 		UnityEngine.GameObject a = m_informationContainer.AddItem( m_recordInfoPrefab );
 		FriendRecordModule module = a.GetComponent<FriendRecordModule>();
 		
-        // Bit 0 of the history is the latest race (1 = win). Every set bit matching it is counted,
-        // not only the unbroken run: 0b1011 gives W 3.
+        // Bit 0 of the history is the latest race (1 = win). Only the unbroken run of results
+        // matching it is counted: 0b1011 gives W 2.
         bool wantWin = (streakValue & 1) == 1;
         int streak = 0;
         
@@ -378,6 +378,8 @@ public class FriendChallengesScreenContext : ScreenContext
             bool isWin = (streakValue & 1) == 1;
             if (!(wantWin ^ isWin)) 
                 ++streak;
+            else
+                break;
             streakValue >>= 1;
 
         }
