@@ -73,6 +73,9 @@ public class FriendChallengesRefreshWidget : CooldownWidget
 	{
 		if(m_challengesRetrieved && m_friendDataRetrieved)
 		{
+			// Cleared once used, so a later unrequested friend update cannot complete a refresh again.
+			m_challengesRetrieved = false;
+			m_friendDataRetrieved = false;
 			OnInvokeSuccessful();
 		}
 	}
