@@ -589,7 +589,6 @@ public class OnlineManager  : Singleton<OnlineManager>
 	
 	public bool ServerConnected()
 	{
-		state = OnlineState.OFFLINE;
 		return state == OnlineState.ONLINE;
 	}
 	

@@ -110,6 +110,7 @@ public class OnlineTests : IDisposable
 	{
 		GuestLoginWithAChallengeFromAnn();
 
+		Assert.True(m_Online.ServerConnected());
 		Assert.Equal(OnlineState.ONLINE, m_Online.State);
 		Assert.Equal("c=login", m_Server.commands[0]);
 		FRSOnlineUser ann = (FRSOnlineUser)m_Online.Friends["f:7"];
