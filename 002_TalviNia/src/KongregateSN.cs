@@ -158,7 +158,7 @@ public class KongregateSN : SocialWrapper.ISocialNetwork
 		{	
 			Dictionary<string, object> responseObject = (Dictionary<string, object>)r;
 
-            if (responseObject.ContainsKey("data") == true)
+            if (responseObject.ContainsKey("friend_ids") == true)
 			{
                 Dictionary<string, object>[] friends    = (Dictionary<string, object>[])responseObject["friend_ids"];
                 friendList                              = new Dictionary<string, object>(friends.GetLength(0));

@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using Achievement;
 using GameServer;
@@ -41,6 +43,18 @@ public class OnlineTests : IDisposable
 		public void RetrieveFriends(SocialWrapper.OnlineUserFactory factory) { }
 		public void PackFriendIntoOnlineUser(OnlineUser user, object userInfo) { }
 		public void PostMessage(string title, string contents, string imageURL, OnlineUser user = null) { }
+	}
+
+	// An outside API on this machine that answers every request with the same reply.
+	class FixedReply : StandInServers.LocalServer
+	{
+		public string reply;
+		protected override void Answer(HttpListenerContext context)
+		{
+			byte[] body = Encoding.UTF8.GetBytes(reply);
+			context.Response.OutputStream.Write(body, 0, body.Length);
+			context.Response.Close();
+		}
 	}
 
 	readonly GameServerStandIn m_Server = new GameServerStandIn();
@@ -219,6 +233,23 @@ public class OnlineTests : IDisposable
 		Engine.Step(3);
 		Assert.False(m_Online.SocialNetworkConnected("f"));
 		Assert.Equal(2, logins.Count);
+	}
+
+	[Fact]
+	public void KongregateFriendsComeFromTheReplysFriendRecords()
+	{
+		FixedReply api = new FixedReply { reply = "{\"friend_ids\":[{\"user_id\":\"8\",\"user_vars\":{\"user_id\":\"8\",\"username\":\"Bo\",\"avatar_url\":\"\"}}]}" };
+		Environment.SetEnvironmentVariable("GAME_HOSTS", "www.kongregate.com=127.0.0.1:" + api.Start());
+		KongregateSN kongregate = new KongregateSN();
+		kongregate.Initialize(m_Online.GetComponent<WWWCallHelper>());
+		Dictionary<string, OnlineUser> friends = null;
+		kongregate.FriendListReady += delegate(ISocialNetwork network, Dictionary<string, OnlineUser> users, Dictionary<string, object> raw) { friends = users; };
+
+		kongregate.RetrieveFriends(delegate { return new FRSOnlineUser(); });
+		Until(() => friends != null);
+		api.Stop();
+
+		Assert.Equal("Bo", friends["k:8"].username);
 	}
 
 	[Fact]
