@@ -208,8 +208,8 @@ public class FacebookSN : MonoBehaviour, SocialWrapper.ISocialNetwork
 	private void facebookSessionOpenedEvent() 
 	{
 		Debug.Log ("Facebook Session Opened");
-		// LoggedIn fires only after the token check, so listeners never see a session whose token
-		// failed.
+		// LoggedIn fires only after the token check, so a session whose token failed reaches
+		// listeners as a failed login.
 		StartCoroutine(CheckToken());
     }
 	
@@ -222,6 +222,7 @@ public class FacebookSN : MonoBehaviour, SocialWrapper.ISocialNetwork
 		{
 			Debug.Log ("Access Token no good, logging out");
 			FacebookAndroid.logout();
+			facebookLoginFailedEvent(null);
 		}
 		else
 		{

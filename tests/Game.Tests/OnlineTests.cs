@@ -236,6 +236,22 @@ public class OnlineTests : IDisposable
 	}
 
 	[Fact]
+	public void AFacebookSessionWhoseTokenFailsIsAFailedLoginBesideTheGuestSession()
+	{
+		GuestLoginWithAChallengeFromAnn();
+		List<string> logins = new List<string>();
+		m_Online.socialNetworkLogin += delegate(string network, bool success) { logins.Add(network + success); };
+
+		m_Online.Login(typeof(FacebookSN));
+		Engine.Step(2);
+		FacebookManager.sessionOpened();
+		Engine.Step(3);
+
+		Assert.Equal(new[] { "fFalse" }, logins);
+		Assert.Equal(OnlineState.ONLINE, m_Online.State);
+	}
+
+	[Fact]
 	public void KongregateFriendsComeFromTheReplysFriendRecords()
 	{
 		FixedReply api = new FixedReply { reply = "{\"friend_ids\":[{\"user_id\":\"8\",\"user_vars\":{\"user_id\":\"8\",\"username\":\"Bo\",\"avatar_url\":\"\"}}]}" };
