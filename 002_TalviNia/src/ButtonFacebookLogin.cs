@@ -14,12 +14,11 @@ public class ButtonFacebookLogin : MonoBehaviour
 	
 	// Use this for initialization
 	void Start () {
-        // Window names are resolved once here with GameObject.Find, which only finds active
-        // objects, so a window that starts inactive stays null and that outcome never switches
-        // windows.
+        // Window names are resolved once here. GameObject.Find only finds active objects, so a
+        // window that starts inactive is looked up by name under this button's root.
         if (!string.IsNullOrEmpty(OnLoginSuccessWindow))
         {
-            GameObject go = GameObject.Find(OnLoginSuccessWindow);
+            GameObject go = GameObject.Find(OnLoginSuccessWindow) ?? ModuleContext.FindChild(transform.root, OnLoginSuccessWindow);
             if (go != null)
             {
                 go_OnLoginSuccessWindow = go;
@@ -31,7 +30,7 @@ public class ButtonFacebookLogin : MonoBehaviour
         }
         if (!string.IsNullOrEmpty(OnLoginFailedWindow))
         {
-            GameObject go = GameObject.Find(OnLoginFailedWindow);
+            GameObject go = GameObject.Find(OnLoginFailedWindow) ?? ModuleContext.FindChild(transform.root, OnLoginFailedWindow);
             if (go != null)
             {
                 go_OnLoginFailedWindow = go;
@@ -44,11 +43,20 @@ public class ButtonFacebookLogin : MonoBehaviour
 
         UIEventListener.Get(gameObject).onClick += new UIEventListener.VoidDelegate(ButtonPress);
 
-        // Handlers are added on the shared OnlineManager and never removed here, so they fire for
-        // any login, not only ones started by this button.
+        // Handlers are added on the shared OnlineManager until this button is destroyed, so they
+        // fire for any login, not only ones started by this button.
         OnlineManager.Instance.loginSucceededEvent += new WWWCallHelper.CallResponse(loginSucceededEvent);
         OnlineManager.Instance.loginFailedEvent += new System.Action<string>(loginFailedEvent);
 	}
+
+    void OnDestroy()
+    {
+        if (Singleton<OnlineManager>.Exists)
+        {
+            OnlineManager.Instance.loginSucceededEvent -= loginSucceededEvent;
+            OnlineManager.Instance.loginFailedEvent -= loginFailedEvent;
+        }
+    }
 
     public void ButtonPress(GameObject go)
     {

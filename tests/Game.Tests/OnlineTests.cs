@@ -269,6 +269,24 @@ public class OnlineTests : IDisposable
 	}
 
 	[Fact]
+	public void AFacebookButtonsLoginShowsItsSuccessWindowThatStartedHidden()
+	{
+		GameObject root = new GameObject("UI"), window = new GameObject("LoginWindow"), done = new GameObject("LoggedIn");
+		window.transform.parent = root.transform;
+		done.transform.parent = root.transform;
+		done.SetActive(false);
+		GameObject button = new GameObject("Facebook");
+		button.transform.parent = window.transform;
+		button.AddComponent<ButtonFacebookLogin>().OnLoginSuccessWindow = "LoggedIn";
+		Engine.Step(1);
+
+		GuestLoginWithAChallengeFromAnn();
+
+		Assert.True(done.activeSelf);
+		Assert.False(window.activeSelf);
+	}
+
+	[Fact]
 	public void AchievementProgressIsReportedSavedAndRestored()
 	{
 		// The shipped rules data: completedChallenges2 is reached at 5.
