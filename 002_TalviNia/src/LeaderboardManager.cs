@@ -42,12 +42,13 @@ public class LeaderboardManager : MonoBehaviour
 		if(Singleton<OnlineManager>.Exists)
 		{
 			Singleton<OnlineManager>.Instance.socialNetworkLogin -= ReadyToLoad;
+			Singleton<OnlineManager>.Instance.FriendListUpdated -= FriendListUpdated;
 		}
 	}
 
 	bool ifScoreIntheList=false;
 	int outTenNunber;
-	public IEnumerator CreatedSortedLeaderboard()
+	public IEnumerator CreatedSortedLeaderboard(bool announcePopulated = false)
 	{
 		LevelResultsStats lrs = Singleton<GameManager>.Instance.SavedData.LevelResults[Singleton<GameManager>.Instance.SessionData.currentNode.id];
 		bool ifconnectTheNet=false;
@@ -134,7 +135,7 @@ public class LeaderboardManager : MonoBehaviour
 							defaultGhost = item;
 							foundGhostToUse = true;
 						}
-					} else if (!currentItem.self){
+					} else if (!currentItem.identifier.StartsWith("f:")){
 						name = currentItem.user.username;					
 					}else if(currentItem.identifier.StartsWith("f:")){
 						Dictionary<string, OnlineUser> friends = Singleton<OnlineManager>.Instance.Friends;
@@ -196,6 +197,8 @@ public class LeaderboardManager : MonoBehaviour
 			m_scrollViewModule.Reposition();
 		}
 		
+		if(announcePopulated)
+			OnLeaderboardPopulated();
 	}
 	public void Refresh()
 	{
@@ -224,7 +227,7 @@ public class LeaderboardManager : MonoBehaviour
 	{
 		if(response == null || error != 0)
 		{
-			return;
+			response = null;
 		}
 		
 		Dictionary<string, object>[] leaderboard = response as Dictionary<string, object>[];
@@ -242,8 +245,7 @@ public class LeaderboardManager : MonoBehaviour
 			}
 		}
 		
-		StartCoroutine(CreatedSortedLeaderboard());
-		OnLeaderboardPopulated();
+		StartCoroutine(CreatedSortedLeaderboard(true));
 		
 		if(m_loadingIndicator != null)
 			m_loadingIndicator.SetActive(false);
@@ -403,7 +405,9 @@ public class LeaderboardManager : MonoBehaviour
 	//Facebook delegates were taking too long.  Moving into here for loading purposes
 	void FacebookLoginCallback()
 	{
+		Singleton<OnlineManager>.Instance.socialNetworkLogin -= ReadyToLoad;
 		Singleton<OnlineManager>.Instance.socialNetworkLogin += ReadyToLoad;
+		Singleton<OnlineManager>.Instance.FriendListUpdated -= FriendListUpdated;
 		Singleton<OnlineManager>.Instance.FriendListUpdated += FriendListUpdated;
 		
 		PlayerPrefs.SetInt("Logout", 0);

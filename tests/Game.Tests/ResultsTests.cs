@@ -258,4 +258,108 @@ public class ResultsTests : IDisposable
 		Assert.Throws<PersistenceManager.OldVersionException>(delegate { stats.OnLoadPersistentData(new Dictionary<string, object>(), 1); });
 		Assert.Equal(float.MaxValue, stats.bestTime);
 	}
+
+	// A guest session on the game server stand-in, where Ann ("f:7") is a friend with 50 s on node 1.
+	void LogInAsGuestBesideAnn()
+	{
+		m_Server.players["f:7"] = new GameServerStandIn.Player { name = "Ann" };
+		m_Server.players["f:7"].scores[1] = new Dictionary<string, object> { { "Time", 50f } };
+		Environment.SetEnvironmentVariable("GAME_HOSTS", "gameserver.invalid=127.0.0.1:" + m_Server.port + ",203.0.113.10=127.0.0.1:" + m_Server.port);
+		FRSOnlineManager.FRSInstance.DeviceSessionLogin();
+		for (int i = 0; i < 500 && FRSOnlineManager.FRSInstance.State != SocialWrapper.OnlineState.ONLINE; i++)
+		{
+			Engine.Frame();
+			System.Threading.Thread.Sleep(10);
+		}
+	}
+
+	// Frames run until the pre-race leaderboard's rows are built (the replies come over real HTTP).
+	static Transform PreRaceRows()
+	{
+		Transform grid = GameObject.Find("UI/Leaderboard/List/Grid").transform;
+		for (int i = 0; i < 500 && (grid.childCount == 0 || Find("UI/Leaderboard/Loading").activeSelf); i++)
+		{
+			Engine.Frame();
+			System.Threading.Thread.Sleep(10);
+		}
+		return grid;
+	}
+
+	[Fact]
+	public void OnlineThePreRaceLeaderboardListsAFriendsServerTimeAndPicksTheirGhost()
+	{
+		GameManager gm = Boot();
+		LogInAsGuestBesideAnn();
+		OnNode1(gm);
+
+		Enter("pre_race_screen");
+		Transform ann = PreRaceRows().GetChild(0);
+
+		Assert.Equal("Ann", ann.Find("NAME").GetComponent<UILabel>().text);
+		Assert.Equal("00:50.000", ann.Find("SCORE").GetComponent<UILabel>().text);
+		Assert.True(ann.Find("GHOST").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void OnlineTheLeaderboardIsAnnouncedAsPopulatedOnceThePlayersRowIsPlaced()
+	{
+		GameManager gm = Boot();
+		LogInAsGuestBesideAnn();
+		PlayerPrefs.SetString("UGC_UserName", "me");
+		OnNode1(gm);
+		gm.SavedData.LevelResults[1].bestTime = 60f;
+		Enter("pre_race_screen");
+		PreRaceRows();
+		LeaderboardManager manager = GameObject.Find("UI/Leaderboard").GetComponent<LeaderboardManager>();
+		int selfPlace = -2;
+		manager.OnLeaderboardPopulated += delegate { selfPlace = manager.GetPlacement("Self"); };
+
+		manager.Refresh();
+		for (int i = 0; i < 500 && selfPlace == -2; i++)
+		{
+			Engine.Frame();
+			System.Threading.Thread.Sleep(10);
+		}
+
+		Assert.Equal(1, selfPlace);
+	}
+
+	[Fact]
+	public void AFailedLeaderboardRequestHidesTheLoadingSignAndShowsTheLocalBest()
+	{
+		GameManager gm = Boot();
+		LogInAsGuestBesideAnn();
+		Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+		OnNode1(gm);
+		gm.SavedData.LevelResults[1].bestTime = 60f;
+
+		Enter("pre_race_screen");
+		Transform rows = PreRaceRows();
+
+		Assert.False(Find("UI/Leaderboard/Loading").activeSelf);
+		Assert.Equal("Personal Best", rows.GetChild(0).Find("NAME").GetComponent<UILabel>().text);
+	}
+
+	[Fact]
+	public void ALeftLeaderboardWhoseFacebookLoginWasTappedNoLongerRefreshesOnFriendUpdates()
+	{
+		GameManager gm = Boot();
+		OnNode1(gm);
+		Enter("pre_race_screen");
+		Tap("UI/Leaderboard/Facebook/Login");
+		Enter("campaign_screen");
+		LogInAsGuestBesideAnn();
+		bool updated = false;
+		FRSOnlineManager.FRSInstance.FriendListUpdated += delegate { updated = true; };
+
+		FRSOnlineManager.FRSInstance.UpdateFriendWinLoss();
+		for (int i = 0; i < 500 && !updated; i++)
+		{
+			Engine.Frame();
+			System.Threading.Thread.Sleep(10);
+		}
+
+		Assert.True(updated);
+		Assert.DoesNotContain("c=getleaderboard", m_Server.commands);
+	}
 }
