@@ -1,6 +1,7 @@
 using System.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Rules;
 using UnityEngine;
 
@@ -57,10 +58,9 @@ public class GameplayTuningManager : Singleton<GameplayTuningManager>
                 Debug.LogError("There is an bad element in JumpRange tunable from gametuning.xml");
             }
 
-            // Convert.ToSingle uses the current culture, so decimal separators in the data must
-            // match it.
-            minval = Convert.ToSingle(range[0]);
-            maxval = Convert.ToSingle(range[1]);
+            // The data writes decimals with a dot whatever the device's culture.
+            minval = Convert.ToSingle(range[0], CultureInfo.InvariantCulture);
+            maxval = Convert.ToSingle(range[1], CultureInfo.InvariantCulture);
         }
     }
     #endregion

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Rules;
 using GARLETOR;
 using Audio;
@@ -508,7 +509,7 @@ public class LevelManager : Singleton<LevelManager>
 			// fogColor is read as "r,g,b,a" with four numbers; fewer parts throw
 			// IndexOutOfRangeException.
 			string[] rgba = m_sceneDef.fogColor.Split(new char[] { ',' });
-			Color fogColor = new Color( Convert.ToSingle(rgba[0]), Convert.ToSingle(rgba[1]), Convert.ToSingle(rgba[2]), Convert.ToSingle(rgba[3]) );
+			Color fogColor = new Color( Convert.ToSingle(rgba[0], CultureInfo.InvariantCulture), Convert.ToSingle(rgba[1], CultureInfo.InvariantCulture), Convert.ToSingle(rgba[2], CultureInfo.InvariantCulture), Convert.ToSingle(rgba[3], CultureInfo.InvariantCulture) );
 
       Renderer[] levelMeshRenderers = instance.GetComponentsInChildren<Renderer>();
       foreach (Renderer r in levelMeshRenderers)
