@@ -4,6 +4,7 @@ using Rules;
 using System.IO;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using Utilities;
 using Game;
 using JsonFx.Json;
@@ -77,7 +78,7 @@ public class LevelManagerCallbacks : CommonLevelManagerCallbacks
 				// "0.8,0.85,0.9,1" for a pale blue-grey with full alpha. Fewer than four parts
 				// throws an index error.
 				string[] colors = Singleton<LevelManager>.Instance.SceneDefinition.fogColor.Split (',');
-				Color color = new Color (Convert.ToSingle(colors[0]), Convert.ToSingle(colors[1]), Convert.ToSingle(colors[2]), Convert.ToSingle(colors[3]));
+				Color color = new Color (Convert.ToSingle(colors[0], CultureInfo.InvariantCulture), Convert.ToSingle(colors[1], CultureInfo.InvariantCulture), Convert.ToSingle(colors[2], CultureInfo.InvariantCulture), Convert.ToSingle(colors[3], CultureInfo.InvariantCulture));
 				mat.SetColor("_FogColor", color);
 			}
 		}
@@ -599,15 +600,20 @@ public class LevelManagerCallbacks : CommonLevelManagerCallbacks
 							
 							Dictionary<string, System.Object> versionInfo =  newGhost["versionInfo"] as Dictionary<string, System.Object>;
 							// The saved object must hold "saveObject" plus versionInfo.version. A
-							// missing key throws, which the catch below logs, and the racer then
-							// stays active with no ghost.
+							// missing key throws, which the catch below logs, and the racer is
+							// then hidden like one with no ghost.
 							gcc.RestoreGhost(newGhost["saveObject"], Convert.ToInt32(versionInfo["version"]));
 							RetrieveGhostCallback(playerObject, gcc);
+						}
+						else
+						{
+							playerObject.SetActive(false);
 						}
 					}
 					catch (Exception e)
 					{
 						Debug.LogError("There was a problem deserializing ghost " + e.ToString());  
+						playerObject.SetActive(false);
 					}
 				}
 				else
