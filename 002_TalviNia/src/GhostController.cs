@@ -224,12 +224,14 @@ public class GhostController : MonoBehaviour
 				a = Mathf.Clamp((Mathf.Abs(num) - MIN_DIST_GHOST_VISIBLE) / (MAX_DIST_GHOST_OPAQUE - MIN_DIST_GHOST_VISIBLE), MIN_GHOST_ALPHA, MAX_GHOST_ALPHA);
 			}
 			m_ghostColor.a = a;
-			m_ghostRenderer.material.SetColor("_Color", m_ghostColor);
 		}
 		else
 		{
 			m_ghostColor.a = 0f;
-			m_ghostRenderer.material.SetColor("_Color", m_ghostColor);
+		}
+		foreach (Material material in m_ghostRenderer.materials)
+		{
+			material.SetColor("_Color", m_ghostColor);
 		}
 	}
 
