@@ -34,7 +34,10 @@ public class MovementFollowPath : MovementBehaviour
 	public override void UpdateBehaviour()
 	{
 		// Top speed is set before the base update so the speed model uses it this frame.
-		m_controller.SpeedModel.m_speedBlend = m_gearTracker.m_topSpeed;
+		if (m_controller.SpeedModel != null)
+		{
+			m_controller.SpeedModel.m_speedBlend = m_gearTracker.m_topSpeed;
+		}
 
 		base.UpdateBehaviour();
 
