@@ -10,6 +10,7 @@ public class LabelCallout : MonoBehaviour
     public LabelCalloutEvent onFinished;
 
     private Animation _cachedAnimation;
+    private int _pendingEnds;
 
     /// <summary>
     /// Start hides the object unless PlayCallout already set up the animation first.
@@ -56,13 +57,19 @@ public class LabelCallout : MonoBehaviour
 
         _cachedAnimation.Rewind();
         _cachedAnimation.Play();
-        // The end callback fires after one clip length. A new play schedules another Invoke
-        // without cancelling the pending one.
+        // The end callback fires after one clip length; a new play overtakes a pending end, so
+        // only the end of the latest play finishes the callout.
+        _pendingEnds++;
         Invoke("CalloutEnd", _cachedAnimation.clip.length);
     }
 
     void CalloutEnd()
     {
+        if (--_pendingEnds > 0)
+        {
+            return;
+        }
+
         if (onFinished != null)
         {
             onFinished(this);
