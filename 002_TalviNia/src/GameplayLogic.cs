@@ -109,6 +109,7 @@ public class GameplayLogic
             base.Reset();
             m_liftOffTimeStamp = null;
             m_landActionTimeStamps.Clear();
+            m_perfectOverall = true;
         }
 
         public void HandleEvent(EventType eventType, GameObject targetObj)
@@ -410,8 +411,8 @@ public class GameplayLogic
 
             // display the big score text
             Rules.Popup feedbackPopup = popup;
-            // m_perfectOverall is only ever cleared and never set back to true in Reset, so after
-            // one imperfect jump only an Ullr rescue brings back this popup.
+            // m_perfectOverall is set again by Reset at each lift-off, so it tells whether this
+            // jump's enter and landing were both perfect.
             if (m_ullrSummoned || m_perfectOverall)
             {
                 feedbackPopup = Rules.RulesManager.Instance().GetByName<Rules.Popup>("feedbackPerfectWithKicker", true);
