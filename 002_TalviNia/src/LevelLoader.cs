@@ -15,12 +15,13 @@ public class LevelLoader : MonoBehaviour
 		Singleton<SceneController>.Instance.Initialize();
 		Singleton<Scores>.Create();
 		Singleton<Scores>.Instance.Initialize();
-		// Subscribes on every level start with no matching unsubscribe.
+		// Subscribes on every level start; the handler unsubscribes when the level is left.
 		Singleton<GameManager>.Instance.OnPreTransitionScene += transitionSceneEvent_OnPreTransitionScene;
 	}
 
 	private void transitionSceneEvent_OnPreTransitionScene()
 	{
+		Singleton<GameManager>.Instance.OnPreTransitionScene -= transitionSceneEvent_OnPreTransitionScene;
 		Singleton<LevelManager>.Destroy();
 		Singleton<Scores>.Destroy();
 	}
