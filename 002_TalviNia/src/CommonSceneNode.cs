@@ -170,9 +170,8 @@ public class CommonSceneNode : MonoBehaviour
 		if ((laneID >= 0) && GetLaneCount() > laneID)
 		{
 			LaneData laneData = GetLaneData(laneID);
-			// A lane without a spline path throws here, because splinePath is not checked for
-			// null.
-			if ((laneData != null) && laneData.splinePath.m_controlPoints.Length > 0)
+			// A lane without a spline path has no control point.
+			if ((laneData != null) && (laneData.splinePath != null) && laneData.splinePath.m_controlPoints.Length > 0)
 			{
 				firstControlPoint = laneData.splinePath.m_controlPoints[0];
 			}
@@ -186,7 +185,7 @@ public class CommonSceneNode : MonoBehaviour
 		if ((laneID >= 0) && (laneID < GetLaneCount()))
 		{
 			LaneData laneData = GetLaneData(laneID);
-			if ((laneData != null) && laneData.splinePath.m_controlPoints.Length > 0)
+			if ((laneData != null) && (laneData.splinePath != null) && laneData.splinePath.m_controlPoints.Length > 0)
 			{
 				lastControlPoint = laneData.splinePath.m_controlPoints[laneData.splinePath.m_controlPoints.Length - 1];
 			}
@@ -256,7 +255,7 @@ public class CommonSceneNode : MonoBehaviour
 			{
 				foreach (LaneData.EventNodeData eventNodeData in data.eventNodes)
 				{
-					if (eventNodeData.eventNode != null)
+					if (eventNodeData.eventNode != null && data.splinePath != null)
 					{				
 						// Event nodes are placed by percentage, 0 to 100; 50 becomes 0.5 of the
 						// path. Only the x and z positions follow the spline, and y is kept.

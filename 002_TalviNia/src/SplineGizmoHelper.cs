@@ -50,6 +50,7 @@ class SplineGizmoHelper : MonoBehaviour
 	{
 		Vector3 position = new Vector3();
 		Vector3 endPosition = new Vector3();
+		Gizmos.color = m_color;
 
 		if (m_spline != null)
 		{
@@ -80,7 +81,6 @@ class SplineGizmoHelper : MonoBehaviour
 			endPosition.y += 1.0f;
 		}
 
-		Gizmos.color = m_color;
 		Gizmos.DrawLine(position, endPosition);
 
 		TextGizmo.Draw(endPosition, m_text);
