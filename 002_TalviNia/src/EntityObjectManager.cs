@@ -49,9 +49,14 @@ public class EntityObjectManager : Singleton<EntityObjectManager>
 
 	public void Recycle(GameObject instance)
 	{
-		// The instance is destroyed but its entry in m_objectInstances is kept, so that list keeps
-		// growing.
+		// The instance is destroyed and its entry dropped from its definition's list.
 		m_activeObjectInstances.Remove(instance);
+		Rules.Object objectDefinition = instance.GetComponent<ObjectDescription>().ObjectDefinitionReference;
+		EntityInstance entityInstance = GetWorldObjectInstance(objectDefinition, instance);
+		if (entityInstance != null)
+		{
+			m_objectInstances[objectDefinition].Remove(entityInstance);
+		}
 		UnityEngine.Object.Destroy(instance);
 	}
 	
