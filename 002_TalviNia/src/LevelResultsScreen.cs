@@ -388,8 +388,11 @@ public class LevelResultsScreen : ScreenContext
 		// A zero-length step whose only job is to run MedalSequenceComplete at this point in the
 		// queue.
 		m_animationSequencer.AddStep(null, null, null, 0.0f, MedalSequenceComplete);
-		m_animationSequencer.AddStep(FireRulesEvent,							"new_best_time_sequence",		m_newBestTimeCallout.gameObject);
-		m_animationSequencer.AddStep(FireRulesEvent,							"invoke",						m_newBestTimeCallout.gameObject);
+		if(raceResultsData.levelTime < raceResultsData.levelBestTime)
+		{
+			m_animationSequencer.AddStep(FireRulesEvent,							"new_best_time_sequence",		m_newBestTimeCallout.gameObject);
+			m_animationSequencer.AddStep(FireRulesEvent,							"invoke",						m_newBestTimeCallout.gameObject);
+		}
 
 		// Animate prize number
 		m_prizeContainer.gameObject.SetActive(false);

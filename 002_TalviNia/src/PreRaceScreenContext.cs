@@ -113,9 +113,11 @@ public class PreRaceScreenContext : ScreenContext
         {
             Debug.LogError("<!> There was no localization name entry for : " + node.name);
         }
-
-        m_title.locID = node.locName.id;
-        m_title.DoLocaliseLabel();
+        else
+        {
+            m_title.locID = node.locName.id;
+            m_title.DoLocaliseLabel();
+        }
 
         if (node.costs.Count > 0)
         {
@@ -264,7 +266,10 @@ public class PreRaceScreenContext : ScreenContext
         using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
         {
             AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-            jo.Call("UGCOnstart_chapter",GameManager.Instance.SessionData.currentNode.locName.id);
+            if (GameManager.Instance.SessionData.currentNode.locName != null)
+            {
+                jo.Call("UGCOnstart_chapter",GameManager.Instance.SessionData.currentNode.locName.id);
+            }
         }
         #endif
 
