@@ -192,6 +192,8 @@ public class RaceTests
 		GameStart.Tap("UI/Retry");
 		Assert.Equal("Personal Best", GameStart.Text("UI/Leaderboard/List/Grid/LeaderboardItem(Clone)/NAME"));
 
+		// The racers' model with its two materials (cloth and shiny), as the game's art has it.
+		((GameObject)Resources.Load("ObjectTemplate")).transform.Find("Model").GetComponent<SkinnedMeshRenderer>().sharedMaterials = new Material[] { new Material(Shader.Find("GARLETOR/OutlineToonFog")) { name = "ski_cloth_mat" }, new Material(Shader.Find("GARLETOR/OutlineSpheremapFog")) { name = "ski_shiny_t1_mat" } };
 		Play(gm);
 		Assert.Equal("Self", gm.SessionData.raceSetupData.ghostID);
 		GameObject ghost = Singleton<LevelManager>.Instance.Players[1];
@@ -203,6 +205,10 @@ public class RaceTests
 		Assert.Equal(prep, Convert.ToSingle(replayed.MetaData["JPE"]), 2);
 		Assert.True(replayed.MetaData.ContainsKey("JS"));
 		Assert.True(ghost.GetComponent<MovementController>().TotalDistanceTravelled > jump.dist);
+		Material[] ghostMaterials = ghost.GetComponentInChildren<SkinnedMeshRenderer>().sharedMaterials;
+		Assert.Equal(2, ghostMaterials.Length);
+		Assert.All(ghostMaterials, m => Assert.Equal(ghostMaterials[0].GetColor("_Color"), m.GetColor("_Color")));
+		Assert.True(ghostMaterials[0].GetColor("_Color").a > 0f);
 		Engine.Step(700);
 		Assert.Equal("level_results_screen", Application.loadedLevelName);
 		Assert.Equal("Best Time", GameStart.Text("UI/Stats/TimeToBeat/HEADER"));
@@ -253,6 +259,43 @@ public class RaceTests
 		Tap();
 		Assert.Equal("Perfect!", GameStart.Text("HUD/Perfect/feedback_perfect/Panel/Title"));
 		Assert.True(Finish(gm) < late - 2f);
+	}
+
+	// A phone whose culture writes decimals with a comma (fi-FI, de-DE) reads the game's dot-decimal data the same.
+	static void OnCommaDecimalPhone(string culture, Action run)
+	{
+		System.Globalization.CultureInfo saved = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(culture);
+		try
+		{
+			run();
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = saved;
+		}
+	}
+
+	[Fact]
+	public void OnACommaDecimalPhoneTheTrackIsBuiltWithTheScenesDotDecimalFogColour()
+	{
+		OnCommaDecimalPhone("fi-FI", () => StartRace());
+		CommonSceneNode first = Singleton<LevelManager>.Instance.GetFirstActiveSceneNode(PrefabGroupLayer.GAMEPLAY);
+		Assert.Equal("track_start(Clone)", first.name);
+		Assert.NotNull(first.m_next.m_next);
+	}
+
+	[Fact]
+	public void OnACommaDecimalPhoneFractionalStartBandsScoreTheStartTapAsWritten()
+	{
+		StartRace();
+		RulesSystemCallbacks.RulesManager.GetByName<TuningRange>("startPerfect").range = "0-0.5";
+		RulesSystemCallbacks.RulesManager.GetByName<TuningRange>("startGood").range = "0.5-2";
+		Singleton<GameplayTuningManager>.Destroy();
+		OnCommaDecimalPhone("de-DE", () => Singleton<GameplayTuningManager>.Instance.Initialize());
+		Engine.Step(30);
+		Tap();
+		Assert.Equal("Good", GameStart.Text("HUD/Good/feedback_good/Panel/Title"));
 	}
 
 	[Fact]
