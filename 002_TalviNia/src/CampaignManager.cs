@@ -220,7 +220,7 @@ public class CampaignManager : Singleton<CampaignManager>
             if(mission.collect == true)
             {
                 uint val = GetMissionProgress(mission.name);
-                progress[missionName] = val.ToString();
+                progress[missionName] = (val + 1).ToString();
             }
             else
             {
@@ -766,10 +766,10 @@ public class CampaignManager : Singleton<CampaignManager>
             GameObject otherGO = GetGameObjectFromLocation(location, out otherButton);
             if (otherGO != null)
             {
-                if (otherButton != null)
+                if (otherButton != null && nodeButton != null)
                 {
-                    // This path is only reached through UpdateNode, which always passes a button;
-                    // OldInit passes null but only for nodes with no button.
+                    // UpdateNode always passes a button; OldInit passes null for nodes with no
+                    // button, which take the sprite links below.
                     campaignCallbacks.SetVisualLink(nodeButton.gameObject, otherButton.GetPosition(), nodeButton.GetPosition());
                 }
                 else
@@ -906,7 +906,7 @@ public class CampaignManager : Singleton<CampaignManager>
                     }
 				}
 
-				if (!battleString.Equals(string.Empty))
+				if (battlePerMission != null && !battleString.Equals(string.Empty))
 				{
 					UILabel label = battlePerMission.GetComponent<UILabel>();
 					if( label != null )

@@ -520,6 +520,16 @@ public class SavedData
 			{
 				int nodeID = Convert.ToInt32( scores[ "TrackID" ] );
 				
+				// The downloaded ghost is stored as the level's local ghost, where RetrieveGhost
+				// reads it offline.
+				if( gc != null )
+				{
+					GhostCreator localGhost = new GhostCreator( TalviNia.PersistenceManager.Instance.GetPath() + nodeID );
+					localGhost.SetInputEvents( gc.GetInputEvents() );
+					localGhost.SetGear( gc.GetGear() );
+					localGhost.SetBoosts( gc.GetBoosts() );
+					localGhost.SaveGhost();
+				}
 				// skipOnlineSave is true, so data just downloaded is not sent back to the server.
 				SaveLevelResults( nodeID, gc, true );
 			}

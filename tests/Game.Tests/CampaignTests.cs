@@ -126,6 +126,57 @@ public class CampaignTests
 	}
 
 	[Fact]
+	public void CollectingAFirstCollectRewardCompletesItsMission()
+	{
+		GameManager gm = Boot();
+		gm.SavedData.LevelResults[1].ratingAchieved = 3;
+		RulesManager.Instance().GetByName<Mission>("1_gold").collect = true;
+		Enter("campaign_screen");
+		Assert.Equal("2/3", Text("Map/Node1/Count"));
+
+		Tap("Map/Node1");
+		RulesManager.Instance().GetByName<Mission>("1_gold").collect = false;
+
+		Assert.Equal(2, gm.SavedData.PersistentPlayerData.premiumCurrency);
+		Assert.Equal("3/3", Text("Map/Node1/Count"));
+		Assert.Equal(1, gm.SavedData.CampaignData.myCampaignProgress);
+	}
+
+	[Fact]
+	public void LoginWithABetterServerResultStoresItsGhostLocally()
+	{
+		GameServer.GameServerStandIn server = new GameServer.GameServerStandIn();
+		Environment.SetEnvironmentVariable("GAME_HOSTS", "gameserver.invalid=127.0.0.1:" + server.Start());
+		try
+		{
+			Boot();
+			string path = PersistenceManager.Instance.GetPath();
+			GhostCreator uploaded = new GhostCreator(path + "uploaded");
+			uploaded.SetInputEvents(new List<LevelEvent> { new LevelEvent("jump", 0.5f, new Dictionary<string, object>(), 0) });
+			string ghost = System.Text.Encoding.UTF8.GetString(uploaded.SaveGhost());
+			server.players[""] = new GameServer.GameServerStandIn.Player();
+			server.players[""].scores[1] = new Dictionary<string, object> { { "TrackID", 1 }, { "Time", 20f }, { "Score", 5f }, { "Stars", 3 }, { "Ghost", ghost } };
+
+			Singleton<OnlineManager>.Instance.DeviceSessionLogin();
+			for (int i = 0; i < 400 && !File.Exists(path + "1_ghostData.dat"); i++)
+			{
+				Engine.Frame();
+				System.Threading.Thread.Sleep(5);
+			}
+
+			Assert.True(File.Exists(path + "1_ghostData.dat"));
+			GhostCreator stored = new GhostCreator(path + "1");
+			stored.LoadGhost();
+			Assert.Equal("jump", stored.GetInputEvents()[0].ID);
+		}
+		finally
+		{
+			server.Stop();
+			Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+		}
+	}
+
+	[Fact]
 	public void VisitingTheMapSavesTheCampaignProgress()
 	{
 		GameManager gm = Boot();
