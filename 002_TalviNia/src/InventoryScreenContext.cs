@@ -783,7 +783,7 @@ public class InventoryScreenContext : TalviNia.CommonInventoryCallbacks
         string locID = wargear.locName.text;
 
         locID = locID.Replace(' ', '_');
-        locID.ToLower();
+        locID = locID.ToLower();
         locID += "_item_button";
 
         go.SetActive(true);
@@ -973,7 +973,7 @@ public class InventoryScreenContext : TalviNia.CommonInventoryCallbacks
                 if (itTable != null)
                 {
                     UITableHacked tableModule = itTable.GetComponent<UITableHacked>();
-                    tableModule.SetItemLock(true);
+                    tableModule.SetItemLock(false);
                 }
                 SetGridLockStatus(false);
                 break;

@@ -248,10 +248,6 @@ public class PlayerData : IPersistentDataObject
 					work.TimeToDeliverStart = DateTime.Now;
 					work.TimeToDeliverEnd 	= DateTime.Now;
 					work.uses				= 0;
-					
-					// This adds the same entry a second time, on top of the Add made when the name
-					// was first seen.
-					inventory.Add(work);
 				}
 			}
 		}

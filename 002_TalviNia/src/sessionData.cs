@@ -392,7 +392,7 @@ public class SessionData
 					string titleString6 = TalviNia.LocManager.Instance.GetLocString( "GearDeliveredNotificationTitle" );
 					string descString6 = TalviNia.LocManager.Instance.GetLocString( "GearDeliveredNotificationDesc" );
 					
-					gearDeliveredNotification.secondsFromNow = 30; //some issue with online time and user time setting..... need to delay it 30 seconds
+					gearDeliveredNotification.secondsFromNow = timeTillDelivered + 30; //some issue with online time and user time setting..... need to delay it 30 seconds
 					gearDeliveredNotification.title = appTitle;
 			        gearDeliveredNotification.subtitle = titleString6;
 			        gearDeliveredNotification.tickerText = descString6;

@@ -114,6 +114,9 @@ public class EconomyTests
 		Assert.Equal(100, player.loot);
 		Assert.Equal(6, player.premiumCurrency);
 		Assert.Equal("6", ullr.transform.Find("drawer/state_indelivery/Cost/VALUE_TEXT").GetComponent<UILabel>().text);
+		Engine.Pause(true);
+		Assert.InRange(EtceteraAndroid.scheduled.Find(n => n.subtitle == LocManager.Instance.GetLocString("GearDeliveredNotificationTitle")).secondsFromNow, 3600, 3630);
+		Engine.Pause(false);
 
 		Click(ullr.transform.Find("drawer/state_indelivery/Button").gameObject);
 		Engine.Step(2);
@@ -125,6 +128,35 @@ public class EconomyTests
 		WargearManager model = Singleton<GameManager>.Instance.SessionData.InventoryPlayerObject.GetComponent<WargearManager>();
 		Assert.Contains("ski_F_Ullr", model.EquipmentModule.GetEquipmentList());
 		Assert.DoesNotContain("ski_starter", model.EquipmentModule.GetEquipmentList());
+	}
+
+	[Fact]
+	public void GearShopTableLaysItsRowsOutAgainOnceUnlocked()
+	{
+		Boot();
+		InventoryScreenContext screen = Enter<InventoryScreenContext>("inventory_screen");
+		screen.ScreenMessageReciever("LOCK_ITEMS_TABLE");
+		screen.ScreenMessageReciever("UNLOCK_ITEMS_TABLE");
+
+		Click(Child("UI/Categories/Grid", 3));
+		Engine.Step(2);
+
+		Assert.Equal(3, GameObject.Find("UI/Items/ItemsTable").transform.childCount);
+		Assert.True(Child("UI/Items/ItemsTable", 2).transform.localPosition.y < Child("UI/Items/ItemsTable", 1).transform.localPosition.y);
+	}
+
+	[Fact]
+	public void NewPlayersRewardGearIsInTheInventoryOnce()
+	{
+		PlayerData player = Boot();
+		Loot playerGear = RulesManager.Instance().GetByName<Loot>("playerGear");
+		playerGear.rewards.Add("ski_F_Ullr");
+
+		player.PopulateWithDefaultData();
+		playerGear.rewards.Clear();
+
+		Assert.Single(player.inventory.FindAll(s => s.name == "ski_F_Ullr"));
+		Assert.Single(player.inventory.FindAll(s => s.name == "ski_starter"));
 	}
 
 	[Fact]
