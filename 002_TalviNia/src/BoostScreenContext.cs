@@ -522,7 +522,7 @@ public class BoostScreenContext : TalviNia.CommonInventoryCallbacks
 		string trimmedItemName = name.text;
 		
 		trimmedItemName = trimmedItemName.Replace(' ', '_');
-		trimmedItemName.ToLower();
+		trimmedItemName = trimmedItemName.ToLower();
 		trimmedItemName += "_item_button";
 
 		// The three-digit prefix keeps names sorted in grid order, for example index 4 gives

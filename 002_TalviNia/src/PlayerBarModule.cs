@@ -31,7 +31,7 @@ public class PlayerBarModule : ModuleContext
         maxTickets = playerData.maxTicketCount;
 
         AutoPopulate();
-
+        Singleton<OnlineManager>.Instance.loginSucceededEvent += OnLoginToFacebook;
     }
 
     public void AutoPopulate()
@@ -174,7 +174,6 @@ public class PlayerBarModule : ModuleContext
 
     private void OnDestroy()
     {
-        // The handler is removed here, but nothing in this class adds it.
         Singleton<OnlineManager>.Instance.loginSucceededEvent -= OnLoginToFacebook;
     }
 

@@ -127,6 +127,10 @@ public class StoreScreenContext : CommonInventoryCallbacks
 
 	void OnDestroy()
 	{
+		if( FRSInAppPurchaseUtility.Exists )
+		{
+			FRSInAppPurchaseUtility.Instance.onSetupComplete -= new FRSInAppPurchaseUtility.InAppStoreEvent( StoreSetupComplete );
+		}
 		CommonInventoryManager.Destroy();
 	}
 
