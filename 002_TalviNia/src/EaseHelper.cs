@@ -69,8 +69,8 @@ public class EaseHelper
 		{
 			EaseSpan span = m_sequence.Peek();
 			// The value is evaluated before the timer advances, so each span starts at exactly its
-			// from value and reports one frame behind.
-			m_value = m_rulesManager.EvaluateEaseFunction(span.easeType, span.from, span.to, m_timer / span.duration);
+			// from value and reports one frame behind. A zero duration span is already at its end.
+			m_value = m_rulesManager.EvaluateEaseFunction(span.easeType, span.from, span.to, span.duration > 0.0f ? m_timer / span.duration : 1.0f);
 
 			m_timer	+= time;
 
@@ -81,6 +81,12 @@ public class EaseHelper
 				m_sequence.Dequeue();
 				m_timer = 0.0f;
 				
+				// The last span ends on its to value; an earlier one hands over to the next span's from.
+				if (m_sequence.Count == 0)
+				{
+					m_value = m_rulesManager.EvaluateEaseFunction(span.easeType, span.from, span.to, 1.0f);
+				}
+
 				// The callback fires only when the last span is removed, not per span.
 				if (m_sequence.Count == 0 && m_onCompleteCallback != null)
 				{

@@ -158,6 +158,24 @@ public class RulesTests
 	}
 
 	[Fact]
+	public void AZeroSpanJumpsToItsTargetAndTheLastSpanEndsOnIt()
+	{
+		Load();
+		EaseHelper ease = new EaseHelper();
+		bool done = false;
+		ease.AddCallbackOnSequenceComplete(delegate { done = true; });
+		ease.AddSpan(0f, 5f, 0f, "easeInQuad");
+		ease.AddSpan(5f, 10f, 1f, "easeOutQuad");
+		ease.Update(0.3f);
+		Assert.Equal(5f, ease.Value);
+		while (!done)
+		{
+			ease.Update(0.3f);
+		}
+		Assert.Equal(10f, ease.Value, 3);
+	}
+
+	[Fact]
 	public void MissingIncludeFileIsReportedAndGivesNoRecords()
 	{
 		RulesManager rm = Load();
