@@ -101,6 +101,20 @@ public class ServicesTests : IDisposable
 	}
 
 	[Fact]
+	public void QuittingWhileInTheBackgroundLeavesOneBatchOfRemindersToCancel()
+	{
+		Boot();
+		Engine.Pause(true);
+		int batch = EtceteraAndroid.scheduled.Count;
+
+		Engine.Quit();
+
+		Assert.Equal(batch, EtceteraAndroid.scheduled.Count);
+		Assert.Equal(string.Join("|", EtceteraAndroid.scheduled.ConvertAll(n => n.id.ToString())),
+			Singleton<GameManager>.Instance.SavedData.PersistentPlayerData.localNotifications);
+	}
+
+	[Fact]
 	public void FirstFacebookLoginReachesAnalyticsOnceWithItsAttributes()
 	{
 		Boot();

@@ -119,6 +119,9 @@ namespace TalviNia
         {
             GameManager GameInst = GameManager.Instance;
             GameInst.SavedData.SavePlayerData(false);
+            // A batch scheduled on pause is still pending; it is cancelled before the new one
+            // replaces its stored IDs.
+            CancellAllNotifications();
             RegisterLocalNotificationsOnExistOrSuspend();
         }
     }
