@@ -115,6 +115,37 @@ public class ServicesTests : IDisposable
 	}
 
 	[Fact]
+	public void AGuestLoginWithNoOnlineTutorialKeepsTheSavedTutorialStep()
+	{
+		GameServer.GameServerStandIn server = new GameServer.GameServerStandIn();
+		Environment.SetEnvironmentVariable("GAME_HOSTS", "gameserver.invalid=127.0.0.1:" + server.Start());
+		try
+		{
+			Boot();
+			Singleton<GameManager>.Instance.gameObject.AddComponent<PushNotificationsAndroid>();
+			Singleton<TutorialManager>.Instance.StartTutorial();
+			TutorialManager.TrySendEvent("tap_start");
+			bool loggedIn = false;
+			FRSOnlineManager.FRSInstance.loginSucceededEvent += delegate { loggedIn = true; };
+			FRSOnlineManager.FRSInstance.DeviceSessionLogin();
+			for (int i = 0; i < 400 && !loggedIn; i++)
+			{
+				Engine.Frame();
+			}
+			Assert.True(loggedIn);
+			Singleton<GameManager>.Instance.TransitionScene("services_screen", true);
+
+			Boot();
+			Assert.Equal(new[] { "gameplay2-1" }, Singleton<TutorialManager>.Instance.ActiveTutorialSteps.Keys);
+		}
+		finally
+		{
+			server.Stop();
+			Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+		}
+	}
+
+	[Fact]
 	public void FirstFacebookLoginReachesAnalyticsOnceWithItsAttributes()
 	{
 		Boot();

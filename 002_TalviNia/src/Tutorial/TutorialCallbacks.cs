@@ -258,6 +258,8 @@ public class TutorialCallbacks : ITutorialCallbacks
 						{
 							Debug.LogError(e.ToString());
 						}
+						// Nothing was merged: the local save and the online copy keep their steps.
+						return;
 					}
 				}
 				//discard our local save data, passing in the newly synced data
