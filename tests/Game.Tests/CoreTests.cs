@@ -243,6 +243,41 @@ public class CoreTests
 		PopupManager.Instance.ClearAllRequests();
 	}
 
+	public class ExpireCounter : MonoBehaviour
+	{
+		public int expired;
+
+		public void Expired()
+		{
+			expired++;
+		}
+	}
+
+	[Fact]
+	public void APopupReachingItsLifetimeExpiresOnceAndClosesThroughItsTransition()
+	{
+		Start();
+		RulesSystemCallbacks.Init();
+		Engine.BuildFromText(string.Join("\n",
+			"Popups : PopupUIManager",
+			"Popups/hint : Popup",
+			"Popups/hint.Popup.transitionTime = 0.5",
+			"Popups/hint.GameObject.active = false"));
+		GameObject window = PopupUIManager.GlobalUIPopupManagers[0].GetPopupByName("hint");
+		ExpireCounter counter = window.AddComponent<ExpireCounter>();
+		Rules.Popup hint = new Rules.Popup { name = "hintSoon", popupType = "hint", lifetime = 1f };
+		hint.rulesList.Add(new Rules.Rule { eventName = "popup_life_expire", affect = "SendMessage", message = "Expired" });
+
+		PopupManager.Instance.RequestPopup(new PopupManager.PopupInfo(hint));
+		Engine.Step(2);
+		Assert.True(window.activeSelf);
+		Engine.Step(120);
+
+		Assert.False(window.activeSelf);
+		Assert.Equal(1, counter.expired);
+		PopupManager.Instance.ClearAllRequests();
+	}
+
 	[Fact]
 	public void APopupLeftUnshownOnItsScreenDoesNotShowOnTheNext()
 	{

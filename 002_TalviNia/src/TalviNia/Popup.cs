@@ -910,7 +910,8 @@ namespace TalviNia
                         clipTime += transTime * 2; // Wait both transition in and out times.
                     }
 
-                    if (time > clipTime)
+                    // The popup stays active while its close transition plays; it has expired already.
+                    if (time > clipTime && !isClosing)
                     {
                         RunRuleEvent("popup_life_expire");
                         ClosePopup();
