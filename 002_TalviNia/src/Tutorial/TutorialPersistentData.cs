@@ -53,7 +53,7 @@ namespace Tutorial
 				
 				if(dictionary.ContainsKey("unlocks"))
 				{
-					int[] unlocks = dictionary["unlocks"] as int[];
+					System.Array unlocks = dictionary["unlocks"] as System.Array;
 					if(unlocks != null)
 					{
 						foreach(var unlock in unlocks)
