@@ -163,8 +163,8 @@ public class GameLoader : MonoBehaviour
 		m_loadBarSlider.numberOfSteps = m_totalRulesIncludes;
 		// The coroutine reads one file per frame while Update advances the bar; it alone moves the
 		// phase to POST_RULES.
-		StartCoroutine(ProcessFiles(RulesSystemCallbacks.rulesIncludeFilesToProcess));
 		m_setupPhase = SetupPhase.PROCESSING_RULES;
+		StartCoroutine(ProcessFiles(RulesSystemCallbacks.rulesIncludeFilesToProcess));
 	}
 
 	/// <summary>
@@ -174,8 +174,8 @@ public class GameLoader : MonoBehaviour
 	private void ProcessingRules()
 	{
 		m_rulesIncludeIndex++;
-		// Fraction loaded, for example 3 of 12 gives 0.25. With zero files this divides by zero,
-		// but the coroutine ends at once and Update does not reach this phase on the same frame.
+		// Fraction loaded, for example 3 of 12 gives 0.25. With zero files the coroutine ends at
+		// once and moves the phase past this one, so this never divides by zero.
 		float num = Convert.ToSingle(m_rulesIncludeIndex) / Convert.ToSingle(m_totalRulesIncludes);
 		// Thresholds are checked from the highest down, so the start percentages must rise from
 		// background 1 to 3 for each one to show.
