@@ -21,18 +21,16 @@ public class LanguageFontInfo : MonoBehaviour
     public UIFont chinese64;
 
     /// <summary>
-    /// Nulls the cached glyph data on each assigned dynamic font. The first two fonts are not
-    /// checked for a null dynamicFont.
+    /// Nulls the cached glyph data on each assigned dynamic font.
     /// </summary>
     public void Clear()
     {
-        // Unlike the fonts below, a missing dynamicFont here throws.
-        if (referenceLatoBlack140 != null)
+        if (referenceLatoBlack140 != null && referenceLatoBlack140.dynamicFont != null)
         {
             referenceLatoBlack140.dynamicFont.characterInfo = null;
         }
 
-        if (referenceLatoBold64 != null)
+        if (referenceLatoBold64 != null && referenceLatoBold64.dynamicFont != null)
         {
             referenceLatoBold64.dynamicFont.characterInfo = null;
         }
