@@ -472,7 +472,7 @@ public class RulesSystemCallbacks : Rules.IGameCallbacks
 			// removal.
 			Rules.SFXTrigger sfxTrigger = si.status.sfxtriggers[i];
 			if(!string.IsNullOrEmpty(sfxTrigger.sfx))
-				Audio.AudioManager.Instance.PlaySFX(sfxTrigger, gameObject.transform, si, sfxTrigger.sfxAlterList);
+				Audio.AudioManager.Instance.PlaySFX(sfxTrigger, gameObject != null ? gameObject.transform : null, si, sfxTrigger.sfxAlterList);
 		}
 
 		// Global sound alters last for the status; they are not reapplied in OnStatusRestored.
@@ -540,7 +540,7 @@ public class RulesSystemCallbacks : Rules.IGameCallbacks
         {
             Rules.SFXTrigger sfxTrigger = si.status.sfxtriggers[i];
             if (!string.IsNullOrEmpty(sfxTrigger.sfx))
-                Audio.AudioManager.Instance.PlaySFX(sfxTrigger, gameObject.transform, si, sfxTrigger.sfxAlterList);
+                Audio.AudioManager.Instance.PlaySFX(sfxTrigger, gameObject != null ? gameObject.transform : null, si, sfxTrigger.sfxAlterList);
         }
 
         OnStatusChange(si);
