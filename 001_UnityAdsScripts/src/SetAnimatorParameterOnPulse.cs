@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
  
 namespace Unity.Ads.Scripts
@@ -37,9 +38,9 @@ namespace Unity.Ads.Scripts
  
         private float ValueAsFloat()
         {
-            // Parses with the current culture, so a decimal separator may differ by device; bad
-            // text throws FormatException.
-            return float.Parse(value);
+            // The value is written with a dot whatever the device's culture; bad text throws
+            // FormatException.
+            return float.Parse(value, CultureInfo.InvariantCulture);
         }
  
         private bool ValueAsBool()

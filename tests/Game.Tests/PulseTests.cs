@@ -93,4 +93,24 @@ Template.GameObject.active = false
 		Engine.Step(40);
 		Assert.True(GameObject.Find("Ad/Panel").activeSelf);
 	}
+
+	[Fact]
+	public void AFloatParameterWrittenWithADotIsSetAsWrittenOnACommaDecimalPhone()
+	{
+		System.Globalization.CultureInfo saved = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			Engine.Reset();
+			Engine.BuildFromText("Ad : PulseOnStart\nAd.PulseOnStart.pulseTargets.targets = @Ad/Speed\nAd/Speed : Animator, SetAnimatorParameterOnPulse\n"
+				+ "Ad/Speed.SetAnimatorParameterOnPulse.parameterType = Float\nAd/Speed.SetAnimatorParameterOnPulse.parameterName = Speed\n"
+				+ "Ad/Speed.SetAnimatorParameterOnPulse.value = 0.5\n");
+			Engine.Step(5);
+			Assert.Equal(0.5f, GameObject.Find("Ad/Speed").GetComponent<Animator>().GetFloat("Speed"));
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = saved;
+		}
+	}
 }
