@@ -10,7 +10,6 @@ public class LabelCallout : MonoBehaviour
     public LabelCalloutEvent onFinished;
 
     private Animation _cachedAnimation;
-    private int _pendingEnds;
 
     /// <summary>
     /// Start hides the object unless PlayCallout already set up the animation first.
@@ -59,17 +58,12 @@ public class LabelCallout : MonoBehaviour
         _cachedAnimation.Play();
         // The end callback fires after one clip length; a new play overtakes a pending end, so
         // only the end of the latest play finishes the callout.
-        _pendingEnds++;
+        CancelInvoke("CalloutEnd");
         Invoke("CalloutEnd", _cachedAnimation.clip.length);
     }
 
     void CalloutEnd()
     {
-        if (--_pendingEnds > 0)
-        {
-            return;
-        }
-
         if (onFinished != null)
         {
             onFinished(this);

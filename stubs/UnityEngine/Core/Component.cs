@@ -57,6 +57,7 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(string methodName, object value = null) { return Engine.Call(this, methodName, value) as Coroutine; }
 		public void StopAllCoroutines() { Engine.Kill(this); }
 		public void Invoke(string methodName, float time) { Engine.s_Invokes.Add(Tuple.Create(this, methodName, Time.time + time)); }
+		public void CancelInvoke(string methodName) { Engine.s_Invokes.RemoveAll(i => i.Item1 == this && i.Item2 == methodName); }
 	}
 
 	public class YieldInstruction { }
