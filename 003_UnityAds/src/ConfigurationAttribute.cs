@@ -82,8 +82,8 @@ namespace Unity.Ads
       EmulatedDisplayClass editorDisplayClass = EmulatedDisplayClass.Phone,
       bool editorRetinaDisplay = false,
       bool enableDebugLogs = false,
-      string cacheDirectoryName = "CachedInterstitials",
-      int requestTimeoutMs = 15000,
+      string cacheDirectoryName = CloudConstants.kAdsCacheDirectoryName,
+      int requestTimeoutMs = CloudConstants.kAdsRequestTimeoutMs,
       string startUrl = null,
       string adsUrl = null)
     {
