@@ -455,11 +455,11 @@ namespace Unity.Ads
       Time.timeScale = m_SavedTimeScale;
     }
 
-    private string GetCacheKey(string location)
+    private string GetCacheKey(string id)
     {
       // Trims the id and turns each run of whitespace into one underscore, for example " a  b "
       // becomes "a_b".
-      return Regex.Replace(location.Trim(), @"\s+", "_");
+      return Regex.Replace(id.Trim(), @"\s+", "_");
     }
 
     #endregion

@@ -243,7 +243,7 @@ namespace Unity.Ads
         public override IEnumerator DownloadTo(MonoBehaviour manager, DiskCache.Child cache, REST.Response response)
         {
             var numImages = m_Images.Count;
-            var requests = new Dictionary<string, REST.Response>(numImages);
+            var subResponses = new Dictionary<string, REST.Response>(numImages);
             // All image requests are started before any is awaited, so the downloads run
             // concurrently.
             var coroutines = new Coroutine[numImages];
@@ -251,7 +251,7 @@ namespace Unity.Ads
             foreach (var keyValue in m_Images)
             {
                 var request = REST.Get(keyValue.Value.url, null);
-                var subResponse = requests[keyValue.Key] = new REST.Response();
+                var subResponse = subResponses[keyValue.Key] = new REST.Response();
                 coroutines[i] = request.Execute(manager, subResponse);
                 ++i;
             }
@@ -261,7 +261,7 @@ namespace Unity.Ads
                 yield return coroutine;
             }
 
-            foreach (var keyValue in requests)
+            foreach (var keyValue in subResponses)
             {
                 var subResponse = keyValue.Value;
                 // The first failing image stops the loop, so images after it are not cached; a

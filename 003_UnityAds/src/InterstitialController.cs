@@ -145,11 +145,11 @@ namespace Unity.Ads
 
         private GameObject InterstitialGameObject()
         {
-            var unityCloudInterstitialObject = Resources.FindObjectsOfTypeAll(typeof(InterstitialStatic));
+            var existingStatics = Resources.FindObjectsOfTypeAll(typeof(InterstitialStatic));
             // Reuses the object of an existing InterstitialStatic, even an inactive one, so both
             // components share one GameObject; otherwise a new one is parented to the
             // configuration object.
-            return unityCloudInterstitialObject.Length > 0 ? ((InterstitialStatic)unityCloudInterstitialObject[0]).gameObject : new GameObject("UnityCloudInterstitial") { transform = { parent = m_ParentTransform } };
+            return existingStatics.Length > 0 ? ((InterstitialStatic)existingStatics[0]).gameObject : new GameObject("UnityCloudInterstitial") { transform = { parent = m_ParentTransform } };
         }
 
         private void SetOtherCullingMasks()

@@ -211,10 +211,10 @@ namespace Unity.Ads
         static readonly string m_DefaultUserAgent = CreateUserAgent(null);
         static readonly Version m_MinimumUrlCredentialsUnityVersion = new Version(4, 5);
 
-        REST(string method, string mUrl, string acceptContentType)
+        REST(string method, string url, string acceptContentType)
         {
             m_Method = method;
-            m_Url = mUrl;
+            m_Url = url;
             requestTimeoutMs = kDefaultRequestTimeoutMs;
             maxNumRedirects = kDefaultMaxNumRedirects;
             // Methods other than GET and POST are named in this header, because WWW itself sends
