@@ -120,8 +120,8 @@ public class SingleCameraPolicyManager
 		m_CameraPolicy = policy;
 		RemainingBlendTime = policy.blendInTime;
 		m_CamRef = cam;
-		m_CurrentCamPos = ((Component)cam).transform.position;
-		m_CurrentCamRot = ((Component)cam).transform.eulerAngles;
+		m_CurrentCamPos = cam.transform.position;
+		m_CurrentCamRot = cam.transform.eulerAngles;
 		m_CurrentFOV = cam.fieldOfView;
 		m_Target = go_Target;
 		if (m_CameraPolicy.policyType == Rules.CameraPolicyType.SPLINE)
@@ -130,18 +130,18 @@ public class SingleCameraPolicyManager
 			{
 				// Splines are looked up by name only once, here; if a name is missing or has no
 				// CameraSpline, the reference stays null.
-				GameObject gameObject = GameObject.Find(m_CameraPolicy.splineParams.rideSplineName);
-				if (gameObject != null)
+				GameObject rideSplineObject = GameObject.Find(m_CameraPolicy.splineParams.rideSplineName);
+				if (rideSplineObject != null)
 				{
-					m_rideSpline = gameObject.GetComponent<CameraSpline>();
+					m_rideSpline = rideSplineObject.GetComponent<CameraSpline>();
 				}
 			}
 			if (!string.IsNullOrEmpty(m_CameraPolicy.splineParams.lookSplineName))
 			{
-				GameObject gameObject2 = GameObject.Find(m_CameraPolicy.splineParams.lookSplineName);
-				if (gameObject2 != null)
+				GameObject lookSplineObject = GameObject.Find(m_CameraPolicy.splineParams.lookSplineName);
+				if (lookSplineObject != null)
 				{
-					m_lookSpline = gameObject2.GetComponent<CameraSpline>();
+					m_lookSpline = lookSplineObject.GetComponent<CameraSpline>();
 				}
 			}
 		}
@@ -149,13 +149,13 @@ public class SingleCameraPolicyManager
 		{
 			if (Singleton<LevelManager>.Instance != null && Singleton<LevelManager>.Instance.MainPlayer != null)
 			{
-				MovementController component = Singleton<LevelManager>.Instance.MainPlayer.GetComponent<MovementController>();
-				if (component.m_sceneNode != null && component.m_sceneNode.AnimatedCamera != null)
+				MovementController playerMovement = Singleton<LevelManager>.Instance.MainPlayer.GetComponent<MovementController>();
+				if (playerMovement.m_sceneNode != null && playerMovement.m_sceneNode.AnimatedCamera != null)
 				{
-					m_TargetTransform = component.m_sceneNode.AnimatedCamera.transform;
-					if (component.m_sceneNode.AnimatedCamera.animation != null)
+					m_TargetTransform = playerMovement.m_sceneNode.AnimatedCamera.transform;
+					if (playerMovement.m_sceneNode.AnimatedCamera.animation != null)
 					{
-						component.m_sceneNode.AnimatedCamera.animation.Play();
+						playerMovement.m_sceneNode.AnimatedCamera.animation.Play();
 					}
 					else
 					{
@@ -269,30 +269,30 @@ public class SingleCameraPolicyManager
 		}
 		Rules.FollowCamParams followParams = m_CameraPolicy.followParams;
 		nextCamRotation.y = m_TargetTransform.eulerAngles.y + followParams.rotationFromTargetFacing + 180f;
-		float num = (followParams.pitchMin + followParams.pitchMax) / 2f;
-		nextCamRotation.x = num;
-		float num2 = (followParams.distanceFromTargetMin + followParams.distanceFromTargetMax) / 2f;
-		float num3 = Mathf.Sin(num * ((float)Math.PI / 180f)) * num2;
-		Vector3 vector = Vector3.up * num3;
-		float d = Mathf.Sqrt(Mathf.Pow(num2, 2f) - Mathf.Pow(num3, 2f));
+		float pitch = (followParams.pitchMin + followParams.pitchMax) / 2f;
+		nextCamRotation.x = pitch;
+		float distance = (followParams.distanceFromTargetMin + followParams.distanceFromTargetMax) / 2f;
+		float height = Mathf.Sin(pitch * Mathf.Deg2Rad) * distance;
+		Vector3 verticalOffset = Vector3.up * height;
+		float horizontalDistance = Mathf.Sqrt(Mathf.Pow(distance, 2f) - Mathf.Pow(height, 2f));
 		// The horizontal offset runs along the target's forward direction rotated by
 		// rotationFromTargetFacing, while the yaw above adds 180 so the camera looks back at the
 		// target.
-		Vector3 normalized = Quaternion.AngleAxis(followParams.rotationFromTargetFacing, m_TargetTransform.up) * m_TargetTransform.forward;
-		Vector3 a = normalized * d;
-		nextCamPosition = m_TargetTransform.position + a + vector;
-		float num4 = m_CamRef.pixelHeight * ((followParams.percentFromScreenBottomMin + followParams.percentFromScreenBottomMax) / 2f / 100f);
-		float num5 = m_CamRef.pixelWidth * ((followParams.percentFromScreenLeftMin + followParams.percentFromScreenLeftMax) / 2f / 100f);
-		Vector3 position = new Vector3(num5, num4, num2);
-		Vector3 position2 = new Vector3((float)m_CamRef.pixelWidth / 2f, (float)m_CamRef.pixelHeight / 2f, num2);
+		Vector3 horizontalDirection = Quaternion.AngleAxis(followParams.rotationFromTargetFacing, m_TargetTransform.up) * m_TargetTransform.forward;
+		Vector3 horizontalOffset = horizontalDirection * horizontalDistance;
+		nextCamPosition = m_TargetTransform.position + horizontalOffset + verticalOffset;
+		float desiredScreenY = m_CamRef.pixelHeight * ((followParams.percentFromScreenBottomMin + followParams.percentFromScreenBottomMax) / 2f / 100f);
+		float desiredScreenX = m_CamRef.pixelWidth * ((followParams.percentFromScreenLeftMin + followParams.percentFromScreenLeftMax) / 2f / 100f);
+		Vector3 desiredScreenPoint = new Vector3(desiredScreenX, desiredScreenY, distance);
+		Vector3 screenCentre = new Vector3(m_CamRef.pixelWidth / 2f, m_CamRef.pixelHeight / 2f, distance);
 		// Shifts the camera by the world distance between the screen centre and the desired screen
-		// point at depth num2, so the target lands at that point. This uses the camera's current
+		// point at depth distance, so the target lands at that point. This uses the camera's current
 		// transform, not the pose just computed.
-		Vector3 vector2 = m_CamRef.ScreenToWorldPoint(position);
-		Vector3 vector3 = m_CamRef.ScreenToWorldPoint(position2);
-		Vector3 vector4 = vector3 - vector2;
-		nextCamPosition += vector4;
-		SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, num2);
+		Vector3 desiredWorldPoint = m_CamRef.ScreenToWorldPoint(desiredScreenPoint);
+		Vector3 centreWorldPoint = m_CamRef.ScreenToWorldPoint(screenCentre);
+		Vector3 framingShift = centreWorldPoint - desiredWorldPoint;
+		nextCamPosition += framingShift;
+		SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, distance);
 	}
 
 	private void GetPerfectFramingSpring(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
@@ -303,12 +303,12 @@ public class SingleCameraPolicyManager
 			return;
 		}
 		Rules.FollowCamParams followParams = m_CameraPolicy.followParams;
-		float num = (followParams.distanceFromTargetMin + followParams.distanceFromTargetMax) / 2f;
+		float distance = (followParams.distanceFromTargetMin + followParams.distanceFromTargetMax) / 2f;
 		// Rescales the shifted position back to exactly the mid distance from the target, keeping
 		// only the direction of the screen-offset framing.
-		Vector3 normalized = (m_TargetTransform.position - nextCamPosition).normalized;
-		nextCamPosition = m_TargetTransform.position - normalized * num;
-		SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, num);
+		Vector3 toTargetDirection = (m_TargetTransform.position - nextCamPosition).normalized;
+		nextCamPosition = m_TargetTransform.position - toTargetDirection * distance;
+		SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, distance);
 	}
 
 	/// <summary>
@@ -318,26 +318,24 @@ public class SingleCameraPolicyManager
 	private void GetPerfectFramingFixed(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
 	{
 		Vector3 position = m_TargetTransform.position;
-		float num = 1f;
-		Vector3 vector = m_TargetTransform.position - ((Component)m_CamRef).transform.position;
-		float targetDepth = vector.magnitude;
+		float heightOffset = 1f;
+		float targetDepth = (m_TargetTransform.position - m_CamRef.transform.position).magnitude;
 		if (CameraPolicy.fixedParams.autoCenter)
 		{
-			SkinnedMeshRenderer componentInChildren = ((Component)m_TargetTransform).GetComponentInChildren<SkinnedMeshRenderer>();
-			if (componentInChildren != null)
+			SkinnedMeshRenderer skinnedMesh = m_TargetTransform.GetComponentInChildren<SkinnedMeshRenderer>();
+			if (skinnedMesh != null)
 			{
-				num = componentInChildren.localBounds.extents.y * 0.5f;
+				heightOffset = skinnedMesh.localBounds.extents.y * 0.5f;
 			}
 		}
 		else
 		{
-			num = CameraPolicy.fixedParams.heightOffset;
+			heightOffset = CameraPolicy.fixedParams.heightOffset;
 		}
-		position.y += num;
+		position.y += heightOffset;
 		nextCamPosition = m_CurrentCamPos;
 		FOV = m_CurrentFOV;
-		Quaternion quaternion = Quaternion.LookRotation(position - nextCamPosition, Vector3.up);
-		nextCamRotation = quaternion.eulerAngles;
+		nextCamRotation = Quaternion.LookRotation(position - nextCamPosition, Vector3.up).eulerAngles;
 		SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, targetDepth);
 	}
 
@@ -364,20 +362,20 @@ public class SingleCameraPolicyManager
 			return;
 		}
 		Vector3 position = m_TargetTransform.position;
-		float num = 1f;
+		float heightOffset = 1f;
 		if (CameraPolicy.orbitParams.autoCenter)
 		{
-			SkinnedMeshRenderer componentInChildren = ((Component)m_TargetTransform).GetComponentInChildren<SkinnedMeshRenderer>();
-			if (componentInChildren != null)
+			SkinnedMeshRenderer skinnedMesh = m_TargetTransform.GetComponentInChildren<SkinnedMeshRenderer>();
+			if (skinnedMesh != null)
 			{
-				num = componentInChildren.localBounds.extents.y * 0.5f;
+				heightOffset = skinnedMesh.localBounds.extents.y * 0.5f;
 			}
 		}
 		else
 		{
-			num = CameraPolicy.orbitParams.heightOffset;
+			heightOffset = CameraPolicy.orbitParams.heightOffset;
 		}
-		position.y += num;
+		position.y += heightOffset;
 		FOV = m_CurrentFOV;
 		float orbitSpeed = CameraPolicy.orbitParams.orbitSpeed;
 		float orbitDistance = CameraPolicy.orbitParams.orbitDistance;
@@ -386,8 +384,7 @@ public class SingleCameraPolicyManager
 		nextCamPosition.x = orbitDistance * Mathf.Sin(m_orbitAngle) + position.x;
 		nextCamPosition.y = m_TargetTransform.position.y + CameraPolicy.orbitParams.orbitHeight;
 		nextCamPosition.z = orbitDistance * Mathf.Cos(m_orbitAngle) + position.z;
-		Quaternion quaternion = Quaternion.LookRotation(position - nextCamPosition, Vector3.up);
-		nextCamRotation = quaternion.eulerAngles;
+		nextCamRotation = Quaternion.LookRotation(position - nextCamPosition, Vector3.up).eulerAngles;
 		SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, orbitDistance);
 	}
 
@@ -405,16 +402,16 @@ public class SingleCameraPolicyManager
 		{
 			m_startTime = Time.realtimeSinceStartup;
 		}
-		float num = Time.realtimeSinceStartup - m_startTime;
-		if (num > m_CameraPolicy.splineParams.delayStart)
+		float elapsed = Time.realtimeSinceStartup - m_startTime;
+		if (elapsed > m_CameraPolicy.splineParams.delayStart)
 		{
-			num -= m_CameraPolicy.splineParams.delayStart;
+			elapsed -= m_CameraPolicy.splineParams.delayStart;
 			// Progress is clamped to 1, so the camera rests at the spline end. If moveDuration is
 			// 0, the division gives infinity, which then clamps to 1.
-			float num2 = Mathf.Min(num / m_CameraPolicy.splineParams.moveDuration, 1f);
+			float progress = Mathf.Min(elapsed / m_CameraPolicy.splineParams.moveDuration, 1f);
 			if (m_rideSpline != null)
 			{
-				nextCamPosition = m_rideSpline.GetPointOnSpline(num2);
+				nextCamPosition = m_rideSpline.GetPointOnSpline(progress);
 			}
 			if (m_CameraPolicy.splineParams.lookAtTarget)
 			{
@@ -426,8 +423,8 @@ public class SingleCameraPolicyManager
 			{
 				// When lookAtTarget is off, the rotation follows m_lookSpline; with none found it
 				// is left unchanged.
-				Vector3 vector = m_lookSpline.GetPointOnSpline(num2);
-				nextCamRotation = Quaternion.LookRotation(vector - nextCamPosition, Vector3.up).eulerAngles;
+				Vector3 lookPoint = m_lookSpline.GetPointOnSpline(progress);
+				nextCamRotation = Quaternion.LookRotation(lookPoint - nextCamPosition, Vector3.up).eulerAngles;
 			}
 		}
 		FOV = m_CurrentFOV;
@@ -470,8 +467,8 @@ public class SingleCameraPolicyManager
 			}
 			else if (startPct < 1f)
 			{
-				float num = 1f - startPct;
-				t = (t - startPct) / num;
+				float rampLength = 1f - startPct;
+				t = (t - startPct) / rampLength;
 			}
 		}
 	}
@@ -486,94 +483,92 @@ public class SingleCameraPolicyManager
 		}
 		Rules.FollowCamParams followParams = m_CameraPolicy.followParams;
 		// A cap of 0.1 s keeps a long frame hitch from throwing the springs far off.
-		float num = Time.deltaTime;
-		num = Mathf.Min(num, 0.1f);
-		float num2 = m_CamRef.pixelWidth / 2f;
-		float num3 = m_CamRef.pixelHeight / 2f;
-		Vector3 vector = m_TargetTransform.position - ((Component)m_CamRef).transform.position;
-		float magnitude = vector.magnitude;
-		float num4 = (m_TargetTransform.eulerAngles.y + followParams.rotationFromTargetFacing + 180f) % 360f;
-		float y = m_CurrentCamRot.y;
-		float smallestRotation = GetSmallestRotation(num4 - y);
-		if (Mathf.Abs(smallestRotation) >= 0.01f)
+		float deltaTime = Mathf.Min(Time.deltaTime, 0.1f);
+		float screenCentreX = m_CamRef.pixelWidth / 2f;
+		float screenCentreY = m_CamRef.pixelHeight / 2f;
+		Vector3 toTarget = m_TargetTransform.position - m_CamRef.transform.position;
+		float targetDistance = toTarget.magnitude;
+		float desiredYaw = (m_TargetTransform.eulerAngles.y + followParams.rotationFromTargetFacing + 180f) % 360f;
+		float currentYaw = m_CurrentCamRot.y;
+		float yawError = GetSmallestRotation(desiredYaw - currentYaw);
+		if (Mathf.Abs(yawError) >= 0.01f)
 		{
 			// Rotation speed speeds up while a yaw error remains and slows back to 0 once it is
 			// matched, kept within 0..rotationMatchMaxSpeed.
-			m_RotationVelocity += followParams.rotationMatchAcceleration * num;
+			m_RotationVelocity += followParams.rotationMatchAcceleration * deltaTime;
 			m_RotationVelocity = Mathf.Clamp(m_RotationVelocity, 0f, followParams.rotationMatchMaxSpeed);
-			nextCamRotation.y += smallestRotation * num * m_RotationVelocity;
+			nextCamRotation.y += yawError * deltaTime * m_RotationVelocity;
 			nextCamRotation.y %= 360f;
 		}
 		else
 		{
-			m_RotationVelocity -= followParams.rotationMatchAcceleration * num;
+			m_RotationVelocity -= followParams.rotationMatchAcceleration * deltaTime;
 			m_RotationVelocity = Mathf.Clamp(m_RotationVelocity, 0f, followParams.rotationMatchMaxSpeed);
 		}
-		((Component)m_CamRef).transform.eulerAngles = nextCamRotation;
-		Vector3 vector2 = m_CamRef.WorldToScreenPoint(m_TargetTransform.position);
+		m_CamRef.transform.eulerAngles = nextCamRotation;
+		Vector3 targetScreenPoint = m_CamRef.WorldToScreenPoint(m_TargetTransform.position);
 		// The dead zone is 2 pixels, scaled to the screen width against 1024.
-		float num5 = 2f * ((float)m_CamRef.pixelWidth / 1024f);
-		float num6 = m_CamRef.pixelWidth * ((followParams.percentFromScreenLeftMin + followParams.percentFromScreenLeftMax) / 2f / 100f);
-		if (Mathf.Abs(vector2.x - num6) > num5)
+		float deadZone = m_pixelTollerance * (m_CamRef.pixelWidth / 1024f);
+		float desiredScreenX = m_CamRef.pixelWidth * ((followParams.percentFromScreenLeftMin + followParams.percentFromScreenLeftMax) / 2f / 100f);
+		if (Mathf.Abs(targetScreenPoint.x - desiredScreenX) > deadZone)
 		{
-			float num7 = m_CamRef.pixelWidth * (followParams.percentFromScreenLeftMin / 100f);
-			float num8 = m_CamRef.pixelWidth * (followParams.percentFromScreenLeftMax / 100f);
-			float num9 = Mathf.Abs(num8 - num7) * 0.5f;
-			Vector3 position = new Vector3(vector2.x, num3, vector2.z);
-			Vector3 position2 = new Vector3(num6, num3, vector2.z);
-			Vector3 vector3 = m_CamRef.ScreenToWorldPoint(position);
-			Vector3 vector4 = m_CamRef.ScreenToWorldPoint(position2);
-			Vector3 normalized = (vector3 - vector4).normalized;
+			float minScreenX = m_CamRef.pixelWidth * (followParams.percentFromScreenLeftMin / 100f);
+			float maxScreenX = m_CamRef.pixelWidth * (followParams.percentFromScreenLeftMax / 100f);
+			float bandHalfWidth = Mathf.Abs(maxScreenX - minScreenX) * 0.5f;
+			Vector3 currentScreenPoint = new Vector3(targetScreenPoint.x, screenCentreY, targetScreenPoint.z);
+			Vector3 desiredScreenPoint = new Vector3(desiredScreenX, screenCentreY, targetScreenPoint.z);
+			Vector3 currentWorldPoint = m_CamRef.ScreenToWorldPoint(currentScreenPoint);
+			Vector3 desiredWorldPoint = m_CamRef.ScreenToWorldPoint(desiredScreenPoint);
+			Vector3 horizontalDirection = (currentWorldPoint - desiredWorldPoint).normalized;
 			// The error is measured in half-widths of the allowed band, clamped to at most 10. If
 			// Min equals Max, this divides by zero and the clamp gives 10.
-			float num10 = Mathf.Abs(vector2.x - num6) / num9;
-			num10 = Mathf.Clamp(num10, -10f, 10f);
-			bool flag = vector2.x > num6;
-			float startPct = (flag ? followParams.springStartRight : followParams.springStartLeft);
-			GetPercentFromSpringStart(startPct, ref num10);
-			nextCamPosition += normalized * num10 * followParams.springStiffnessHoriz * num;
+			float horizontalError = Mathf.Abs(targetScreenPoint.x - desiredScreenX) / bandHalfWidth;
+			horizontalError = Mathf.Clamp(horizontalError, -10f, 10f);
+			float startPct = (targetScreenPoint.x > desiredScreenX ? followParams.springStartRight : followParams.springStartLeft);
+			GetPercentFromSpringStart(startPct, ref horizontalError);
+			nextCamPosition += horizontalDirection * horizontalError * followParams.springStiffnessHoriz * deltaTime;
 		}
-		float num11 = m_CamRef.pixelHeight * ((followParams.percentFromScreenBottomMin + followParams.percentFromScreenBottomMax) / 2f / 100f);
-		if (Mathf.Abs(vector2.y - num11) > num5)
+		float desiredScreenY = m_CamRef.pixelHeight * ((followParams.percentFromScreenBottomMin + followParams.percentFromScreenBottomMax) / 2f / 100f);
+		if (Mathf.Abs(targetScreenPoint.y - desiredScreenY) > deadZone)
 		{
-			float num12 = m_CamRef.pixelHeight * (followParams.percentFromScreenBottomMin / 100f);
-			float num13 = m_CamRef.pixelHeight * (followParams.percentFromScreenBottomMax / 100f);
-			float num14 = Mathf.Abs(num13 - num12) * 0.5f;
-			Vector3 position3 = new Vector3(num2, vector2.y, vector2.z);
-			Vector3 position4 = new Vector3(num2, num11, vector2.z);
-			Vector3 vector5 = m_CamRef.ScreenToWorldPoint(position3);
-			Vector3 vector6 = m_CamRef.ScreenToWorldPoint(position4);
-			Vector3 normalized2 = (vector5 - vector6).normalized;
-			float num15 = Mathf.Abs(vector2.y - num11) / num14;
-			num15 = Mathf.Clamp(num15, -10f, 10f);
-			bool flag2 = vector2.y > num11;
-			float startPct2 = (flag2 ? followParams.springStartTop : followParams.springStartBot);
-			GetPercentFromSpringStart(startPct2, ref num15);
-			float num16 = (flag2 ? followParams.springStiffnessVert_Top : followParams.springStiffnessVert_Bot);
-			nextCamPosition += normalized2 * num15 * num16 * num;
+			float minScreenY = m_CamRef.pixelHeight * (followParams.percentFromScreenBottomMin / 100f);
+			float maxScreenY = m_CamRef.pixelHeight * (followParams.percentFromScreenBottomMax / 100f);
+			float bandHalfHeight = Mathf.Abs(maxScreenY - minScreenY) * 0.5f;
+			Vector3 currentScreenPoint = new Vector3(screenCentreX, targetScreenPoint.y, targetScreenPoint.z);
+			Vector3 desiredScreenPoint = new Vector3(screenCentreX, desiredScreenY, targetScreenPoint.z);
+			Vector3 currentWorldPoint = m_CamRef.ScreenToWorldPoint(currentScreenPoint);
+			Vector3 desiredWorldPoint = m_CamRef.ScreenToWorldPoint(desiredScreenPoint);
+			Vector3 verticalDirection = (currentWorldPoint - desiredWorldPoint).normalized;
+			float verticalError = Mathf.Abs(targetScreenPoint.y - desiredScreenY) / bandHalfHeight;
+			verticalError = Mathf.Clamp(verticalError, -10f, 10f);
+			bool aboveDesired = targetScreenPoint.y > desiredScreenY;
+			float startPct = (aboveDesired ? followParams.springStartTop : followParams.springStartBot);
+			GetPercentFromSpringStart(startPct, ref verticalError);
+			float verticalStiffness = (aboveDesired ? followParams.springStiffnessVert_Top : followParams.springStiffnessVert_Bot);
+			nextCamPosition += verticalDirection * verticalError * verticalStiffness * deltaTime;
 		}
-		float num17 = (followParams.distanceFromTargetMin + followParams.distanceFromTargetMax) / 2f;
-		if (Mathf.Abs(magnitude - num17) > 0.01f)
+		float desiredDistance = (followParams.distanceFromTargetMin + followParams.distanceFromTargetMax) / 2f;
+		if (Mathf.Abs(targetDistance - desiredDistance) > m_worldCoordTollerance)
 		{
-			Vector3 normalized3 = vector.normalized;
+			Vector3 toTargetDirection = toTarget.normalized;
 			// The depth error is taken as a fraction of the distance range; its sign flips when
 			// the target is behind the camera.
-			float num18 = (magnitude - num17) / (followParams.distanceFromTargetMax - followParams.distanceFromTargetMin);
-			float num19 = Vector3.Dot(((Component)m_CamRef).transform.forward, normalized3);
-			if (num19 < 0f)
+			float depthError = (targetDistance - desiredDistance) / (followParams.distanceFromTargetMax - followParams.distanceFromTargetMin);
+			float facingDot = Vector3.Dot(m_CamRef.transform.forward, toTargetDirection);
+			if (facingDot < 0f)
 			{
-				num18 *= -1f;
+				depthError *= -1f;
 			}
-			num18 = Mathf.Clamp(num18, -10f, 10f);
-			nextCamPosition += normalized3 * num18 * followParams.springStiffnessDepth * num;
+			depthError = Mathf.Clamp(depthError, -10f, 10f);
+			nextCamPosition += toTargetDirection * depthError * followParams.springStiffnessDepth * deltaTime;
 		}
-		float pitchFromDepth = GetPitchFromDepth(magnitude, m_CameraPolicy);
-		float num20 = pitchFromDepth - nextCamRotation.x;
-		if (Mathf.Abs(num20) > 0.1f)
+		float pitchFromDepth = GetPitchFromDepth(targetDistance, m_CameraPolicy);
+		float pitchError = pitchFromDepth - nextCamRotation.x;
+		if (Mathf.Abs(pitchError) > 0.1f)
 		{
-			nextCamRotation.x += num20 * num;
+			nextCamRotation.x += pitchError * deltaTime;
 		}
-		SaveCurrentCameraData(nextCamPosition, nextCamRotation, m_CurrentFOV, m_TargetTransform, vector2.z);
+		SaveCurrentCameraData(nextCamPosition, nextCamRotation, m_CurrentFOV, m_TargetTransform, targetScreenPoint.z);
 	}
 
 	/// <summary>
@@ -582,22 +577,22 @@ public class SingleCameraPolicyManager
 	/// </summary>
 	private float GetPitchFromDepth(float targetDepth, Rules.CameraPolicy cameraPolicy)
 	{
-		float num = 0f;
+		float pitch = 0f;
 		Rules.FollowCamParams followParams = m_CameraPolicy.followParams;
 		if (targetDepth <= followParams.distanceFromTargetMin)
 		{
-			num = followParams.pitchMin;
+			pitch = followParams.pitchMin;
 		}
 		else if (targetDepth >= followParams.distanceFromTargetMax)
 		{
-			num = followParams.pitchMax;
+			pitch = followParams.pitchMax;
 		}
 		else
 		{
-			float num2 = (targetDepth - followParams.distanceFromTargetMin) / (followParams.distanceFromTargetMax - followParams.distanceFromTargetMin);
-			num = (followParams.pitchMax - followParams.pitchMin) * num2 + followParams.pitchMin;
+			float depthFraction = (targetDepth - followParams.distanceFromTargetMin) / (followParams.distanceFromTargetMax - followParams.distanceFromTargetMin);
+			pitch = (followParams.pitchMax - followParams.pitchMin) * depthFraction + followParams.pitchMin;
 		}
-		return num;
+		return pitch;
 	}
 
 	/// <summary>
@@ -606,17 +601,17 @@ public class SingleCameraPolicyManager
 	/// </summary>
 	private void GetCameraFrameFromAnimation(ref Vector3 nextCamPosition, ref Vector3 nextCamRotation, ref float FOV)
 	{
-		if (!(m_TargetTransform == null))
+		if (m_TargetTransform != null)
 		{
-			Transform transform = m_TargetTransform.FindChild("WorldRoot1_joint/CamPosition");
-			if (transform != null)
+			Transform camPosition = m_TargetTransform.FindChild("WorldRoot1_joint/CamPosition");
+			if (camPosition != null)
 			{
-				nextCamPosition = transform.position;
-				nextCamRotation = transform.eulerAngles;
-				Transform transform2 = transform.FindChild("CameraFOV");
-				if (transform2 != null)
+				nextCamPosition = camPosition.position;
+				nextCamRotation = camPosition.eulerAngles;
+				Transform cameraFOV = camPosition.FindChild("CameraFOV");
+				if (cameraFOV != null)
 				{
-					FOV = Mathf.Abs(transform2.localPosition.x);
+					FOV = Mathf.Abs(cameraFOV.localPosition.x);
 				}
 			}
 			SaveCurrentCameraData(nextCamPosition, nextCamRotation, FOV, m_TargetTransform, m_TargetLastDepth);
