@@ -29,28 +29,28 @@ public class SmoothFollow2 : MonoBehaviour
 		{
 			return;
 		}
-		Vector3 b;
+		Vector3 desiredPosition;
 		if (followBehind)
 		{
-			b = target.TransformPoint(0f, height, 0f - distance);
+			desiredPosition = target.TransformPoint(0f, height, 0f - distance);
 		}
 		else
 		{
-			b = target.TransformPoint(0f, height, distance);
+			desiredPosition = target.TransformPoint(0f, height, distance);
 		}
-		((Component)this).transform.position = Vector3.Lerp(((Component)this).transform.position, b, Time.deltaTime * damping);
+		transform.position = Vector3.Lerp(transform.position, desiredPosition, Time.deltaTime * damping);
 		Vector3 position = target.position;
 		position.y += targetHeightOffset;
 		if (smoothRotation)
 		{
 			// Looks at a point targetHeightOffset above the target's pivot, using the target's up,
 			// so the camera rolls when the target tilts.
-			Quaternion b2 = Quaternion.LookRotation(position - ((Component)this).transform.position, target.up);
-			((Component)this).transform.rotation = Quaternion.Slerp(((Component)this).transform.rotation, b2, Time.deltaTime * rotationDamping);
+			Quaternion desiredRotation = Quaternion.LookRotation(position - transform.position, target.up);
+			transform.rotation = Quaternion.Slerp(transform.rotation, desiredRotation, Time.deltaTime * rotationDamping);
 		}
 		else
 		{
-			((Component)this).transform.LookAt(position, target.up);
+			transform.LookAt(position, target.up);
 		}
 	}
 }
