@@ -34,10 +34,10 @@ public class TutorialCallbacks : ITutorialCallbacks
 
 	public void Start()
 	{
-		Status statusByName = RulesManager.Instance().GetByName<Status>("TutorialManager", false);
-		if (statusByName != null)
+		Status tutorialStatus = RulesManager.Instance().GetByName<Status>("TutorialManager", false);
+		if (tutorialStatus != null)
 		{
-			this.m_tutorialRulesHandle.RulesMixin.AddStatus(statusByName, this.m_tutorialManager.gameObject, this.m_tutorialManager.gameObject, -1);
+			this.m_tutorialRulesHandle.RulesMixin.AddStatus(tutorialStatus, this.m_tutorialManager.gameObject, this.m_tutorialManager.gameObject, -1);
 		}
 	}
 
@@ -62,7 +62,7 @@ public class TutorialCallbacks : ITutorialCallbacks
 		}
 		if (this.m_gameManager.Debug.debugSkipTutorial)
 		{
-			for (int i = 0; i < 22; i++)
+			for (int i = 0; i < (int)UnlockType.Count; i++)
 			{
 				this.m_tutorialManager.Unlock(((UnlockType)i).ToString());
 			}
@@ -102,8 +102,8 @@ public class TutorialCallbacks : ITutorialCallbacks
 		int count = this.m_persistantData.currentTutorialSteps.Count;
 		while (i < count)
 		{
-			TutorialStepDesc byName = RulesManager.instance.GetByName<TutorialStepDesc>(this.m_persistantData.currentTutorialSteps[i], false);
-			if (byName == null)
+			TutorialStepDesc step = RulesManager.instance.GetByName<TutorialStepDesc>(this.m_persistantData.currentTutorialSteps[i], false);
+			if (step == null)
 			{
 				Debug.LogError("Wasn't about to find Rules Object named : " + this.m_persistantData.currentTutorialSteps[i]);
 			}
@@ -177,7 +177,7 @@ public class TutorialCallbacks : ITutorialCallbacks
 		m_persistantData = new TutorialPersistentData();
 		
 		// unlock all checks
-		for (int i = 0; i < 22; i++)
+		for (int i = 0; i < (int)UnlockType.Count; i++)
 		{
 			m_persistantData.unlocks.Add(i);
 			m_tutorialManager.Unlock(((UnlockType)i).ToString());
