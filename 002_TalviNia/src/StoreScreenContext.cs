@@ -754,16 +754,16 @@ public class StoreScreenContext : CommonInventoryCallbacks
 	{
 		int i = 0;
 
-		foreach( ButtonSpriteController button2 in m_categoryButtons )
+		foreach( ButtonSpriteController categoryButton in m_categoryButtons )
 		{
-			if( button2.gameObject == button )
+			if( categoryButton.gameObject == button )
 			{
-				button2.SetButtonSpriteState( ButtonSpriteState.TAPPED );
+				categoryButton.SetButtonSpriteState( ButtonSpriteState.TAPPED );
 				m_manager.SetCategory(i);
 			}
 			else
 			{
-				button2.SetButtonSpriteState( ButtonSpriteState.DEFAULT_FORCED );
+				categoryButton.SetButtonSpriteState( ButtonSpriteState.DEFAULT_FORCED );
 			}
 
 			i++;
@@ -774,16 +774,16 @@ public class StoreScreenContext : CommonInventoryCallbacks
 	{
 		int i = 0;
 
-		foreach( ButtonSpriteController button2 in m_itemButtons )
+		foreach( ButtonSpriteController itemButton in m_itemButtons )
 		{
-			if( button2.gameObject == button )
+			if( itemButton.gameObject == button )
 			{
-				button2.SetButtonSpriteState( ButtonSpriteState.TAPPED );
+				itemButton.SetButtonSpriteState( ButtonSpriteState.TAPPED );
 				m_manager.SetCurrentItem(i);
 			}
 			else
 			{
-				button2.SetButtonSpriteState( ButtonSpriteState.DEFAULT_FORCED );
+				itemButton.SetButtonSpriteState( ButtonSpriteState.DEFAULT_FORCED );
 			}
 
 			i++;

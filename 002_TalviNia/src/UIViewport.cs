@@ -36,11 +36,11 @@ public class UIViewport : MonoBehaviour
                 (p1.x - p0.x) / Screen.width, (p0.y - p1.y) / Screen.height);
             // Size scales with the viewport's height share: a viewport 0.6 tall gets 0.6 *
             // fullSize.
-            var val = fullSize * rect.height;
+            var size = fullSize * rect.height;
 
             // Assign only on change.
             if (rect != mCam.rect) mCam.rect = rect;
-            if (mCam.orthographicSize != val) mCam.orthographicSize = val;
+            if (mCam.orthographicSize != size) mCam.orthographicSize = size;
         }
     }
 }

@@ -16,30 +16,30 @@ public class UnlockCallbacks : IUnlockCallbacks
 
 	static UnlockCallbacks()
 	{
-		Dictionary<string, UnlockType> dictionary = new Dictionary<string, UnlockType>();
-		dictionary.Add(UnlockType.None.ToString(), UnlockType.None);
-		dictionary.Add(UnlockType.LandingScreenRaceButton.ToString(), UnlockType.LandingScreenRaceButton);
-		dictionary.Add(UnlockType.Creds.ToString(), UnlockType.Creds);
-		dictionary.Add(UnlockType.Tickets.ToString(), UnlockType.Tickets);
-		dictionary.Add(UnlockType.Gold.ToString(), UnlockType.Gold);
-		dictionary.Add(UnlockType.Retry.ToString(), UnlockType.Retry);
-		dictionary.Add(UnlockType.Wax.ToString(), UnlockType.Wax);
-		dictionary.Add(UnlockType.Ullr.ToString(), UnlockType.Ullr);
-		dictionary.Add(UnlockType.Rewind.ToString(), UnlockType.Rewind);
-		dictionary.Add(UnlockType.Restart.ToString(), UnlockType.Restart);
-		dictionary.Add(UnlockType.Flow.ToString(), UnlockType.Flow);
-		dictionary.Add(UnlockType.FreeridePrime.ToString(), UnlockType.FreeridePrime);
-		dictionary.Add(UnlockType.NewGearNotification.ToString(), UnlockType.NewGearNotification);
-		dictionary.Add(UnlockType.Leaderboards.ToString(), UnlockType.Leaderboards);
-		dictionary.Add(UnlockType.TutorialComplete.ToString(), UnlockType.TutorialComplete);
-		dictionary.Add(UnlockType.Perfects.ToString(), UnlockType.Perfects);
-		dictionary.Add(UnlockType.HUDTimeToBeat.ToString(), UnlockType.HUDTimeToBeat);
-		dictionary.Add(UnlockType.PerfectRace.ToString(), UnlockType.PerfectRace);
-		dictionary.Add(UnlockType.BoostScreen.ToString(), UnlockType.BoostScreen);
-		dictionary.Add(UnlockType.BackButton.ToString(), UnlockType.BackButton);
-		dictionary.Add(UnlockType.InventoryScreenButton.ToString(), UnlockType.InventoryScreenButton);
-		dictionary.Add(UnlockType.StoreScreenButton.ToString(), UnlockType.StoreScreenButton);
-		UNLOCK_TYPES_BY_NAME = dictionary;
+		Dictionary<string, UnlockType> typesByName = new Dictionary<string, UnlockType>();
+		typesByName.Add(UnlockType.None.ToString(), UnlockType.None);
+		typesByName.Add(UnlockType.LandingScreenRaceButton.ToString(), UnlockType.LandingScreenRaceButton);
+		typesByName.Add(UnlockType.Creds.ToString(), UnlockType.Creds);
+		typesByName.Add(UnlockType.Tickets.ToString(), UnlockType.Tickets);
+		typesByName.Add(UnlockType.Gold.ToString(), UnlockType.Gold);
+		typesByName.Add(UnlockType.Retry.ToString(), UnlockType.Retry);
+		typesByName.Add(UnlockType.Wax.ToString(), UnlockType.Wax);
+		typesByName.Add(UnlockType.Ullr.ToString(), UnlockType.Ullr);
+		typesByName.Add(UnlockType.Rewind.ToString(), UnlockType.Rewind);
+		typesByName.Add(UnlockType.Restart.ToString(), UnlockType.Restart);
+		typesByName.Add(UnlockType.Flow.ToString(), UnlockType.Flow);
+		typesByName.Add(UnlockType.FreeridePrime.ToString(), UnlockType.FreeridePrime);
+		typesByName.Add(UnlockType.NewGearNotification.ToString(), UnlockType.NewGearNotification);
+		typesByName.Add(UnlockType.Leaderboards.ToString(), UnlockType.Leaderboards);
+		typesByName.Add(UnlockType.TutorialComplete.ToString(), UnlockType.TutorialComplete);
+		typesByName.Add(UnlockType.Perfects.ToString(), UnlockType.Perfects);
+		typesByName.Add(UnlockType.HUDTimeToBeat.ToString(), UnlockType.HUDTimeToBeat);
+		typesByName.Add(UnlockType.PerfectRace.ToString(), UnlockType.PerfectRace);
+		typesByName.Add(UnlockType.BoostScreen.ToString(), UnlockType.BoostScreen);
+		typesByName.Add(UnlockType.BackButton.ToString(), UnlockType.BackButton);
+		typesByName.Add(UnlockType.InventoryScreenButton.ToString(), UnlockType.InventoryScreenButton);
+		typesByName.Add(UnlockType.StoreScreenButton.ToString(), UnlockType.StoreScreenButton);
+		UNLOCK_TYPES_BY_NAME = typesByName;
 	}
 
 	#region IUnlockCallbacks implementation
