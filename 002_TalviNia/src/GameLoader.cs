@@ -67,12 +67,11 @@ public class GameLoader : MonoBehaviour
 	{
 		if (printTime)
 		{
-			double num = (double)Stopwatch.Frequency;
-			double num2 = (double)EventTimer.ElapsedTicks / num;
-			double num3 = num2 - lastTime;
-			lastTime = num2;
-			string text = string.Format("TIMING: {0}: {1:0.0000} of {2:0.0000}", id, num3, num2);
-			Debug.Log(text);
+			double ticksPerSecond = Stopwatch.Frequency;
+			double totalSeconds = (double)EventTimer.ElapsedTicks / ticksPerSecond;
+			double sinceLastMark = totalSeconds - lastTime;
+			lastTime = totalSeconds;
+			Debug.Log(string.Format("TIMING: {0}: {1:0.0000} of {2:0.0000}", id, sinceLastMark, totalSeconds));
 		}
 	}
 
@@ -116,16 +115,16 @@ public class GameLoader : MonoBehaviour
 		{
 			PlayerPrefs.SetInt("umengfirstkey", 100);
 			string deviceUniqueIdentifier = SystemInfo.deviceUniqueIdentifier;
-			using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+			using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			{
-				AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
-				@static.Call("UGCFirstInit", deviceUniqueIdentifier);
+				AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+				currentActivity.Call("UGCFirstInit", deviceUniqueIdentifier);
 			}
 		}
-		using (AndroidJavaClass androidJavaClass2 = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
-			AndroidJavaObject static2 = androidJavaClass2.GetStatic<AndroidJavaObject>("currentActivity");
-			static2.Call("UGC_startgame_times", "code");
+			AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+			currentActivity.Call("UGC_startgame_times", "code");
 		}
 		PrintTime("Start");
 		Singleton<AssetHistory>.Create();
@@ -176,22 +175,22 @@ public class GameLoader : MonoBehaviour
 		m_rulesIncludeIndex++;
 		// Fraction loaded, for example 3 of 12 gives 0.25. With zero files the coroutine ends at
 		// once and moves the phase past this one, so this never divides by zero.
-		float num = Convert.ToSingle(m_rulesIncludeIndex) / Convert.ToSingle(m_totalRulesIncludes);
+		float loadedFraction = Convert.ToSingle(m_rulesIncludeIndex) / Convert.ToSingle(m_totalRulesIncludes);
 		// Thresholds are checked from the highest down, so the start percentages must rise from
 		// background 1 to 3 for each one to show.
-		if (num > loadingBG3StartPercentage)
+		if (loadedFraction > loadingBG3StartPercentage)
 		{
 			loadingBg1.SetActive(false);
 			loadingBg2.SetActive(false);
 			loadingBg3.SetActive(true);
 		}
-		else if (num > loadingBG2StartPercentage)
+		else if (loadedFraction > loadingBG2StartPercentage)
 		{
 			loadingBg1.SetActive(false);
 			loadingBg2.SetActive(true);
 			loadingBg3.SetActive(false);
 		}
-		else if (num > loadingBG1StartPercentage)
+		else if (loadedFraction > loadingBG1StartPercentage)
 		{
 			loadingBg1.SetActive(true);
 			loadingBg2.SetActive(false);
@@ -203,7 +202,7 @@ public class GameLoader : MonoBehaviour
 			loadingBg2.SetActive(false);
 			loadingBg3.SetActive(false);
 		}
-		m_loadBarSlider.sliderValue = num;
+		m_loadBarSlider.sliderValue = loadedFraction;
 	}
 
 	/// <summary>
@@ -268,8 +267,8 @@ public class GameLoader : MonoBehaviour
 			Object original = Resources.Load("GameAnalyticsWrapper");
 			if (original != null)
 			{
-				GameObject gameObject = (GameObject)Object.Instantiate(original);
-				if (gameObject == null)
+				GameObject analyticsWrapper = (GameObject)Object.Instantiate(original);
+				if (analyticsWrapper == null)
 				{
 					Debug.LogError("ga_wrapperGO is null!");
 				}
@@ -313,7 +312,7 @@ public class GameLoader : MonoBehaviour
 
 	private void SetLanguageFont(LanguageText currentLanguageText)
 	{
-		if ((bool)languageFontInfo)
+		if (languageFontInfo)
 		{
 		}
 	}
@@ -324,7 +323,7 @@ public class GameLoader : MonoBehaviour
 	/// </summary>
 	private void SetupGameSettings()
 	{
-		bool flag = false;
+		bool prefsChanged = false;
 		if (PlayerPrefs.HasKey("Quality"))
 		{
 			QualitySettings.SetQualityLevel(PlayerPrefs.GetInt("Quality"), applyExpensiveChanges: false);
@@ -332,29 +331,29 @@ public class GameLoader : MonoBehaviour
 		if (!PlayerPrefs.HasKey("Music"))
 		{
 			PlayerPrefs.SetInt("Music", 0);
-			flag = true;
+			prefsChanged = true;
 		}
 		if (!PlayerPrefs.HasKey("Sfx"))
 		{
 			PlayerPrefs.SetInt("Sfx", 0);
-			flag = true;
+			prefsChanged = true;
 		}
 		LanguageText languageText = LanguageSwitcherManager.Instance.OnSelectLanguage(Application.systemLanguage);
 		Debug.Log(Application.systemLanguage);
 		SetLanguageFont(languageText);
 		// Falls back to index 0 when the selected language is not in the enabled list.
-		int value = 0;
+		int languageIndex = 0;
 		for (int i = 0; i < LanguageSwitcherManager.Instance.EnabledLanguages.Count; i++)
 		{
 			if (LanguageSwitcherManager.Instance.EnabledLanguages[i] == languageText)
 			{
-				value = i;
+				languageIndex = i;
 				break;
 			}
 		}
-		PlayerPrefs.SetInt("Language", value);
-		flag = true;
-		if (flag)
+		PlayerPrefs.SetInt("Language", languageIndex);
+		prefsChanged = true;
+		if (prefsChanged)
 		{
 			PlayerPrefs.Save();
 		}
