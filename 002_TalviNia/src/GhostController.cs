@@ -147,18 +147,18 @@ public class GhostController : MonoBehaviour
 
 	private bool ProcessStartEvent(LevelEvent le)
 	{
-		GameplayStatTracker component = Singleton<LevelManager>.Instance.MainPlayer.GetComponent<GameplayStatTracker>();
-		float timeScore = component.GetTimeScore();
-		float value = Convert.ToSingle(le.MetaData["SET"]);
+		GameplayStatTracker statTracker = Singleton<LevelManager>.Instance.MainPlayer.GetComponent<GameplayStatTracker>();
+		float timeScore = statTracker.GetTimeScore();
+		float startTime = Convert.ToSingle(le.MetaData["SET"]);
 		// Adding this frame's deltaTime fires the start event on the frame that reaches its time
 		// rather than one late.
-		if (timeScore + Time.deltaTime >= value)
+		if (timeScore + Time.deltaTime >= startTime)
 		{
-			m_mainPlayerStatTracker.ResetTimeScore(value);
+			m_mainPlayerStatTracker.ResetTimeScore(startTime);
 			m_entityController.OnEvent(m_entityController.OnTapForStart, null);
-			Dictionary<string, object> dictionary = new Dictionary<string, object>();
-			dictionary.Add("SET", timeScore);
-			m_levelEventTracker.AddLevelEvent("ghost_start_" + Time.frameCount, m_movementController.TotalDistanceTravelled, dictionary);
+			Dictionary<string, object> metaData = new Dictionary<string, object>();
+			metaData.Add("SET", timeScore);
+			m_levelEventTracker.AddLevelEvent("ghost_start_" + Time.frameCount, m_movementController.TotalDistanceTravelled, metaData);
 			return true;
 		}
 		return false;
@@ -166,11 +166,11 @@ public class GhostController : MonoBehaviour
 
 	private void ProcessInputEvent(LevelEvent le)
 	{
-		float num = Convert.ToSingle(le.MetaData["SMCS"]);
-		m_speedModel.ForceImmediateExplicitSpeed(num);
-		float num2 = Convert.ToSingle(le.MetaData["CSP"]);
-		m_movementController.SetProgress(le.Progress, num2);
-		Vector3 position = iTween.PointOnPath(m_movementController.SplinePath.m_controlPoints, num2);
+		float speed = Convert.ToSingle(le.MetaData["SMCS"]);
+		m_speedModel.ForceImmediateExplicitSpeed(speed);
+		float splinePercentage = Convert.ToSingle(le.MetaData["CSP"]);
+		m_movementController.SetProgress(le.Progress, splinePercentage);
+		Vector3 position = iTween.PointOnPath(m_movementController.SplinePath.m_controlPoints, splinePercentage);
 		gameObject.transform.position = position;
 		// Keys used here are indexed directly; a recorded event missing SMCS, CSP, CT or IE
 		// throws.
@@ -181,49 +181,49 @@ public class GhostController : MonoBehaviour
 		string key = Convert.ToString(le.MetaData["IE"]);
 		EntityController.EntityEventHandler entityEventHandler = m_eventMappings[key];
 		entityEventHandler(null);
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add("IE", le.MetaData["IE"]);
-		dictionary.Add("SMCS", m_speedModel.GetCurrentSpeed());
-		dictionary.Add("CT", m_mainPlayerStatTracker.GetTimeScore());
-		m_levelEventTracker.AddLevelEvent(le.ID + "_" + Time.frameCount, m_movementController.TotalDistanceTravelled, dictionary);
+		Dictionary<string, object> metaData = new Dictionary<string, object>();
+		metaData.Add("IE", le.MetaData["IE"]);
+		metaData.Add("SMCS", m_speedModel.GetCurrentSpeed());
+		metaData.Add("CT", m_mainPlayerStatTracker.GetTimeScore());
+		m_levelEventTracker.AddLevelEvent(le.ID + "_" + Time.frameCount, m_movementController.TotalDistanceTravelled, metaData);
 	}
 
 	private void ProcessGhostTransparency()
 	{
-		float totalDistanceTravelled = m_mainPlayerMovementController.TotalDistanceTravelled;
-		float totalDistanceTravelled2 = m_movementController.TotalDistanceTravelled;
-		float num = totalDistanceTravelled2 - totalDistanceTravelled;
-		float num2 = m_mainPlayerMovementController.SpeedModel.GetCurrentSpeed() - m_movementController.SpeedModel.GetCurrentSpeed();
-		bool flag = m_rulesMixin.HasStatusWithTag("finishingRace");
-		bool flag2 = flag;
+		float mainPlayerDistance = m_mainPlayerMovementController.TotalDistanceTravelled;
+		float ghostDistance = m_movementController.TotalDistanceTravelled;
+		float distanceAhead = ghostDistance - mainPlayerDistance;
+		float speedDifference = m_mainPlayerMovementController.SpeedModel.GetCurrentSpeed() - m_movementController.SpeedModel.GetCurrentSpeed();
+		bool finishing = m_rulesMixin.HasStatusWithTag("finishingRace");
+		bool visible = finishing;
 		// The ghost shows when ahead by more than MIN_DIST_GHOST_VISIBLE, behind by more than
 		// MIN_DIST_GHOST_VISIBLE_BEHIND, when passing fast, or while finishing.
-		if (num > MIN_DIST_GHOST_VISIBLE)
+		if (distanceAhead > MIN_DIST_GHOST_VISIBLE)
 		{
-			flag2 = true;
+			visible = true;
 		}
-		else if (num < (0f - MIN_DIST_GHOST_VISIBLE_BEHIND))
+		else if (distanceAhead < -MIN_DIST_GHOST_VISIBLE_BEHIND)
 		{
-			flag2 = true;
+			visible = true;
 		}
-		else if (Mathf.Abs(num2) > PASSING_SPEED_DIFF)
+		else if (Mathf.Abs(speedDifference) > PASSING_SPEED_DIFF)
 		{
-			flag2 = true;
+			visible = true;
 		}
-		float a = 0f;
-		if (flag2)
+		float alpha = 0f;
+		if (visible)
 		{
-			if (flag)
+			if (finishing)
 			{
-				a = MAX_GHOST_ALPHA;
+				alpha = MAX_GHOST_ALPHA;
 			}
 			else
 			{
 				// With defaults, a 2.75 gap gives (2.75-0.5)/(5-0.5)=0.5; results are clamped to
 				// 0.1..0.75.
-				a = Mathf.Clamp((Mathf.Abs(num) - MIN_DIST_GHOST_VISIBLE) / (MAX_DIST_GHOST_OPAQUE - MIN_DIST_GHOST_VISIBLE), MIN_GHOST_ALPHA, MAX_GHOST_ALPHA);
+				alpha = Mathf.Clamp((Mathf.Abs(distanceAhead) - MIN_DIST_GHOST_VISIBLE) / (MAX_DIST_GHOST_OPAQUE - MIN_DIST_GHOST_VISIBLE), MIN_GHOST_ALPHA, MAX_GHOST_ALPHA);
 			}
-			m_ghostColor.a = a;
+			m_ghostColor.a = alpha;
 		}
 		else
 		{
