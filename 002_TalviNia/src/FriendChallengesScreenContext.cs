@@ -138,10 +138,10 @@ public class FriendChallengesScreenContext : ScreenContext
 
 		if ( !hasFriends )
 		{
-		    UnityEngine.GameObject i = m_informationContainer.AddItem( m_inviteFriendsPrefab );
-			ModuleContext module = (ModuleContext)i.GetComponent<ModuleContext>();
-			UIButtonMessage button = (UIButtonMessage)module.GetElement("BUTTON").GetComponent<UIButtonMessage>();
-			button.target = base.gameObject;
+		    UnityEngine.GameObject invitePrompt = m_informationContainer.AddItem( m_inviteFriendsPrefab );
+			ModuleContext module = invitePrompt.GetComponent<ModuleContext>();
+			UIButtonMessage button = module.GetElement("BUTTON").GetComponent<UIButtonMessage>();
+			button.target = gameObject;
 		}
 		
 		if ( FRSOnlineManager.FRSInstance.FriendChallenges.Count > 0 )
@@ -167,7 +167,7 @@ public class FriendChallengesScreenContext : ScreenContext
 				bool iMadeIt = System.Convert.ToBoolean(cd.madeByMe);
 				// Results overrides View or Challenge for any finished challenge (won, lost or
 				// drawn), whoever made it.
-				FriendChallengesScreenContext.ActionType worldAction = (FriendChallengesScreenContext.ActionType)(iMadeIt ? FriendChallengesScreenContext.ActionType.View : FriendChallengesScreenContext.ActionType.Challenge);
+				FriendChallengesScreenContext.ActionType worldAction = iMadeIt ? FriendChallengesScreenContext.ActionType.View : FriendChallengesScreenContext.ActionType.Challenge;
 				if ( challengeState == ChallengeData.ChallengeState.YouWon || 
 				    	challengeState == ChallengeData.ChallengeState.YouLost ||
 				    	challengeState == ChallengeData.ChallengeState.YouDrew )
@@ -252,8 +252,8 @@ public class FriendChallengesScreenContext : ScreenContext
 	
 	void RegisterChallengeButton(ModuleContext module, string buttonID, ChallengeData associatedData)
 	{
-		UnityEngine.GameObject r = module.GetElement(buttonID);
-		if ( r == null )
+		UnityEngine.GameObject buttonObject = module.GetElement(buttonID);
+		if ( buttonObject == null )
 		{
 			UnityEngine.Debug.Log("There was no element found with the ID : " + buttonID);
 			return;
@@ -261,25 +261,25 @@ public class FriendChallengesScreenContext : ScreenContext
 		
 		// Dictionary.Add throws on a duplicate key. This only stays safe because each rebuild adds
 		// new row objects; the map itself is never cleared.
-		m_challengeButtonToUserData.Add( r, associatedData );
+		m_challengeButtonToUserData.Add( buttonObject, associatedData );
 		
-		UIButtonMessage uiBM = r.GetComponent<UIButtonMessage>();
-		uiBM.target = base.gameObject;
+		UIButtonMessage uiBM = buttonObject.GetComponent<UIButtonMessage>();
+		uiBM.target = gameObject;
 	}
 	
 	void RegisterRecordButton(ModuleContext module, string buttonID, FRSOnlineUser associatedData)
 	{
-		UnityEngine.GameObject r = module.GetElement(buttonID);
-		if ( r == null )
+		UnityEngine.GameObject buttonObject = module.GetElement(buttonID);
+		if ( buttonObject == null )
 		{
 			UnityEngine.Debug.Log("There was no element found with the ID : " + buttonID);
 			return;
 		}
 		
-		m_recordButtonToUserData.Add( r, associatedData );
+		m_recordButtonToUserData.Add( buttonObject, associatedData );
 		
-		UIButtonMessage uiBM = r.GetComponent<UIButtonMessage>();
-		uiBM.target = base.gameObject;
+		UIButtonMessage uiBM = buttonObject.GetComponent<UIButtonMessage>();
+		uiBM.target = gameObject;
 	}
 	
 	UnityEngine.GameObject AddChallengeEntry( OnlineUser user, 
@@ -288,8 +288,8 @@ public class FriendChallengesScreenContext : ScreenContext
 	                                          int gearRating,
 	                                          bool isNew )
 	{
-		UnityEngine.GameObject a = m_informationContainer.AddItem( m_challengeInfoPrefab );
-		FriendChallengeModule module = a.GetComponent<FriendChallengeModule>();
+		UnityEngine.GameObject entry = m_informationContainer.AddItem( m_challengeInfoPrefab );
+		FriendChallengeModule module = entry.GetComponent<FriendChallengeModule>();
 		module.SetAvatarPicture(user);
 		module.SetName(user.username);
 		module.SetRating(null);
@@ -342,10 +342,10 @@ public class FriendChallengesScreenContext : ScreenContext
 		
 		if ( isReadOnly )
 		{
-			module.SetUpRemoveButton("OnRemoveChallenge", base.gameObject);
+			module.SetUpRemoveButton("OnRemoveChallenge", gameObject);
 		}
 		
-		return a;
+		return entry;
 	}
 	
 	void AddTotalRecordInfo(int totalWins, int totalLoses, int totalRaces )
@@ -365,8 +365,8 @@ public class FriendChallengesScreenContext : ScreenContext
 	
 	UnityEngine.GameObject AddRecordInfo(FRSOnlineUser user, int wins, int loses, ulong streakValue, bool locked)
 	{
-		UnityEngine.GameObject a = m_informationContainer.AddItem( m_recordInfoPrefab );
-		FriendRecordModule module = a.GetComponent<FriendRecordModule>();
+		UnityEngine.GameObject record = m_informationContainer.AddItem( m_recordInfoPrefab );
+		FriendRecordModule module = record.GetComponent<FriendRecordModule>();
 		
         // Bit 0 of the history is the latest race (1 = win). Only the unbroken run of results
         // matching it is counted: 0b1011 gives W 2.
@@ -397,14 +397,14 @@ public class FriendChallengesScreenContext : ScreenContext
 		
         if (locked)
         {
-            module.SetupChallengeButton("ShowMaxInvitesPopup", base.gameObject);
+            module.SetupChallengeButton("ShowMaxInvitesPopup", gameObject);
         }
         else 
         {
-            module.SetupChallengeButton("OnRequestRematch", base.gameObject);
+            module.SetupChallengeButton("OnRequestRematch", gameObject);
         }
 		
-		return a;
+		return record;
 	}
 	
 	void ReturnToPreviousScreen()
@@ -435,7 +435,7 @@ public class FriendChallengesScreenContext : ScreenContext
 	{
 		// Throws KeyNotFoundException if sender was not registered through
 		// RegisterChallengeButton.
-		int challengeID = (int)Convert.ToInt32( m_challengeButtonToUserData[sender].challengeID );
+		int challengeID = Convert.ToInt32( m_challengeButtonToUserData[sender].challengeID );
 		FRSOnlineManager.FRSInstance.AcceptChallenge(challengeID, AcceptChallengeCallback);
 	}
 	
