@@ -92,9 +92,9 @@ public class LastChanceScreenContext : ScreenContext
 		// Runs the track's loot rule to find the prize. Only the first reward of the first result
 		// is shown, and this code assumes both lists are non-empty.
 		Rules.Loot lootCampaignNew = Rules.RulesManager.Instance().GetByName<Rules.Loot>(m_cachedData.trackSelected.lootID, true);
-		List<string> n;
+		List<string> lootItems;
 		List<ComplexLootResult> res;
-		lootCampaignNew.Execute(0, null, out n, out res);
+		lootCampaignNew.Execute(0, null, out lootItems, out res);
 		
 		KeyValue res0 = res[0].rewards[0];
 		
@@ -302,7 +302,7 @@ public class LastChanceScreenContext : ScreenContext
 		
 		if( userData.time != null )
 		{
-			if( float.Equals(userData.time.Value, 999.999f ) )
+			if( float.Equals(userData.time.Value, GameConst.FriendChallenge.MAX_FLOAT_VALUE ) )
 			{
 				time = LocManager.Instance.GetLocString("dnf_id");
 			}
@@ -429,9 +429,9 @@ public class LastChanceScreenContext : ScreenContext
         
         m_gameManager.SessionData.sceneDefinitionName = m_gameManager.SessionData.friendChallengeData.trackSelected.scene;
         
-        Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("matchGear", m_gameManager.SessionData.friendChallengeData.matchGear.ToString());
-		Singleton<SwrveAnalyticsWrapper>.Instance.NamedEvent("Challange." + m_gameManager.SessionData.friendChallengeData.trackSelected.scene + ".Accepted", dictionary);
+        Dictionary<string, string> payload = new Dictionary<string, string>();
+		payload.Add("matchGear", m_gameManager.SessionData.friendChallengeData.matchGear.ToString());
+		Singleton<SwrveAnalyticsWrapper>.Instance.NamedEvent("Challange." + m_gameManager.SessionData.friendChallengeData.trackSelected.scene + ".Accepted", payload);
         
         m_gameManager.TransitionScene("prototype_level");
 	}
@@ -450,9 +450,9 @@ public class LastChanceScreenContext : ScreenContext
 		
 		m_gameManager.SessionData.sceneDefinitionName 		= m_gameManager.SessionData.friendChallengeData.trackSelected.scene;
 		
-        Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("matchGear", m_gameManager.SessionData.friendChallengeData.matchGear.ToString());
-		Singleton<SwrveAnalyticsWrapper>.Instance.NamedEvent("Challange." + m_gameManager.SessionData.friendChallengeData.trackSelected.scene + ".Created", dictionary);
+        Dictionary<string, string> payload = new Dictionary<string, string>();
+		payload.Add("matchGear", m_gameManager.SessionData.friendChallengeData.matchGear.ToString());
+		Singleton<SwrveAnalyticsWrapper>.Instance.NamedEvent("Challange." + m_gameManager.SessionData.friendChallengeData.trackSelected.scene + ".Created", payload);
 		
 		m_gameManager.TransitionScene("prototype_level");
 
