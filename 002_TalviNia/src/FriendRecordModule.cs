@@ -51,10 +51,10 @@ public class FriendRecordModule : ModuleContext
 		GetElement<UILabel>("LOSES").text = loses.ToString();
 	}
 
-	public void SetStreak(bool wins, int num)
+	public void SetStreak(bool wins, int count)
 	{
 		// Unlike the screen's own streak text, no space is put between the tag and the count.
-		SetStreak((wins?TalviNia.LocManager.Instance.GetLocString("w_id"):TalviNia.LocManager.Instance.GetLocString("l_id")) + num);
+		SetStreak((wins?TalviNia.LocManager.Instance.GetLocString("w_id"):TalviNia.LocManager.Instance.GetLocString("l_id")) + count);
 	}
 
 	public void SetStreak(string streak)

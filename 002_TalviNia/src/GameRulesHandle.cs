@@ -9,17 +9,17 @@ public sealed class GameRulesHandle : RulesHandle
 {
 	public void Start()
 	{
-		EntityController component = gameObject.GetComponent<EntityController>();
+		EntityController entityController = gameObject.GetComponent<EntityController>();
 		// Entities without an EntityController get no rules events.
-		if (component != null)
+		if (entityController != null)
 		{
-			component.OnTapForAction += OnTapForAction;
-			component.OnTapForActionLeft += OnTapForActionLeft;
-			component.OnTapForActionRight += OnTapForActionRight;
-			component.OnReleaseForAction += OnReleaseForAction;
-			component.OnStartLevel += OnStartLevel;
-			component.OnTapForStart += OnTapForStart;
-			component.OnLanding += OnLand;
+			entityController.OnTapForAction += OnTapForAction;
+			entityController.OnTapForActionLeft += OnTapForActionLeft;
+			entityController.OnTapForActionRight += OnTapForActionRight;
+			entityController.OnReleaseForAction += OnReleaseForAction;
+			entityController.OnStartLevel += OnStartLevel;
+			entityController.OnTapForStart += OnTapForStart;
+			entityController.OnLanding += OnLand;
 		}
 	}
 

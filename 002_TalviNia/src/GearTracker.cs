@@ -44,8 +44,8 @@ public class GearTracker : MonoBehaviour
 			GameObject go = Singleton<GameManager>.Instance.SessionData.InventoryPlayerObject;
 			WargearManager gm = go.GetComponent<WargearManager>();
 			go.SetActive(false);
-			List<string> list = new List<string>(gm.EquipmentModule.GetEquipmentList());
-			gearmanager.EquipWargear(list);
+			List<string> equipment = new List<string>(gm.EquipmentModule.GetEquipmentList());
+			gearmanager.EquipWargear(equipment);
 		}
 		
 		float topSpeed = System.Convert.ToSingle(m_mixin.GetModifier(Rules.ModifierType.TopSpeed));

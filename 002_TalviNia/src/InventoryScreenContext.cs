@@ -180,62 +180,62 @@ public class InventoryScreenContext : TalviNia.CommonInventoryCallbacks
 
     public override CommonInventoryManager.ItemStateInfo[] GetItemStateInfo()
     {
-        CommonInventoryManager.ItemStateInfo[] array = new CommonInventoryManager.ItemStateInfo[8];
+        CommonInventoryManager.ItemStateInfo[] stateInfos = new CommonInventoryManager.ItemStateInfo[8];
 
         // Locked
         CommonInventoryManager.ItemStateInfo state = new CommonInventoryManager.ItemStateInfo();
         state.name = CommonInventoryManager.InventoryStates.Locked;
         state.OnSelected += OnSelectedLocked;
-        array[0] = state;
+        stateInfos[0] = state;
 
         // NewlyAvailable
         state = new CommonInventoryManager.ItemStateInfo();
         state.name = CommonInventoryManager.InventoryStates.NewlyAvailable;
         state.OnSelected += OnSelectedNewlyAvailable;
         state.OnInvoked += OnInvokedNewlyAvailable;
-        array[1] = state;
+        stateInfos[1] = state;
 
         // Purchaseable
         state = new CommonInventoryManager.ItemStateInfo();
         state.name = CommonInventoryManager.InventoryStates.Purchaseable;
         state.OnSelected += OnSelectedPurchaseable;
         state.OnInvoked += OnInvokedPurchaseable;
-        array[2] = state;
+        stateInfos[2] = state;
 
         // Rentable
         state = new CommonInventoryManager.ItemStateInfo();
         state.name = CommonInventoryManager.InventoryStates.Rentable;
         state.OnSelected += OnSelectedRentable;
         state.OnInvoked += OnInvokedRentable;
-        array[3] = state;
+        stateInfos[3] = state;
 
         // InDelivery
         state = new CommonInventoryManager.ItemStateInfo();
         state.name = CommonInventoryManager.InventoryStates.InDelivery;
         state.OnSelected += OnSelectedInDelivery;
         state.OnInvoked += OnInvokedInDelivery;
-        array[4] = state;
+        stateInfos[4] = state;
 
         // NewlyDelivered
         state = new CommonInventoryManager.ItemStateInfo();
         state.name = CommonInventoryManager.InventoryStates.NewlyDelivered;
         state.OnSelected += OnSelectedNewlyDelivered;
-        array[5] = state;
+        stateInfos[5] = state;
 
         // Owned
         state = new CommonInventoryManager.ItemStateInfo();
         state.name = CommonInventoryManager.InventoryStates.Owned;
         state.OnSelected += OnSelectedOwned;
         state.OnInvoked += OnInvokedOwned;
-        array[6] = state;
+        stateInfos[6] = state;
 
         // Equipped
         state = new CommonInventoryManager.ItemStateInfo();
         state.name = CommonInventoryManager.InventoryStates.Equipped;
         state.OnSelected += OnSelectedEquipped;
-        array[7] = state;
+        stateInfos[7] = state;
 
-        return array;
+        return stateInfos;
     }
 
     void SetElementStatus(Elements[] elementsToShow)
@@ -868,8 +868,8 @@ public class InventoryScreenContext : TalviNia.CommonInventoryCallbacks
                 btn.SetButtonSpriteState(ButtonSpriteState.TAPPED);
                 if (m_selectedItem != null)
                 {
-                    var itm1mdl = m_selectedItem.GetComponent<InventoryItemModule>();
-                    GameObject drawer = itm1mdl.GetElement("drawer");
+                    var itemModule = m_selectedItem.GetComponent<InventoryItemModule>();
+                    GameObject drawer = itemModule.GetElement("drawer");
                     drawer.SetActive(false);
                 }
                 m_selectedItem = null;
@@ -901,8 +901,8 @@ public class InventoryScreenContext : TalviNia.CommonInventoryCallbacks
         if (m_selectedItem != button)
         {
             m_selectedItem = button;
-            var itm1mdl = button.GetComponent<InventoryItemModule>();
-            GameObject drawer = itm1mdl.GetElement("drawer");
+            var itemModule = button.GetComponent<InventoryItemModule>();
+            GameObject drawer = itemModule.GetElement("drawer");
             drawer.SetActive(true);
             m_manager.SetCurrentItem(m_itemButtons.IndexOf(button));
         }

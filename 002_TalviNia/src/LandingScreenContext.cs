@@ -413,14 +413,14 @@ public class LandingScreenContext : ScreenContext
 	public void GooglePlayButtonCallback(GameObject go)
 	{
 		// Logs in when not connected. Once connected, the same button opens the achievements list.
-		System.Type sortValType = typeof(GooglePlayGameSocialNetwork);
-		if(!Singleton<OnlineManager>.Instance.SocialNetworkConnected(sortValType) )
+		System.Type networkType = typeof(GooglePlayGameSocialNetwork);
+		if(!Singleton<OnlineManager>.Instance.SocialNetworkConnected(networkType) )
 		{
-			Singleton<OnlineManager>.Instance.Login(sortValType);
+			Singleton<OnlineManager>.Instance.Login(networkType);
 		}
 		else
 		{
-			Singleton<OnlineManager>.Instance.ShowAchievementsUI(sortValType);
+			Singleton<OnlineManager>.Instance.ShowAchievementsUI(networkType);
 		}
 	}
 	
