@@ -166,7 +166,7 @@ public class GooglePlayGameSocialNetwork : SocialWrapper.ISocialNetwork
 	public IEnumerator CheckLoggedInAndPermitted(MonoBehaviour parent, OnlineUser user, string debugAccessToken="")
     {
         mUser           = user;
-        yield return (object) true;
+        yield return true;
         
         if (PlayGameServices.isSignedIn())
         {
@@ -182,7 +182,7 @@ public class GooglePlayGameSocialNetwork : SocialWrapper.ISocialNetwork
 	public IEnumerator DoLogin(MonoBehaviour parent, OnlineUser user, string debugAccessToken="")
     {
         mUser = user;
-        yield return (object) true;
+        yield return true;
         
         if (mStatus == SocialWrapper.SocialNetworkStatus.LOGGED_OUT)
         {
