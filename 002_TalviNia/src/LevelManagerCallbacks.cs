@@ -189,9 +189,9 @@ public class LevelManagerCallbacks : CommonLevelManagerCallbacks
 
 		raceResultsData.proJumpStats = levelEventStats["PJAS"];
 
-		// "TAKS" is not in the events array passed above, so this line depends on
+		// ALL_KEYS is not in the events array passed above, so this line depends on
 		// GetLevelEventStats also returning that key.
-		raceResultsData.allObstacleStats = levelEventStats["TAKS"];
+		raceResultsData.allObstacleStats = levelEventStats[LevelEventTracker.ALL_KEYS];
 		
 		// Rounded to two places before the comparison below, so the stored best skill matches the
 		// shown value; 87.456 becomes 87.46.
@@ -217,8 +217,8 @@ public class LevelManagerCallbacks : CommonLevelManagerCallbacks
 			GhostCreator gc = new GhostCreator(TalviNia.PersistenceManager.Instance.GetPath() + levelID);
 			
 			
-			List<LevelEvent> events2 = RetrieveGhostEvents();
-			gc.SetInputEvents(events2);
+			List<LevelEvent> ghostEvents = RetrieveGhostEvents();
+			gc.SetInputEvents(ghostEvents);
 
 			gc.SetGear(equipList.OfType<string>().ToList<string>());
 			
@@ -438,10 +438,10 @@ public class LevelManagerCallbacks : CommonLevelManagerCallbacks
 		LevelEventTracker levelTracker = Singleton<LevelManager>.Instance.MainPlayer.GetComponent<LevelEventTracker>();
 
         // Only the "SET" and "IE" event types are saved in ghost data for replay.
-        List<LevelEvent> events2 = levelTracker.ExtractGhostDataEvents(new string[]
+        List<LevelEvent> ghostEvents = levelTracker.ExtractGhostDataEvents(new string[]
                                                                        {"SET","IE"});
 		
-        return events2;
+        return ghostEvents;
 	}
 
 
@@ -465,8 +465,8 @@ public class LevelManagerCallbacks : CommonLevelManagerCallbacks
 		// the last.
 		GhostCreator gc = new GhostCreator(TalviNia.PersistenceManager.Instance.GetPath() + "challenge_data");
 
-		List<LevelEvent> events2 = RetrieveGhostEvents();
-		gc.SetInputEvents(events2);
+		List<LevelEvent> ghostEvents = RetrieveGhostEvents();
+		gc.SetInputEvents(ghostEvents);
 		
 		gc.SetGear(equipList.OfType<string>().ToList<string>());
 
@@ -660,11 +660,11 @@ public class LevelManagerCallbacks : CommonLevelManagerCallbacks
                     PlayerPrefs.SetInt("dontUseDisplayGear",1);
                 }
 				
-                List<LevelEvent> events2 = gc.GetInputEvents();
-                if (events2 != null && events2.Count > 0)
+                List<LevelEvent> ghostEvents = gc.GetInputEvents();
+                if (ghostEvents != null && ghostEvents.Count > 0)
                 {
                     GhostController gco = playerObject.AddComponent<GhostController>();
-                    gco.SetLevelEvents(events2);
+                    gco.SetLevelEvents(ghostEvents);
                 }
                 else
                 {
@@ -833,7 +833,7 @@ public class LevelManagerCallbacks : CommonLevelManagerCallbacks
 				currChallenge.user2.time = returnedChallenge.challengeTime;
 	
 				currChallenge.challengeID = returnedChallenge.challengeID;
-				currChallenge.trackSelected = (ChallengeTracks.TrackData)RulesManager.Instance().GetByID<ChallengeTracks.TrackData>(returnedChallenge.challengeTrackID);
+				currChallenge.trackSelected = RulesManager.Instance().GetByID<ChallengeTracks.TrackData>(returnedChallenge.challengeTrackID);
 	
 				currChallenge.matchGear = returnedChallenge.matchedGear;
 				
