@@ -134,7 +134,7 @@ public class PreRaceScreenContext : ScreenContext
         LevelResultsStats stats = GameManager.Instance.SavedData.LevelResults[node.id];
 
         int nodeMissionCount = node.missionList.Count;
-        int temp = 0;
+        int completedCount = 0;
         for (int i = 0; i < nodeMissionCount; i++)
         {
             Rules.Mission missionTemp = node.missionList[i];
@@ -150,7 +150,7 @@ public class PreRaceScreenContext : ScreenContext
                 }
 
                 if (complete)
-                    ++temp;
+                    ++completedCount;
 
                 if (mission == null)
                 {
@@ -391,9 +391,9 @@ public class PreRaceScreenContext : ScreenContext
 
         //TIME TO BEAT
         string timeToBeat = string.Empty;
-        int hour, ms, s;
-        int frame = 0;
-        TimeHelper.GetTimeFormat(opponentGhost, out hour, out ms, out s, out frame, out timeToBeat, new System.Text.StringBuilder(12));
+        int hours, minutes, seconds;
+        int milliseconds = 0;
+        TimeHelper.GetTimeFormat(opponentGhost, out hours, out minutes, out seconds, out milliseconds, out timeToBeat, new System.Text.StringBuilder(12));
         m_timeToBeat.GetElement<UILabel>("VALUE").text = timeToBeat;
 
         GameConst.Enums.MissionTypes goalType = GameConst.Enums.MissionTypes.Other;
