@@ -52,9 +52,9 @@ public class PlayerHUD : ModuleContext
 		if (time != null && Singleton<LevelManager>.Exists && Singleton<LevelManager>.Instance.MainPlayer != null)
 		{
 			int hours, minutes, seconds, milliseconds;
-			string text;
-			Utilities.TimeHelper.GetTimeFormat(Singleton<LevelManager>.Instance.MainPlayer.GetComponent<GameplayStatTracker>().GetTimeScore(), out hours, out minutes, out seconds, out milliseconds, out text, m_builder);
-			time.text = text;
+			string timeText;
+			Utilities.TimeHelper.GetTimeFormat(Singleton<LevelManager>.Instance.MainPlayer.GetComponent<GameplayStatTracker>().GetTimeScore(), out hours, out minutes, out seconds, out milliseconds, out timeText, m_builder);
+			time.text = timeText;
 		}
 	}
 }

@@ -70,13 +70,13 @@ namespace Rules
 			file = new RulesFile();
 			m_files[path] = file;
 			int dot = path.LastIndexOf('.');
-			TextAsset text = Resources.Load(dot > 0 ? path.Substring(0, dot) : path) as TextAsset;
-			if (text == null)
+			TextAsset asset = Resources.Load(dot > 0 ? path.Substring(0, dot) : path) as TextAsset;
+			if (asset == null)
 			{
 				callbacks.Error("Rules file not found: " + path);
 				return file;
 			}
-			Fill(file, XDocument.Parse(text.text).Root);
+			Fill(file, XDocument.Parse(asset.text).Root);
 			m_references.RemoveAll(Resolve);
 			return file;
 		}
