@@ -826,12 +826,12 @@ public class OnlineManager  : Singleton<OnlineManager>
 			
 			if (dic.ContainsKey("friends"))
 			{
-				object[] bit = dic["friends"] as object[];
+				object[] friends = dic["friends"] as object[];
 				
-				if (bit != null)
+				if (friends != null)
 				{
-					mFriendRawData = (bit.Length > 0) ? 
-						(Dictionary<string, object>[])bit : new Dictionary<string, object>[0];
+					mFriendRawData = (friends.Length > 0) ? 
+						(Dictionary<string, object>[])friends : new Dictionary<string, object>[0];
 				}
 			}
 		}
