@@ -16,7 +16,7 @@ public class LookToCamera : MonoBehaviour
 	{
 		if (m_target != null)
 		{
-			base.transform.LookAt(m_target.transform);
+			transform.LookAt(m_target.transform);
 		}
 	}
 }
