@@ -32,10 +32,9 @@ public class RotateObject : MonoBehaviour
             transform.localEulerAngles = currentValue;
 
             // Child Sine
-            const float degreesToRadians = 0.0174532924f;
             // Children swing along local Z as a sine of the world yaw; with Frequency 2 they make
             // two full in-and-out cycles per turn.
-            float angle = degreesToRadians * ((transform.eulerAngles.y + RotOffset) % 360f);
+            float angle = Mathf.Deg2Rad * ((transform.eulerAngles.y + RotOffset) % 360f);
 
             // With the defaults, Z swings between -8.5 and 0.5.
             var newPosition = new Vector3(0f, 0f, PosOffset - Mathf.Sin(angle * Frequency) * Distance);
