@@ -108,7 +108,7 @@ public class SavedData
 					Rules.Scene scene = Rules.RulesManager.Instance().GetByName<Rules.Scene>( challengeTrack.scene, true );
 					// Submits a 999.999 time and a 0 score under the challenge's ID, so an
 					// accepted challenge the user never races still counts as a loss.
-					FRSOnlineManager.FRSInstance.ReportScore( 999.999f, 0, 999.999f, scene.id, 0, null, string.Empty, challenge.challengeID );
+					FRSOnlineManager.FRSInstance.ReportScore( GameConst.FriendChallenge.MAX_FLOAT_VALUE, 0, GameConst.FriendChallenge.MAX_FLOAT_VALUE, scene.id, 0, null, string.Empty, challenge.challengeID );
 				}
 			}
 		}
