@@ -2,21 +2,12 @@
 // nothing in them is used.
 namespace Game
 {
-	internal static class GameNamespace
-	{
-	}
 }
 
 namespace FRSDataTypes
 {
-	internal static class FRSDataTypesNamespace
-	{
-	}
 }
 
 namespace GARLETOR
 {
-	internal static class GARLETORNamespace
-	{
-	}
 }
