@@ -32,20 +32,20 @@ public class CameraShake
 			Rules.RulesMixin rulesMixin = RulesSystemCallbacks.Instance.GetRulesMixin(go_Target);
 			if (rulesMixin != null)
 			{
-				float modifier = rulesMixin.GetModifier(Rules.ModifierType.CameraHorizontalShakeAmp);
-				float modifier2 = rulesMixin.GetModifier(Rules.ModifierType.CameraVerticalShakeAmp);
-				float modifier3 = rulesMixin.GetModifier(Rules.ModifierType.CameraHorizontalShakeSpeed);
-				float modifier4 = rulesMixin.GetModifier(Rules.ModifierType.CameraVerticalShakeSpeed);
-				if (modifier >= m_floatZero || modifier2 >= m_floatZero)
+				float horizontalAmp = rulesMixin.GetModifier(Rules.ModifierType.CameraHorizontalShakeAmp);
+				float verticalAmp = rulesMixin.GetModifier(Rules.ModifierType.CameraVerticalShakeAmp);
+				float horizontalSpeed = rulesMixin.GetModifier(Rules.ModifierType.CameraHorizontalShakeSpeed);
+				float verticalSpeed = rulesMixin.GetModifier(Rules.ModifierType.CameraVerticalShakeSpeed);
+				if (horizontalAmp >= m_floatZero || verticalAmp >= m_floatZero)
 				{
-					// 0.017453292 is pi/180, so the wave positions are kept in degrees; the
+					// The wave positions are kept in degrees and turned to radians by Deg2Rad; the
 					// horizontal wave starts at 25 so the two axes begin out of phase.
-					camPosition += Mathf.Sin(0.017453292f * m_HorizPosSinWavePosition) * modifier * Time.deltaTime * ((Component)cameraTarget).transform.right;
-					camPosition += Mathf.Sin(0.017453292f * m_VertPosSinWavePosition) * modifier2 * Time.deltaTime * ((Component)cameraTarget).transform.up;
+					camPosition += Mathf.Sin(Mathf.Deg2Rad * m_HorizPosSinWavePosition) * horizontalAmp * Time.deltaTime * cameraTarget.transform.right;
+					camPosition += Mathf.Sin(Mathf.Deg2Rad * m_VertPosSinWavePosition) * verticalAmp * Time.deltaTime * cameraTarget.transform.up;
 					// A random step between 5 and 80, scaled by the speed modifier, keeps the
 					// shake irregular rather than a pure sine; the phase grows without bound.
-					m_HorizPosSinWavePosition += UnityEngine.Random.Range(m_StepSizeMin, m_StepSizeMax) * modifier3 * Time.deltaTime;
-					m_VertPosSinWavePosition += UnityEngine.Random.Range(m_StepSizeMin, m_StepSizeMax) * modifier4 * Time.deltaTime;
+					m_HorizPosSinWavePosition += UnityEngine.Random.Range(m_StepSizeMin, m_StepSizeMax) * horizontalSpeed * Time.deltaTime;
+					m_VertPosSinWavePosition += UnityEngine.Random.Range(m_StepSizeMin, m_StepSizeMax) * verticalSpeed * Time.deltaTime;
 				}
 			}
 		}
