@@ -65,10 +65,10 @@ public class CooldownWidget : ModuleContext
 	public override void Awake()
 	{
 		base.Awake();
-		GameObject gameObject = base.TryGetElement("Timer");
-		if (gameObject != null)
+		GameObject timer = this.TryGetElement(TIMER);
+		if (timer != null)
 		{
-			this.m_timerLabel = gameObject.GetComponent<UILabel>();
+			this.m_timerLabel = timer.GetComponent<UILabel>();
 		}
 		// m_cooldownTimeStamp defaults to DateTime.MinValue, so a new widget starts Available
 		// unless a subclass sets a stamp first.
@@ -100,16 +100,16 @@ public class CooldownWidget : ModuleContext
 		}
 		if (this.m_timerLabel != null && this.m_timerLabel.gameObject.activeInHierarchy)
 		{
-			string text = string.Empty;
+			string timeText = string.Empty;
 			if (this.InCooldown())
 			{
-				int num;
-				int num2;
-				int num3;
-				int num4;
-				TimeHelper.GetTimeFormat(this.GetCooldownTimeRemaining(), out num, out num2, out num3, out num4, out text, this.m_stringBuilder);
+				int hours;
+				int minutes;
+				int seconds;
+				int milliseconds;
+				TimeHelper.GetTimeFormat(this.GetCooldownTimeRemaining(), out hours, out minutes, out seconds, out milliseconds, out timeText, this.m_stringBuilder);
 			}
-			this.m_timerLabel.text = text;
+			this.m_timerLabel.text = timeText;
 		}
 	}
 
@@ -122,26 +122,26 @@ public class CooldownWidget : ModuleContext
 			return;
 		}
 		this.m_currentState = state;
-		this.TrySetElementActive("AvailableState", false);
-		this.TrySetElementActive("UnavailableState", false);
-		this.TrySetElementActive("ProcessingState", false);
+		this.TrySetElementActive(AVAILABLE, false);
+		this.TrySetElementActive(UNAVAILABLE, false);
+		this.TrySetElementActive(PROCESSING, false);
 		switch (state)
 		{
 		case CooldownWidget.State.Available:
-			this.TrySetElementActive("AvailableState", true);
+			this.TrySetElementActive(AVAILABLE, true);
 			break;
 		case CooldownWidget.State.Unavailable:
-			this.TrySetElementActive("UnavailableState", true);
+			this.TrySetElementActive(UNAVAILABLE, true);
 			break;
 		case CooldownWidget.State.Processing:
-			this.TrySetElementActive("ProcessingState", true);
+			this.TrySetElementActive(PROCESSING, true);
 			break;
 		}
 	}
 
 	public bool InCooldown()
 	{
-		return (DateTime.UtcNow - this.m_cooldownTimeStamp).TotalSeconds < (double)this.m_cooldownTime;
+		return (DateTime.UtcNow - this.m_cooldownTimeStamp).TotalSeconds < this.m_cooldownTime;
 	}
 
 	public bool AttemptInvokeCooldown()
@@ -210,7 +210,7 @@ public class CooldownWidget : ModuleContext
 	public double GetCooldownTimeRemaining()
 	{
 		// Negative once the cooldown has ended.
-		return (double)this.m_cooldownTime - (DateTime.UtcNow - this.m_cooldownTimeStamp).TotalSeconds;
+		return this.m_cooldownTime - (DateTime.UtcNow - this.m_cooldownTimeStamp).TotalSeconds;
 	}
 
 	private void RefreshPendingTime()
