@@ -15,39 +15,39 @@ public class AttributeBarModule : ModuleContext
 
 	public void SetActualLabel(int val)
 	{
-		UILabel element = base.GetElement<UILabel>("label_actual_num");
-		if (element != null)
+		UILabel actualLabel = GetElement<UILabel>("label_actual_num");
+		if (actualLabel != null)
 		{
-			element.text = val.ToString();
+			actualLabel.text = val.ToString();
 		}
 	}
 
 	public void SetDeltaLabel(int val)
 	{
-		UILabel element = base.GetElement<UILabel>("label_delta_num");
-		if (element != null)
+		UILabel deltaLabel = GetElement<UILabel>("label_delta_num");
+		if (deltaLabel != null)
 		{
 			if (val == 0)
 			{
-				element.gameObject.SetActive(false);
+				deltaLabel.gameObject.SetActive(false);
 			}
 			else
 			{
-				element.gameObject.SetActive(true);
+				deltaLabel.gameObject.SetActive(true);
 				// Negative values already carry their own minus sign, so only positives get a
 				// prefix.
-				element.text = ( val >= 0 ? "+" : string.Empty) + val.ToString();
+				deltaLabel.text = ( val >= 0 ? "+" : string.Empty) + val.ToString();
 				if (val > 0)
 				{
-					element.color = this.positiveColour;
+					deltaLabel.color = this.positiveColour;
 				}
 				else if (val < 0)
 				{
-					element.color = this.negativeColor;
+					deltaLabel.color = this.negativeColor;
 				}
 				else
 				{
-					element.color = this.neutralColour;
+					deltaLabel.color = this.neutralColour;
 				}
 			}
 		}
@@ -61,7 +61,7 @@ public class AttributeBarModule : ModuleContext
 	{
 		newVal = Mathf.Max(newVal, 0.001f);
 		oldVal = Mathf.Max(oldVal, 0.001f);
-		UISlider slider = base.GetSlider("main_slider");
+		UISlider slider = GetSlider("main_slider");
 		if (slider != null)
 		{
 			if (newVal > oldVal)
@@ -72,30 +72,30 @@ public class AttributeBarModule : ModuleContext
 			{
 				slider.sliderValue = newVal / 100f;
 			}
-			UIWidget component = slider.foreground.GetComponent<UIWidget>();
-			if (component != null)
+			UIWidget foreground = slider.foreground.GetComponent<UIWidget>();
+			if (foreground != null)
 			{
-				component.color = this.neutralColour;
+				foreground.color = this.neutralColour;
 			}
 		}
-		UISlicedSprite element = base.GetElement<UISlicedSprite>("delta_slider");
-		if (element != null)
+		UISlicedSprite deltaSlider = GetElement<UISlicedSprite>("delta_slider");
+		if (deltaSlider != null)
 		{
 			if (newVal > oldVal)
 			{
-				Vector3 localScale = element.transform.localScale;
+				Vector3 localScale = deltaSlider.transform.localScale;
 				// The delta sprite is as wide as the higher value; with 100 as the maximum, 50
 				// gives a scale of 100.
 				localScale.x = newVal * 2f;
-				element.transform.localScale = localScale;
-				element.color = this.positiveColour;
+				deltaSlider.transform.localScale = localScale;
+				deltaSlider.color = this.positiveColour;
 			}
 			else
 			{
-				Vector3 localScale = element.transform.localScale;
+				Vector3 localScale = deltaSlider.transform.localScale;
 				localScale.x = oldVal * 2f;
-				element.transform.localScale = localScale;
-				element.color = this.negativeColor;
+				deltaSlider.transform.localScale = localScale;
+				deltaSlider.color = this.negativeColor;
 			}
 		}
 	}
