@@ -21,10 +21,10 @@ public class ButtonCooldown : MonoBehaviour
 	public void Start()
 	{
 		// Every click restarts the cooldown, including clicks while it is already running.
-		UIEventListener.Get(base.gameObject).onClick += new UIEventListener.VoidDelegate(this.InvokeCooldown);
-		this.m_uiButtonMessage = base.GetComponent<UIButtonMessage>();
-		this.m_genericButton = base.GetComponent<GenericButtonCallback>();	
-		this.m_collider = base.GetComponent<Collider>();
+		UIEventListener.Get(gameObject).onClick += new UIEventListener.VoidDelegate(this.InvokeCooldown);
+		this.m_uiButtonMessage = GetComponent<UIButtonMessage>();
+		this.m_genericButton = GetComponent<GenericButtonCallback>();	
+		this.m_collider = GetComponent<Collider>();
 		if (this.m_startInCooldown)
 		{
 			this.InvokeCooldown(null);

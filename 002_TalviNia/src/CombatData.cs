@@ -253,7 +253,7 @@ public class CombatData : EntityComponent
 	internal void AwardExp(float expEarned)
 	{
 		// experience is also passed on to the creator of this entity
-		UnityEngine.GameObject tempCreator = base.GetComponent<ObjectDescription>().Creator;
+		UnityEngine.GameObject tempCreator = GetComponent<ObjectDescription>().Creator;
 
 		// Experience is passed up the creator chain, so every ancestor with CombatData earns the
 		// full amount too.
@@ -290,7 +290,7 @@ public class CombatData : EntityComponent
 	/// </summary>
 	internal void AwardKill(int killValue = 1)
 	{
-		UnityEngine.GameObject tempCreator = base.GetComponent<ObjectDescription>().Creator;
+		UnityEngine.GameObject tempCreator = GetComponent<ObjectDescription>().Creator;
 		
 		if (tempCreator != null)
 		{
