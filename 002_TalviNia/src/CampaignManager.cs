@@ -107,8 +107,8 @@ public class CampaignManager : Singleton<CampaignManager>
                 // completed has time 0, so it is only on cooldown while server time is below its
                 // cooldown length.
                 uint endTime = startTime + (uint)mission.cooldown;
-                uint fallbackTime = GetServerTime();
-                if (fallbackTime < endTime) { return true; }
+                uint serverTime = GetServerTime();
+                if (serverTime < endTime) { return true; }
             }
 
             return false;
@@ -363,8 +363,8 @@ public class CampaignManager : Singleton<CampaignManager>
                 // Users without a social ID are left off the map.
                 if(!string.IsNullOrEmpty(user.socialID))
                 {
-                    AvatarClusterModule temp = GetAvatarCluster(user.CampaignLevel);
-                    temp.AddUser(user);
+                    AvatarClusterModule cluster = GetAvatarCluster(user.CampaignLevel);
+                    cluster.AddUser(user);
                 }
             }
         }
@@ -827,13 +827,13 @@ public class CampaignManager : Singleton<CampaignManager>
         {
             uint missionCompleteTime = _campaignProgress.GetMissionTime(mission.name);
             uint validTime = missionCompleteTime + (uint)mission.cooldown;
-            uint fallbackTime = _campaignProgress.GetServerTime();
+            uint serverTime = _campaignProgress.GetServerTime();
             
             if (mission.cooldown > 0)
             {
-                if (fallbackTime < validTime)
+                if (serverTime < validTime)
                 {
-                    battleString = GetTimeBetween(fallbackTime, validTime);
+                    battleString = GetTimeBetween(serverTime, validTime);
                     state = NodeState.COOLDOWN;
                 
                 }
@@ -982,10 +982,10 @@ public class CampaignManager : Singleton<CampaignManager>
 	public Node GetNodeFromGameObject(GameObject go)
 	{
 		string location = string.Empty;
-		NodeButton component = go.GetComponent<NodeButton>();
-		if (component != null)
+		NodeButton nodeButton = go.GetComponent<NodeButton>();
+		if (nodeButton != null)
 		{
-			location = component.nodeName;
+			location = nodeButton.nodeName;
 		}
 		else
 		{
@@ -1058,42 +1058,41 @@ public class CampaignManager : Singleton<CampaignManager>
     public static string GetTimeBetween(uint startTime, uint endTime)
 	{
 		// Unsigned subtraction, so callers must pass endTime >= startTime; the only caller here
-		// does so after checking fallbackTime < validTime.
+		// does so after checking serverTime < validTime.
 		uint diff = endTime - startTime; // seconds
-		uint day = 0;
-        string dString = "m";
-        uint hour;
-        string hString = "s";
+		uint bigCount = 0;
+        string bigUnit = "m";
+        uint smallCount;
+        string smallUnit = "s";
 		
 		if (diff >= 86400)
 		{
-			day = diff / 86400;
-            dString = "d";
-            hour = (diff - (day * 86400)) / 3600;
-            hString = "h";
+			bigCount = diff / 86400;
+            bigUnit = "d";
+            smallCount = (diff - (bigCount * 86400)) / 3600;
+            smallUnit = "h";
 		}
 		else if (diff >= 3600)
 		{
-		    day = diff / 3600;
-            dString = "h";
-            hour = (diff - (day * 3600)) / 60;
-            hString = "m";
+		    bigCount = diff / 3600;
+            bigUnit = "h";
+            smallCount = (diff - (bigCount * 3600)) / 60;
+            smallUnit = "m";
 		}
 		else if (diff >= 60)
 		{
-		    day = diff / 60;
-            hour = diff - (day * 60);
+		    bigCount = diff / 60;
+            smallCount = diff - (bigCount * 60);
 		} 
         else
         {
-            hour = diff;
+            smallCount = diff;
         }
 
 		
 		// Formats as two units, e.g. 90061 seconds gives "1d 01h", 3725 gives "1h 02m", 125 gives
-		// "2m 05s" and 42 gives "0m 42s". The variable names day and hour hold the larger and
-		// smaller unit whatever the range.
-		string battleString = string.Format("{0}{1} {2:D2}{3}", day, dString, hour, hString);
+		// "2m 05s" and 42 gives "0m 42s".
+		string battleString = string.Format("{0}{1} {2:D2}{3}", bigCount, bigUnit, smallCount, smallUnit);
 		
 		return battleString;
 	}
