@@ -41,26 +41,23 @@ public class CampaignData : PersistenceManager.IPersistentDataObject
             }
             else
             {
-                object value = null;
-
                 // If there's no myCampaignProgress in save, start off assuming 0
-                object theValue = jsonDict.ContainsKey("myCampaignProgress") ? jsonDict["myCampaignProgress"] : null;
-                value = theValue;
+                object storedProgress = jsonDict.ContainsKey("myCampaignProgress") ? jsonDict["myCampaignProgress"] : null;
                 // A missing or null progress value loads as 0.
-                this.myCampaignProgress = (theValue != null) ? Convert.ToInt32(value) : 0;
+                this.myCampaignProgress = (storedProgress != null) ? Convert.ToInt32(storedProgress) : 0;
                 // Both dictionaries are required here; a missing key throws.
                 var storedFriendData = jsonDict["friendCampaignProgress"] as Dictionary<string, object>;
 
                 foreach (var pair in storedFriendData)
                 {
                     var playerSocialID = pair.Key;
-                    var friendCampaignProgress = Convert.ToInt32(pair.Value);
+                    var campaignProgress = Convert.ToInt32(pair.Value);
                     if (!this.friendCampaignProgress.ContainsKey(playerSocialID))
                     {
                         this.friendCampaignProgress.Add(playerSocialID, 0);
                     }
 
-                    this.friendCampaignProgress[playerSocialID] = friendCampaignProgress;
+                    this.friendCampaignProgress[playerSocialID] = campaignProgress;
                 }
 
                 var storedProgressionData = jsonDict["progression"] as Dictionary<string, object>;
@@ -123,8 +120,8 @@ public class CampaignData : PersistenceManager.IPersistentDataObject
 			// Saves the campaign data held by GameManager, not this instance, then clears dirty.
 			TalviNia.PersistenceManager.Instance.SaveObject(TalviNia.PersistenceManager.Instance.GetPath() + "CampaignProgress.dat", Singleton<GameManager>.Instance.SavedData.CampaignData);
 
-			var campaignDict = new System.Text.StringBuilder();
-			JsonWriter jsonWriter = new JsonWriter(campaignDict);
+			var progressionJson = new System.Text.StringBuilder();
+			JsonWriter jsonWriter = new JsonWriter(progressionJson);
 			jsonWriter.Write(progression);
 			dirty = false;
 		}
