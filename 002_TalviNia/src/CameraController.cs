@@ -87,8 +87,8 @@ public class CameraController : MonoBehaviour
                     }
                     else if (m_currentCameraPolicy.CameraPolicy.blendMode == CameraBlendMode.COPY_FROM_SCENE_CAMERA)
                     {
-                        GameObject camera = GameObject.Find(m_currentCameraPolicy.CameraPolicy.sceneCamera);
-                        Camera cam = (camera != null ? camera.camera : null);
+                        GameObject sceneCameraObject = GameObject.Find(m_currentCameraPolicy.CameraPolicy.sceneCamera);
+                        Camera cam = (sceneCameraObject != null ? sceneCameraObject.camera : null);
                         if (cam != null)
                         {
                             m_currentCameraPolicy.CurrentFOV = cam.fov;
@@ -253,8 +253,8 @@ public class CameraController : MonoBehaviour
                     if (m_currentCameraPolicy.m_CameraPolicy.policyType == CameraPolicyType.FIXED
                         || m_currentCameraPolicy.CameraPolicy.blendMode == CameraBlendMode.COPY_FROM_SCENE_CAMERA)
                     {
-                        GameObject camera = GameObject.Find(m_currentCameraPolicy.CameraPolicy.sceneCamera);
-                        Camera cam = (camera != null ? camera.camera : null);
+                        GameObject sceneCameraObject = GameObject.Find(m_currentCameraPolicy.CameraPolicy.sceneCamera);
+                        Camera cam = (sceneCameraObject != null ? sceneCameraObject.camera : null);
                         if (cam != null)
                         {
                             m_currentCameraPolicy.CurrentFOV = cam.fov;
