@@ -472,50 +472,50 @@ public class BoostScreenContext : TalviNia.CommonInventoryCallbacks
 		Texture icon = categoryIcons[index];
 		string name = categoryLocIDs[index];
 		
-		GameObject ggObject = NGUITools.AddChild(m_categoryGrid.gameObject, m_categoryPrefab);
+		GameObject button = NGUITools.AddChild(m_categoryGrid.gameObject, m_categoryPrefab);
 		
 		// Name the button appropriately 
-		ggObject.name = index.ToString("D3")+"_"+name+"CategoryButton";
-		ggObject.AddComponent<UIElementTag>();
+		button.name = index.ToString("D3")+"_"+name+"CategoryButton";
+		button.AddComponent<UIElementTag>();
 
-		InventoryCategoryModule inventoryModule = ggObject.GetComponent<InventoryCategoryModule>();
+		InventoryCategoryModule inventoryModule = button.GetComponent<InventoryCategoryModule>();
 		inventoryModule.SetCategoryIcon(icon);
 		inventoryModule.SetCategoryName(name);
 		inventoryModule.SetCategoryQuantity(0);
 
 
-		GenericButtonCallback callback = ggObject.GetComponent<GenericButtonCallback>();
+		GenericButtonCallback callback = button.GetComponent<GenericButtonCallback>();
 		callback.m_sceneController = this.gameObject;
 		callback.m_ruleEventToTrigger = name.ToLower()+"_category_button_pressed";
 
 
 
-		m_categoryButtons.Add(ggObject.GetComponent<ButtonSpriteController>());
+		m_categoryButtons.Add(button.GetComponent<ButtonSpriteController>());
 		
 	}
 	
 	void AddItemButton(LocString name, LocString brand, Color tierColour, int categoryIcon, int  index, GameConst.Enums.CurrencyTypes currencyType)
 	{
-		GameObject ggObject = null;
+		GameObject button = null;
 		// Existing children are reused; a new child is created and registered in m_itemButtons
 		// only when the grid has fewer children than index, keeping m_itemButtons aligned with the
 		// child order.
 		if (index < m_itemsGrid.transform.GetChildCount())
 		{
-			ggObject = m_itemsGrid.transform.GetChild(index).gameObject;
+			button = m_itemsGrid.transform.GetChild(index).gameObject;
 		}
 		else
 		{
-			ggObject = NGUITools.AddChild(m_itemsGrid.gameObject, m_itemPrefab);
+			button = NGUITools.AddChild(m_itemsGrid.gameObject, m_itemPrefab);
 			
-			UIElementTag elementTag = ggObject.AddComponent<UIElementTag>();
+			UIElementTag elementTag = button.AddComponent<UIElementTag>();
 			elementTag.utilityValue = 0.5f;
 			
-			GenericButtonCallback genericButtonCallback = ggObject.GetComponent<GenericButtonCallback>();
+			GenericButtonCallback genericButtonCallback = button.GetComponent<GenericButtonCallback>();
 			genericButtonCallback.m_sceneController = this.gameObject;
 			genericButtonCallback.m_ruleEventToTrigger = "item_button_pressed";
 			
-			m_itemButtons.Add(ggObject.GetComponent<ButtonSpriteController>());
+			m_itemButtons.Add(button.GetComponent<ButtonSpriteController>());
 		}
 		
 		// Name the button appropriately 
@@ -527,15 +527,15 @@ public class BoostScreenContext : TalviNia.CommonInventoryCallbacks
 
 		// The three-digit prefix keeps names sorted in grid order, for example index 4 gives
 		// "004_".
-		ggObject.name = index.ToString("D3")+"_"+trimmedItemName;
-		ggObject.GetComponent<UIElementTag>().Refresh();
+		button.name = index.ToString("D3")+"_"+trimmedItemName;
+		button.GetComponent<UIElementTag>().Refresh();
 
 
 		m_itemButtons[index].SetButtonSpriteState(ButtonSpriteState.DEFAULT_FORCED);
 
-		ggObject.SetActive(true);
+		button.SetActive(true);
 		
-		InventoryItemModule inventoryItemModule = ggObject.GetComponent<InventoryItemModule>();
+		InventoryItemModule inventoryItemModule = button.GetComponent<InventoryItemModule>();
 		inventoryItemModule.SetItemName(name);
 		inventoryItemModule.SetBrandName(brand);
 

@@ -44,9 +44,9 @@ public class CullingCamera : MonoBehaviour
 		this.m_to.camera.enabled = true;
 		this.m_to.uiCamera.enabled = true;
 		this.m_from.uiCamera.enabled = false;
-		foreach (GameObject current in this.m_culledObjects.Keys)
+		foreach (GameObject culledObject in this.m_culledObjects.Keys)
 		{
-			this.SetObjectToCull(current);
+			this.SetObjectToCull(culledObject);
 		}
 	}
 
@@ -57,9 +57,9 @@ public class CullingCamera : MonoBehaviour
 		this.m_from.uiCamera.enabled = true;
 		// Puts tracked objects back under their original parents and layers; they stay tracked so
 		// Activate can move them again.
-		foreach (GameObject current in this.m_culledObjects.Keys)
+		foreach (GameObject culledObject in this.m_culledObjects.Keys)
 		{
-			this.RestoreCulledObject(current);
+			this.RestoreCulledObject(culledObject);
 		}
 	}
 
