@@ -19,9 +19,7 @@ public class AdScreenContext : ScreenContext
 	{	
 		base.Start ();
 		
-        bool playAd = false;
-        playAd = m_gameManager.SessionData.adScreenSetup.playVideo;
-        m_adEnabled = playAd;
+        m_adEnabled = m_gameManager.SessionData.adScreenSetup.playVideo;
 		
         if(m_adEnabled)
         {

@@ -99,7 +99,6 @@ public class BoostScreenContext : TalviNia.CommonInventoryCallbacks
 		CommonInventoryManager.ItemStateInfo[] stateInfo = new CommonInventoryManager.ItemStateInfo[8];
 		
 		CommonInventoryManager.ItemStateInfo newstate = new CommonInventoryManager.ItemStateInfo();
-		newstate = new CommonInventoryManager.ItemStateInfo();
 		newstate.name = CommonInventoryManager.InventoryStates.Purchaseable;
 		newstate.OnSelected += OnSelectedPurchaseable;
 		newstate.OnInvoked += OnInvokedPurchaseable;

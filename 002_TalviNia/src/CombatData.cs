@@ -149,8 +149,7 @@ public class CombatData : EntityComponent
 	{
 		if (m_isAlive)
 		{
-			Hashtable deathData		= null;
-			deathData = new Hashtable();
+			Hashtable deathData		= new Hashtable();
 			deathData.Add(EntityEventData.ENTITY_DATA_KILLER, killer);
 				
 			if (killer == null)
