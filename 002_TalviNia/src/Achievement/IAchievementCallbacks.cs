@@ -16,6 +16,6 @@ namespace Achievement
 		/// <summary>
 		/// Import returns only InstanceData per key, while Export receives whole instances.
 		/// </summary>
-		void ExportAchievements(System.Collections.Generic.Dictionary<string, AchievementInstance> m_achievementInstances);
+		void ExportAchievements(System.Collections.Generic.Dictionary<string, AchievementInstance> achievementInstances);
 	}
 }

@@ -73,10 +73,10 @@ public class AchievementCallbacks : IAchievementCallbacks
 		return data.achievements;
 	}
 
-	public void ExportAchievements(Dictionary<string, AchievementInstance> m_achievementInstances)
+	public void ExportAchievements(Dictionary<string, AchievementInstance> achievementInstances)
 	{
 		AchievementData data = new AchievementData();
-		foreach (KeyValuePair<string, AchievementInstance> pair in m_achievementInstances)
+		foreach (KeyValuePair<string, AchievementInstance> pair in achievementInstances)
 		{
 			data.achievements[pair.Key] = pair.Value.instanceData;
 		}
