@@ -150,12 +150,7 @@ namespace GameConst
 	}
 }
 
+// The namespace LandingScreenContext names; nothing in it is used.
 namespace Dependency
 {
-	/// <summary>
-	/// The namespace LandingScreenContext names; nothing in it is used.
-	/// </summary>
-	internal static class DependencyNamespace
-	{
-	}
 }
