@@ -129,7 +129,7 @@ public class PlayerBarModule : ModuleContext
     }
 
     /// <summary>
-    /// Shows only hours and zero-padded minutes, so 3725s displays as "1:02". Seconds are dropped.
+    /// Shows only minutes and zero-padded seconds, so 599s displays as "9:59". Hours are dropped.
     /// </summary>
     public void SetTicketTimer(double totalSeconds)
     {
@@ -141,26 +141,26 @@ public class PlayerBarModule : ModuleContext
         else
         {
             UILabel label = this.GetElement<UILabel>("TICKET_TIMER");
+            int seconds;
             int minutes;
             int hours;
-            int seconds;
             int millis;
 
-            Utilities.TimeHelper.GetTimeFormat(totalSeconds, out seconds, out hours, out minutes, out millis);
+            Utilities.TimeHelper.GetTimeFormat(totalSeconds, out hours, out minutes, out seconds, out millis);
 
             string timeString = string.Empty;
 
-            // Hours are never padded.
-            timeString += hours > 0 ? hours + ":" : "0:";
-            if (minutes > 0)
+            // Minutes are never padded.
+            timeString += minutes > 0 ? minutes + ":" : "0:";
+            if (seconds > 0)
             {
-                if (minutes > 9)
+                if (seconds > 9)
                 {
-                    timeString += minutes;
+                    timeString += seconds;
                 }
                 else
                 {
-                    timeString = timeString + "0" + minutes;
+                    timeString = timeString + "0" + seconds;
                 }
             }
             else
